@@ -1,0 +1,105 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using NLog;
+using TransportMobileClient.Events;
+using TransportMobileClient.Utils;
+
+namespace TransportMobileClient.Services.Workers.ActiveSbpSubscriptions
+{
+    public class ActiveSbpSubscriptionsWorker
+    {
+        private static readonly ILogger Log = Logs.Get<ActiveSbpSubscriptionsWorker>();
+        private readonly IEvents _events;
+        private readonly ITasking _tasking;
+        private readonly IActiveSbpSubscriptionsWorkerIteration _iteration;
+        private Task _task;
+        private CancellationTokenSource _cts;
+        private IDisposable _forceUpdateSubscription;
+
+        public ActiveSbpSubscriptionsWorker(IEvents events, ITasking tasking, IActiveSbpSubscriptionsWorkerIteration iteration)
+        {
+            _events = events;
+            _tasking = tasking;
+            _iteration = iteration;
+        }
+
+        /// <summary>
+        /// Idempotent while running: a second call returns the running task. Stop must run before a
+        /// restart.
+        /// </summary>
+        public Task Start()
+        {
+            if (_task != null)
+                return _task;
+            // The force source must exist before subscribing, because the handler and the first
+            // wait both cancel or read it.
+            _iteration.RecreateForceNext();
+            _forceUpdateSubscription = _events.Subscribe<ForceActiveSbpSubscriptionsUpdate>(_ =>
+            {
+                Log.Debug("Получен запрос на форсированное обновление активных СБП-подписок");
+                // Cancelling ForceNext cuts short the current wait, so the next iteration starts
+                // at once.
+                _iteration.ForceNext?.Cancel();
+            });
+            _cts?.Dispose();
+            _cts = new CancellationTokenSource();
+            return _task = Task.Run(() => Loop(_cts.Token));
+        }
+
+        /// <summary>
+        /// Call only after Start, because _cts, _task and the subscription are dereferenced without
+        /// null checks.
+        /// </summary>
+        public async Task Stop()
+        {
+            _cts.Cancel();
+            // Also wakes a pending delay, which waits only on ForceNext, so the loop sees the stop
+            // without sleeping out the interval.
+            _iteration.ForceNext?.Cancel();
+            await _task;
+            _task = null;
+            _forceUpdateSubscription.Dispose();
+            _forceUpdateSubscription = null;
+            Log.Debug("! Фоновое обновление активных СБП-подписок завершено");
+        }
+
+        private async Task Loop(CancellationToken cancel)
+        {
+            try
+            {
+                await WaitBeforeLoop(cancel);
+                while (!cancel.IsCancellationRequested)
+                    await _iteration.Execute(cancel);
+                Log.Debug("Фоновое обновление активных СБП-подписок завершается");
+            }
+            catch (Exception e)
+            {
+                if (e is OperationCanceledException)
+                {
+                    Log.Debug("Фоновое обновление активных СБП-подписок завершается: отмена");
+                    return;
+                }
+
+                Log.Error(e, "Фоновое обновление активных СБП-подписок завершается: ошибка");
+            }
+        }
+
+        /// <summary>
+        /// Gives startup a 5-second head start that a forced update can skip. Only a real stop
+        /// propagates the cancellation.
+        /// </summary>
+        private async Task WaitBeforeLoop(CancellationToken cancel)
+        {
+            try
+            {
+                await _tasking.Delay(TimeSpan.FromSeconds(5), _iteration.ForceNext.Token);
+            }
+            catch (OperationCanceledException)
+            {
+                if (cancel.IsCancellationRequested)
+                    throw;
+            }
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using TransportMobileClient.Storage;
+
+namespace TransportMobileClient.ViewModels
+{
+    internal static class TicketExtensions
+    {
+        public static TicketStates GetTicketState(this Ticket ticket, DateTimeOffset now)
+        {
+            // A confirmed ticket counts as current until one hour after its start, e.g. starting
+            // at 10:00 it turns ConfirmedButOld at 11:00.
+            bool goingOn = now < ticket.DateStart.AddHours(1);
+
+            // The state is stored as a byte, so any value outside the four known states throws
+            // instead of being mapped.
+            switch (ticket.State)
+            {
+                case (byte)TicketState.Unsent:
+                    return TicketStates.Unsent;
+                case (byte)TicketState.CancellationRequested:
+                    return TicketStates.CancellationRequested;
+                case (byte)TicketState.Cancelled:
+                    return TicketStates.Cancelled;
+                case (byte)TicketState.Confirmed:
+                    return goingOn ? TicketStates.Confirmed : TicketStates.ConfirmedButOld;
+                default:
+                    throw new ArgumentException($"Unknown ticket state {ticket.State}");
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using TransportMobileClient.Interfaces;
+using Xamarin.Forms.Xaml;
+
+namespace TransportMobileClient.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class AboutProblemPage : BaseContentPage
+    {
+        public AboutProblemPage()
+        {
+            // Builds the XAML layout, whose bindings are compiled against AboutProblemVM.
+            InitializeComponent();
+        }
+    }
+}

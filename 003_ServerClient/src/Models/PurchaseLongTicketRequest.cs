@@ -1,0 +1,52 @@
+namespace Server.Client.Models
+{
+	using Server.Client.Models.Base;
+	using System;
+	using System.Runtime.Serialization;
+
+	/// <summary>
+	/// Multi-trip ticket purchase request. Unlike the other contracts, members use plain
+	/// DataMember, so default values are still written out. ClientStartOperationTime is nullable,
+	/// so leaving it unset sends null instead of a default timestamp. The record is immutable after
+	/// construction because properties are init-only.
+	/// </summary>
+	[DataContract]
+	public record PurchaseLongTicketRequest : BaseDeviceRequest
+	{
+		/// <summary>
+		/// UUID операции оплаты
+		/// </summary>
+		[DataMember]
+		public Guid OperationId { get; init; }
+
+		/// <summary>
+		/// Идентификатор типа длинного билета
+		/// </summary>
+		[DataMember]
+		public int LongTicketTypeId { get; init; }
+
+		/// <summary>
+		/// Количество для длинного билета
+		/// </summary>
+		[DataMember]
+		public int Amount { get; init; }
+
+		/// <summary>
+		/// Серия длинного билета в виде строки
+		/// </summary>
+		[DataMember]
+		public string Series { get; init; }
+
+		/// <summary>
+		/// Номер длинного билета
+		/// </summary>
+		[DataMember]
+		public int Number { get; init; }
+
+		/// <summary>
+		/// Время начала операции, выставленное на клиенте
+		/// </summary>
+		[DataMember]
+		public DateTimeOffset? ClientStartOperationTime { get; init; }
+	}
+}
