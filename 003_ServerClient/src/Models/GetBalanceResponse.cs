@@ -20,7 +20,7 @@ namespace Server.Client.Models
         [DataMember(Name = "IsAutoReplenishmentEnabled", EmitDefaultValue = false)]
         public Boolean IsAutoReplenishmentEnabled { get; set; }
 
-        [DataMember(Name = "IsLastReplenishmentAutomatic ", EmitDefaultValue = false)]
+        [DataMember(Name = "IsLastReplenishmentAutomatic", EmitDefaultValue = false)]
         public Boolean IsLastReplenishmentAutomatic { get; set; }
 
 

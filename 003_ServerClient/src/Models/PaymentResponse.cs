@@ -1,6 +1,5 @@
 namespace Server.Client.Models
 {
-	using Server.Client.Models.Base;
 	using System;
 	using System.Runtime.Serialization;
 
