@@ -1,4 +1,3 @@
-using TransportMobileClient.Interfaces;
 using Xamarin.Forms.Xaml;
 
 namespace TransportMobileClient.Views

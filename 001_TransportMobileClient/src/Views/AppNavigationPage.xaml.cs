@@ -1,5 +1,3 @@
-using TransportMobileClient.Helpers;
-
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,12 +1,10 @@
-using TransportMobileClient.Interfaces;
-using TransportMobileClient.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace TransportMobileClient.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [ContentProperty("Child")]
+    [ContentProperty("Body")]
     public partial class PageTemplate : ContentView
     {
         public PageTemplate()

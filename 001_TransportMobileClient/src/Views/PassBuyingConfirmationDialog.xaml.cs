@@ -1,6 +1,4 @@
-using TransportMobileClient.Interfaces;
 using TransportMobileClient.ViewModels;
-using TransportMobileClient.ViewModels.Contracts;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace TransportMobileClient.Controls
+{
+    /// <summary>
+    /// An entry drawn without the platform's underline; the Android head's entry renderer removes it.
+    /// </summary>
+    public class EntryWithoutUnderline : Entry
+    {
+    }
+}

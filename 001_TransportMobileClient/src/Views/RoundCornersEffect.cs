@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+
+namespace TransportMobileClient.Views
+{
+    /// <summary>
+    /// The corner radius a view is drawn with (v:RoundCornersEffect.CornerRadius="5"); a platform
+    /// renderer reads it, the shared code only keeps it.
+    /// </summary>
+    public static class RoundCornersEffect
+    {
+        public static readonly BindableProperty CornerRadiusProperty =
+            BindableProperty.CreateAttached("CornerRadius", typeof(int), typeof(RoundCornersEffect), 0);
+
+        public static int GetCornerRadius(BindableObject view) => (int)view.GetValue(CornerRadiusProperty);
+
+        public static void SetCornerRadius(BindableObject view, int value) => view.SetValue(CornerRadiusProperty, value);
+    }
+}
