@@ -13,9 +13,7 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Util;
 using FFImageLoading.Forms.Platform;
-using Flex.Droid;
 using Xamarin.Essentials;
-using SkiaSharp.Views.Forms;
 using TransportMobileClient;
 using TransportMobileClient.Annotations;
 using TransportMobileClient.Droid;
@@ -24,6 +22,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ZXing.Mobile;
 using NLog;
+using Prism.Ioc;
 using ZXing.Net.Mobile.Android;
 using Platform = Xamarin.Essentials.Platform;
 
@@ -60,6 +59,7 @@ namespace TransportMobileClient.Droid
         NLog.ILogger _log;
         AndroidNotificationManager _notificationManager;
         IAndroidPermissionService _permissionService;
+        SmsReceiver _smsReceiver;
         App _app;
 
 		protected override void OnCreate(Bundle bundle)
@@ -106,6 +106,11 @@ namespace TransportMobileClient.Droid
                 _log.Debug("OnCreate(): before LoadApplication()");
                 LoadApplication(_app);
                 _log.Debug("OnCreate(): after LoadApplication()");
+
+                // SmsReceiver publishes to the app's events, which it takes in its constructor, so it
+                // is registered here, once the app exists; it hears SMS only once RECEIVE_SMS is granted.
+                _smsReceiver = new SmsReceiver(_app.Container.Resolve<TransportMobileClient.Events.IEvents>());
+                RegisterReceiver(_smsReceiver, new IntentFilter(SmsReceiver.IntentAction));
 
                 // The channel must exist before ShowIcon posts to it on API 26 and above.
                 _notificationManager.CreateChannel();
@@ -156,6 +161,13 @@ namespace TransportMobileClient.Droid
             // Every stop removes the status icon and all of this app's notifications.
             _notificationManager?.Dispose();
             base.OnStop();
+        }
+
+        protected override void OnDestroy()
+        {
+            if (_smsReceiver != null)
+                UnregisterReceiver(_smsReceiver);
+            base.OnDestroy();
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
