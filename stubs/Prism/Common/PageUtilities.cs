@@ -1,16 +1,13 @@
 // Stand-in for Prism.Forms (Prism.Common), written for this project from its callers; not the maker's code.
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 namespace Prism.Common
 {
-    /// <summary>Finding the page the user sees, and telling pages when they appear and disappear.</summary>
+    /// <summary>Finding the page the user sees. Appearing and Disappearing are the platform's to send.</summary>
     public static class PageUtilities
     {
-        private static readonly ConditionalWeakTable<Application, Page[]> ShownPages = new ConditionalWeakTable<Application, Page[]>();
-
         /// <summary>
         /// The page on top: the last modal page, else MainPage, then down through FlyoutPage.Detail and
         /// NavigationPage.CurrentPage (and any other page container's current page).
@@ -39,22 +36,6 @@ namespace Prism.Common
                         return page;
                 }
             }
-        }
-
-        /// <summary>
-        /// Sends Disappearing to the page shown before and Appearing to the current one when they differ
-        /// (the pages ignore a repeat of either).
-        /// </summary>
-        public static void UpdateAppearing(Application application)
-        {
-            if (application == null) return;
-            var shown = ShownPages.GetValue(application, _ => new Page[1]);
-            var current = GetCurrentPage(application);
-            var previous = shown[0];
-            if (ReferenceEquals(previous, current)) return;
-            shown[0] = current;
-            previous?.SendDisappearing();
-            current?.SendAppearing();
         }
 
         /// <summary>The page and the pages it holds (navigation stack, flyout and detail), innermost first.</summary>

@@ -59,7 +59,6 @@ namespace Prism.Navigation
                     await NavigateAbsolute(application, segments, parameters);
                 else
                     await NavigateRelative(application, segments, parameters, useModalNavigation, animated);
-                PageUtilities.UpdateAppearing(application);
                 return new NavigationResult { Success = true };
             }
             catch (Exception e)
@@ -116,7 +115,6 @@ namespace Prism.Navigation
             OnNavigatedFrom(PageUtilities.GetCurrentPage(popped), parameters);
             OnNavigatedTo(PageUtilities.GetCurrentPage(application), parameters);
             Destroy(popped);
-            PageUtilities.UpdateAppearing(application);
         }
 
         private static void SetPending(Page page, INavigationParameters parameters)
