@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Server.Client;
 using Server.Client.Models;
+using IHttpClientFactory = Server.Client.IHttpClientFactory;
 using Xunit;
 
 namespace TransportMobileClient.Tests

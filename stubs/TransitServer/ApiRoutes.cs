@@ -1,0 +1,379 @@
+// Stand-in for the ticketing server: the api/v1 routes that 003_ServerClient posts to.
+using System.Text;
+using Newtonsoft.Json;
+using Server.Client.Models;
+using Server.Client.Models.Data;
+using Server.Client.Models.DirectPayment;
+using Server.Client.Utils;
+
+namespace TransitServer;
+
+/// <summary>
+/// Every call: the JSON body is read as 003's request model, its X-Signature checked against the key the
+/// device registered (or, while registering, the key it sent), and the answer written as 003's response
+/// model. A refusal is answered with ErrorCode and ErrorDescription, which ServerClient throws as
+/// ResponseErrorException.
+/// </summary>
+public static partial class ApiRoutes
+{
+    private delegate TResponse Handler<in TRequest, out TResponse>(TRequest request, Call call);
+
+    /// <summary>What a handler gets beside its request: the signed bytes, the signature and the server's address.</summary>
+    public record Call(byte[] Body, string Signature, string BaseUrl, TransitState State)
+    {
+        public Account Account(BaseDeviceRequest request) => State.Authenticate(request.PhoneNumber, Body, Signature);
+    }
+
+    public static void Map(WebApplication app, TransitState state)
+    {
+        var data = state.Data;
+
+        Post<RegisterNewDeviceRequest, ServerResponse>(app, state, "RegisterNewDevice", (r, c) =>
+        {
+            state.SendSms(state.StartRegistration(r, c.Body, c.Signature));
+            return new ServerResponse();
+        });
+        Post<StandartRequest, ServerResponse>(app, state, "ResendSMS", (r, c) =>
+        {
+            state.SendSms(state.PendingFor(r.PhoneNumber, c.Body, c.Signature));
+            return new ServerResponse();
+        });
+        Post<ConfirmRegistrationRequest, RegisterNewDeviceResponse>(app, state, "ConfirmRegistration",
+            (r, c) => state.Confirm(r.PhoneNumber, r.ConfirmationCode, c.Body, c.Signature));
+        Post<RegisterNewDeviceRequest, RegisterTelegramNewDeviceResponse>(app, state, "RegisterTelegramNewDevice", (r, c) =>
+        {
+            var token = Guid.NewGuid().ToString("N");
+            var link = new TelegramLink
+            {
+                Token = token,
+                Link = $"https://t.me/TransitExampleBot?start={token}",
+                Phone = r.PhoneNumber,
+                Registration = state.StartRegistration(r, c.Body, c.Signature)
+            };
+            state.TelegramLinks.Add(link);
+            Console.WriteLine($"[stub] Telegram link for {link.Phone}: {link.Link} (confirm: POST /stub/telegram/{link.Phone}/confirm)");
+            return new RegisterTelegramNewDeviceResponse { TelegramRegisterLink = link.Link };
+        });
+        Post<RegisterTelegramLinkStatusRequest, RegisterTelegramLinkStatusResponse>(app, state, "RegisterTelegramLinkStatus",
+            (r, c) => TelegramLinkStatus(state, r, c));
+        Post<LoginRequest, ServerResponse>(app, state, "Login", (r, c) =>
+        {
+            c.Account(r).DeviceData = r.DeviceData ?? c.Account(r).DeviceData;
+            return new ServerResponse();
+        });
+        Post<GetFilesRequest, GetFilesResponse>(app, state, "GetFiles", (r, c) =>
+        {
+            c.Account(r);
+            return new GetFilesResponse
+            {
+                TariffsFile = r.CurrentVersion == data.Version ? null : data.TariffsFile(),
+                ServerTariffsFileVersion = data.Version
+            };
+        });
+        Post<GetBalanceRequest, GetBalanceResponse>(app, state, "GetBalance", (r, c) =>
+        {
+            var account = c.Account(r);
+            return new GetBalanceResponse
+            {
+                Balance = account.Balance,
+                BalanceActualizationDateTime = account.BalanceTime,
+                IsAutoReplenishmentEnabled = account.AutoReplenishment,
+                IsLastReplenishmentAutomatic = account.LastReplenishmentAutomatic
+            };
+        });
+        Post<PaymentRequest, PaymentResponse>(app, state, "Payment", (r, c) => Payment(state, r, c));
+        Post<CheckIfPaymentExistsRequest, CheckIfPaymentExistsResponse>(app, state, "CheckIfPaymentExists", (r, c) =>
+        {
+            var account = c.Account(r);
+            var ticket = state.Tickets.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == r.ClientOperationId);
+            var pass = state.Passes.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == r.ClientOperationId).Pass;
+            if (ticket == null && pass == null)
+            {
+                // The rider gave the operation up: a Payment that comes later for it is refused.
+                state.CancelledOperations.Add(r.ClientOperationId);
+                return new CheckIfPaymentExistsResponse { PaymentExists = false, ServerTariffsFileVersion = data.Version };
+            }
+            return new CheckIfPaymentExistsResponse
+            {
+                PaymentExists = true,
+                TicketId = (ticket?.Id ?? pass.Id).ToString(),
+                ServerTicketTime = ticket?.Time ?? pass.DateAdded,
+                PictureId = ticket?.Symbol,
+                PictureColorId = ticket?.Color,
+                CheckURL = ticket != null ? state.CheckUrl(c.BaseUrl, "tickets", ticket.Id) : pass.CheckURL,
+                ServerTariffsFileVersion = data.Version
+            };
+        });
+        Post<PurchaseLongTicketRequest, PurchaseLongTicketResponse>(app, state, "PurchaseLongTicket", (r, c) =>
+        {
+            var account = c.Account(r);
+            var pass = state.Passes.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == r.OperationId).Pass;
+            if (pass == null)
+            {
+                if (state.CancelledOperations.Contains(r.OperationId))
+                    throw new ApiError(ErrorCodes.OperationCancelled, "Операция отменена");
+                var type = state.PassType(r.LongTicketTypeId);
+                TransitState.CheckAmount(r.Amount, type.Price);
+                state.ChangeBalance(account, -type.Price);
+                pass = state.IssuePass(account, r.OperationId, type, r.Series, r.Number, r.ClientStartOperationTime);
+                pass = WithCheck(state, c.BaseUrl, pass);
+                Console.WriteLine($"[stub] {account.Phone} bought pass {pass.Id} '{type.Name}' for {type.Price / 100m} ₽");
+            }
+            return new PurchaseLongTicketResponse
+            {
+                LongTicketId = pass.Id.ToString(),
+                ServerTicketTime = pass.DateAdded,
+                CheckURL = pass.CheckURL
+            };
+        });
+        Post<GetLongTicketsRequest, GetLongTicketsResponse>(app, state, "GetLongTickets", (r, c) =>
+        {
+            var account = c.Account(r);
+            var now = DateTimeOffset.Now;
+            var types = data.LongTicketTypes
+                .Where(x => r.OrganizationId == 0 || x.OrganizationId == r.OrganizationId)
+                .Where(x => r.RouteFileId == 0 || data.LongTicketBindings.Any(b => b.LongTicketTypeId == x.Id && b.RouteFileId == r.RouteFileId))
+                .Select(x => x.Id).ToList();
+            return new GetLongTicketsResponse
+            {
+                LongTickets = state.Passes
+                    .Where(x => x.Phone == account.Phone && TransitState.IsInForce(x.Pass, now) && types.Contains(x.Pass.LongTicketTypeId))
+                    .Select(x => x.Pass).ToArray()
+            };
+        });
+        Post<GetAvailableLongTicketTypesRequest, GetAvailableLongTicketTypesResponse>(app, state, "GetAvailableLongTicketTypes", (r, c) =>
+        {
+            c.Account(r);
+            return new GetAvailableLongTicketTypesResponse
+            {
+                LongTicketTypes = data.LongTicketTypes
+                    .Where(x => r.OrganizationId == 0 || x.OrganizationId == r.OrganizationId)
+                    .Where(x => r.RouteFileId == 0 || data.PassValidOnRoute(x.Id, new Trip { Id = r.RouteFileId }))
+                    .ToList(),
+                ServerTariffsFileVersion = data.Version
+            };
+        });
+        Post<StartReplenishmentRequest, StartReplenishmentResponse>(app, state, "StartReplenishment", (r, c) =>
+        {
+            var account = c.Account(r);
+            if (r.Amount <= 0)
+                throw new ApiError(ErrorCodes.WrongAmount, "Неверная сумма пополнения");
+            var isSbp = r.Source == ReplenishmentSource.SBP;
+            var replenishment = new ReplenishmentDTO
+            {
+                Id = state.NextId(),
+                DateAdded = DateTimeOffset.Now,
+                ClientDeviceId = account.Id,
+                Amount = r.Amount,
+                ClientId = account.ServerId,
+                IdJoin = r.ClientTransactionId,
+                BankOperationId = Guid.NewGuid().ToString("N"),
+                Status = ReplenishmentStatusDTO.New,
+                LastStatusDateTime = DateTimeOffset.Now,
+                BankName = isSbp ? "СБП" : "Банковская карта"
+            };
+            state.Replenishments.Add((account.Phone, replenishment));
+            var gateUrl = isSbp
+                ? SbpLink("BR", replenishment.Id, r.Amount)
+                : $"{c.BaseUrl}/stub/gate/replenishments/{replenishment.Id}";
+            Console.WriteLine($"[stub] replenishment {replenishment.Id} of {r.Amount / 100m} ₽ for {account.Phone} waits: {gateUrl} (pay: POST /stub/replenishments/{replenishment.Id}/pay)");
+            return new StartReplenishmentResponse { GateUrl = gateUrl, ServerTariffsFileVersion = data.Version };
+        });
+        Post<GetReplenishmentsRequest, GetReplenishmentsResponse>(app, state, "GetReplenishments", (r, c) =>
+        {
+            var account = c.Account(r);
+            // From FromId on, that one included, so the newest row the app holds comes back with its status.
+            return new GetReplenishmentsResponse
+            {
+                Replenishments = state.Replenishments
+                    .Where(x => x.Phone == account.Phone && x.Replenishment.Id >= (r.FromId ?? 0))
+                    .Select(x => x.Replenishment).ToArray()
+            };
+        });
+        Post<SetAutoReplenishmentRequest, ServerResponse>(app, state, "SetAutoReplenishment", (r, c) =>
+        {
+            c.Account(r).AutoReplenishment = r.UseAutoReplenishment;
+            return new ServerResponse();
+        });
+        Post<WithCarrierStandardRequest, GetVehicleNumbersResponse>(app, state, "GetVehicleNumbers", (r, c) =>
+        {
+            c.Account(r);
+            var carrier = data.Carriers.FirstOrDefault(x => x.Id == r.CarrierId)
+                          ?? throw new ApiError(ErrorCodes.UnknownCarrier, "Неизвестный перевозчик");
+            return new GetVehicleNumbersResponse { VehicleNumbers = carrier.Vehicles.Select(x => x.Number).ToArray() };
+        });
+        Post<GetVehicleRouteRequest, GetVehicleRouteResponse>(app, state, "GetVehicleRoute", (r, c) =>
+        {
+            c.Account(r);
+            var found = data.FindVehicle(x => x.Number == r.VehicleNumber);
+            var subRouteId = found?.Carrier.Id == r.CarrierId ? found?.Vehicle.SubRouteId : null;
+            return new GetVehicleRouteResponse { RouteDetermined = subRouteId.HasValue, RouteFileId = subRouteId ?? 0 };
+        });
+        Post<GetSbpLinkInfoRequest, GetSbpLinkInfoResponse>(app, state, "GetSbpLinkInfo", (r, c) =>
+        {
+            c.Account(r);
+            var (carrier, vehicle) = data.FindVehicle(x => x.SbpLink != null && x.SbpLink == r.Link)
+                                     ?? throw new ApiError(ErrorCodes.UnknownSbpLink, "Маршрут по ссылке СБП не найден");
+            return new GetSbpLinkInfoResponse
+            {
+                LinkOrderNumber = carrier.Vehicles.IndexOf(vehicle) + 1,
+                CarrierNeroId = carrier.Id,
+                CarrierInn = carrier.Inn,
+                RouteId = vehicle.RouteId,
+                SubRouteId = vehicle.SubRouteId,
+                VehicleNumber = vehicle.Number,
+                RegionCode = data.FindRoute(carrier.Id, vehicle.RouteId)?.Trip.RegionId ?? 0
+            };
+        });
+        Post<BaseDeviceRequest, GetRegionsListResponse>(app, state, "GetRegionsList", (r, c) =>
+        {
+            c.Account(r);
+            return new GetRegionsListResponse { Regions = data.Regions };
+        });
+        Post<CloseAccountRequest, ServerResponse>(app, state, "CloseAccount", (r, c) =>
+        {
+            var account = c.Account(r);
+            state.Accounts.Remove(account.Phone);
+            Console.WriteLine($"[stub] account {account.Phone} closed, balance {account.Balance / 100m} ₽: {r.MessageFromUser}");
+            return new ServerResponse();
+        });
+        app.MapPost("/api/v1/SendProblemAndLogInfo", async context =>
+        {
+            var form = await context.Request.ReadFormAsync();
+            var body = Encoding.UTF8.GetBytes(form["json"].ToString());
+            var logSize = (int)(form.Files["file"]?.Length ?? 0);
+            await Answer(context, state, body, (SendProblemAndLogInfoRequest r, Call c) =>
+            {
+                var account = c.Account(r);
+                if (r.LogFileSize != logSize)
+                    throw new ApiError(ErrorCodes.LogSizeMismatch, "Файл логов получен не полностью");
+                state.Problems.Add(new ProblemReport { Phone = account.Phone, Description = r.Description, LogSize = logSize, Time = DateTimeOffset.Now });
+                Console.WriteLine($"[stub] problem report from {account.Phone} ({logSize} bytes of logs): {r.Description}");
+                return new SendProblemAndLogInfoResponse();
+            });
+        });
+        MapDirectPayments(app, state);
+    }
+
+    private static RegisterTelegramLinkStatusResponse TelegramLinkStatus(TransitState state, RegisterTelegramLinkStatusRequest r, Call c)
+    {
+        var link = state.TelegramLinks.FirstOrDefault(x => x.Link == r.TelegramRegisterLink);
+        if (link == null || DateTimeOffset.Now - link.Registration.Created > TransitState.CodeLifetime && link.Result == null)
+            return new RegisterTelegramLinkStatusResponse
+            {
+                LinkStatus = TelegramRegistrationStatusEnm.Expired,
+                LinkStatusDescription = "Ссылка устарела, запросите новую"
+            };
+        TransitState.CheckSignature(link.Registration.PublicKey, c.Body, c.Signature);
+        if (r.PhoneNumber != link.Phone || (link.ConfirmedPhone != null && link.ConfirmedPhone != link.Phone))
+            return new RegisterTelegramLinkStatusResponse
+            {
+                LinkStatus = TelegramRegistrationStatusEnm.DifferentPhone,
+                LinkStatusDescription = "Номер в Telegram не совпадает с введенным"
+            };
+        if (link.ConfirmedPhone == null)
+            return new RegisterTelegramLinkStatusResponse
+            {
+                LinkStatus = TelegramRegistrationStatusEnm.New,
+                LinkStatusDescription = "Регистрация еще не подтверждена в Telegram"
+            };
+        link.Result ??= state.Register(link.Registration);
+        return new RegisterTelegramLinkStatusResponse
+        {
+            LinkStatus = TelegramRegistrationStatusEnm.Confirmed,
+            ServerId = link.Result.ServerId,
+            AlreadyRegistered = link.Result.AlreadyRegistered,
+            ReRegisterTimes = link.Result.ReRegisterTimes,
+            ServerTariffsFileVersion = state.Data.Version
+        };
+    }
+
+    /// <summary>
+    /// A ride paid from the balance, or with a pass when LongTicketId is given; the same operation id
+    /// answers the same ticket again without a second charge.
+    /// </summary>
+    private static PaymentResponse Payment(TransitState state, PaymentRequest r, Call c)
+    {
+        var account = c.Account(r);
+        var ticket = state.Tickets.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == r.ClientOperationId);
+        if (ticket == null)
+        {
+            if (state.CancelledOperations.Contains(r.ClientOperationId))
+                throw new ApiError(ErrorCodes.OperationCancelled, "Операция отменена");
+            var (trip, subTrip) = FindRoute(state.Data, r.OrganizationId, r.ItineraryId);
+            if (r.LongTicketId.HasValue)
+            {
+                state.RideOnPass(account, r.LongTicketId.Value, trip);
+                ticket = state.IssueTicket(account.Phone, r.ClientOperationId, 0, r.LongTicketId);
+            }
+            else
+            {
+                TransitState.CheckAmount(r.Amount, TransitData.RidePrice(trip, subTrip, r.ZoneEntranceStationNumber, r.ZoneExitStationNumber, r.ForwardDirection));
+                state.ChangeBalance(account, -r.Amount);
+                ticket = state.IssueTicket(account.Phone, r.ClientOperationId, r.Amount, null);
+            }
+            Console.WriteLine($"[stub] {account.Phone} paid ticket {ticket.Id} on '{subTrip?.Name ?? trip.Name}' {(r.LongTicketId.HasValue ? $"with pass {r.LongTicketId}" : $"for {r.Amount / 100m} ₽")}");
+        }
+        return new PaymentResponse
+        {
+            TicketId = ticket.Id.ToString(),
+            PictureId = ticket.Symbol,
+            PictureColorId = ticket.Color,
+            ServerTicketTime = ticket.Time,
+            CheckURL = ticket.LongTicketId.HasValue ? null : state.CheckUrl(c.BaseUrl, "tickets", ticket.Id),
+            ServerTariffsFileVersion = state.Data.Version
+        };
+    }
+
+    public static (Trip Trip, SubTrip SubTrip) FindRoute(TransitData data, int carrierId, int routeId) =>
+        data.FindRoute(carrierId, routeId) ?? throw new ApiError(ErrorCodes.UnknownRoute, "Маршрут не найден, обновите тарифы");
+
+    public static LongTicket WithCheck(TransitState state, string baseUrl, LongTicket pass)
+    {
+        var index = state.Passes.FindIndex(x => x.Pass.Id == pass.Id);
+        pass = pass with { CheckURL = state.CheckUrl(baseUrl, "passes", pass.Id), CheckStatus = true };
+        state.Passes[index] = (state.Passes[index].Phone, state.Passes[index].OperationId, pass);
+        return pass;
+    }
+
+    public static string SbpLink(string kind, int id, int amount) =>
+        $"https://qr.nspk.ru/{kind}{id:D30}?type=02&sum={amount}&cur=RUB";
+
+    private static void Post<TRequest, TResponse>(WebApplication app, TransitState state, string name,
+        Handler<TRequest, TResponse> handle) where TResponse : BaseResponse
+    {
+        app.MapPost("/api/v1/" + name, async context =>
+        {
+            using var buffer = new MemoryStream();
+            await context.Request.Body.CopyToAsync(buffer);
+            await Answer(context, state, buffer.ToArray(), handle);
+        });
+    }
+
+    private static async Task Answer<TRequest, TResponse>(HttpContext context, TransitState state, byte[] body,
+        Handler<TRequest, TResponse> handle) where TResponse : BaseResponse
+    {
+        var call = new Call(body, context.Request.Headers["X-Signature"].ToString(),
+            $"{context.Request.Scheme}://{context.Request.Host}", state);
+        BaseResponse response;
+        try
+        {
+            var request = Encoding.UTF8.GetString(body).JsonDeserialize<TRequest>()
+                          ?? throw new ApiError(ErrorCodes.BadRequest, "Пустой запрос");
+            lock (state)
+                response = handle(request, call);
+            if (response is ServerResponse serverResponse)
+                serverResponse.ServerTariffsFileVersion = state.Data.Version;
+        }
+        catch (ApiError e)
+        {
+            response = new ServerResponse { ErrorCode = e.Code, ErrorDescription = e.Message };
+        }
+        catch (JsonException e)
+        {
+            response = new ServerResponse { ErrorCode = ErrorCodes.BadRequest, ErrorDescription = "Неверный запрос: " + e.Message };
+        }
+        context.Response.ContentType = "application/json; charset=utf-8";
+        await context.Response.WriteAsync(response.JsonSerialize());
+    }
+}

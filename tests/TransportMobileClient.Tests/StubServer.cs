@@ -1,0 +1,72 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+
+namespace TransportMobileClient.Tests
+{
+    /// <summary>
+    /// The stand-in ticketing server (stubs/TransitServer) started in the test's process on a free loopback
+    /// port, and an IHttpClientFactory that sends ServerClient's requests there.
+    /// </summary>
+    public sealed class StubServer : IAsyncDisposable
+    {
+        private readonly WebApplication _app;
+
+        private StubServer(WebApplication app, Uri baseUrl)
+        {
+            _app = app;
+            BaseUrl = baseUrl;
+            Http = new HttpClient { BaseAddress = baseUrl };
+            HttpClientFactory = new RedirectingFactory(baseUrl);
+        }
+
+        public Uri BaseUrl { get; }
+
+        /// <summary>For the /stub routes: the SMS code, bank and Telegram confirmations.</summary>
+        public HttpClient Http { get; }
+
+        public Server.Client.IHttpClientFactory HttpClientFactory { get; }
+
+        public static async Task<StubServer> Start()
+        {
+            var app = TransitServer.Program.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            await app.StartAsync();
+            return new StubServer(app, new Uri(app.Urls.First().TrimEnd('/') + "/"));
+        }
+
+        public async Task<string> SmsCode(string phone) =>
+            await Http.GetStringAsync("stub/sms/" + Uri.EscapeDataString(phone));
+
+        /// <summary>Posts to a /stub route, e.g. "stub/replenishments/5/pay", and fails on a refusal.</summary>
+        public async Task Post(string path) =>
+            (await Http.PostAsync(path, null)).EnsureSuccessStatusCode();
+
+        public async ValueTask DisposeAsync()
+        {
+            Http.Dispose();
+            await _app.DisposeAsync();
+        }
+
+        private sealed class RedirectingFactory : Server.Client.IHttpClientFactory
+        {
+            private readonly Uri _target;
+            public RedirectingFactory(Uri target) => _target = target;
+            public HttpClient Create(bool withServerCertificateValidation) => new(new Redirect(_target));
+
+            private sealed class Redirect : DelegatingHandler
+            {
+                private readonly Uri _target;
+                public Redirect(Uri target) : base(new HttpClientHandler()) => _target = target;
+
+                protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+                {
+                    request.RequestUri = new Uri(_target, request.RequestUri!.PathAndQuery);
+                    return base.SendAsync(request, token);
+                }
+            }
+        }
+    }
+}
