@@ -105,6 +105,7 @@ namespace TransportMobileClient
                 initException = e;
             }
 
+            InitHttpAdminService();
             NavigateToFirstPage(initException);
         }
 
@@ -138,7 +139,7 @@ namespace TransportMobileClient
                 // The embedded config holds a %logs_dir% placeholder, and every occurrence is
                 // replaced with the given directory before the XML is parsed.
                 var cfgString = GetEmbeddedResourceStream(typeof(App), "NLog.config").Replace("%logs_dir%", logsDir);
-                LogManager.Configuration = new NLog.Config.XmlLoggingConfiguration(XmlReader.Create(new StringReader(cfgString)), null);
+                LogManager.Configuration = new NLog.Config.XmlLoggingConfiguration(new StringReader(cfgString), null);
 
                 // Only from this point do messages go to the configured targets; earlier ones went
                 // to the null logger.

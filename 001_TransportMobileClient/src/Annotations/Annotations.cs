@@ -292,4 +292,23 @@ namespace TransportMobileClient.Annotations
         InstantiatedWithFixedConstructorSignature = 4,
         InstantiatedNoFixedConstructorSignature = 8
     }
+
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = false, Inherited = true)]
+    public sealed class UsedImplicitlyAttribute : Attribute
+    {
+        public UsedImplicitlyAttribute() {}
+    }
+
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+                    AttributeTargets.Delegate | AttributeTargets.Field)]
+    public sealed class ItemCanBeNullAttribute : Attribute
+    {
+        public ItemCanBeNullAttribute() {}
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+        public NotifyPropertyChangedInvocatorAttribute() {}
+    }
 }

@@ -63,9 +63,9 @@ namespace TransportMobileClient.Services
             await _rep.UpdateTariffs(
                 new Storage.Tariffs(
                     version,
-                    TariffsServerWorkerMapper.MapToStorageRoutes(demoTariffs.Trips),
-                    TariffsServerWorkerMapper.MapToStoragePasses(demoTariffs.LongTicketTypes),
-                    TariffsServerWorkerMapper.MapToStoragePassRouteLinks(demoTariffs.LongTicketBindings)), new System.Threading.CancellationToken());
+                    TariffsServerWorkerMapper.MapToStorageRoutes(demoTariffs.Trips, demoTariffs.TripsV2, demoTariffs.TripsV3),
+                    TariffsServerWorkerMapper.MapToStoragePasses(demoTariffs.LongTicketTypes, demoTariffs.LongTicketTypesV2, demoTariffs.LongTicketTypesV3),
+                    TariffsServerWorkerMapper.MapToStoragePassRouteLinks(demoTariffs.LongTicketBindings, demoTariffs.LongTicketBindingsV2, demoTariffs.LongTicketBindingsV3)), new System.Threading.CancellationToken());
         }
     }
 }

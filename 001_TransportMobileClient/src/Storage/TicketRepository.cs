@@ -104,7 +104,7 @@ namespace TransportMobileClient.Storage
             => Table().Where(x => x.State == 0 || x.State == 2).OrderBy(x => x.Id).ToArrayAsync();
 
         /// <summary>
-        /// Completed rows count only after actualizationDate; Incomplete and CancellationRequested
+        /// Confirmed rows count only after actualizationDate; Unsent and CancellationRequested
         /// rows always count. Pass trips and direct payments are excluded, and ifnull yields 0 when
         /// no row matches.
         /// </summary>
@@ -112,21 +112,21 @@ namespace TransportMobileClient.Storage
             => Db.ExecuteScalarAsync<decimal>(
                 "SELECT ifnull(SUM(Price), 0) FROM Tickets WHERE PhoneNumber = ? AND ActivePassId IS NULL AND IsDirectPayment != 1 AND " +
                 "((State = ? AND ServerTime > ?) OR State = ? OR State = ?)",
-                phoneNumber, (int) TicketState.Completed, actualizationDate, (int) TicketState.Incomplete,
+                phoneNumber, (int) TicketState.Confirmed, actualizationDate, (int) TicketState.Unsent,
                 (int) TicketState.CancellationRequested);
 
         public Task<decimal> GetNegativeConfirmedBalance(string phoneNumber, DateTimeOffset serverDateStart, DateTimeOffset serverDateEnd)
             => Db.ExecuteScalarAsync<decimal>(
                 "SELECT ifnull(SUM(Price), 0) FROM Tickets WHERE PhoneNumber = ? AND State = ? AND ServerTime > ? AND ServerTime < ?",
-                phoneNumber, (int) TicketState.Completed, serverDateStart, serverDateEnd);
+                phoneNumber, (int) TicketState.Confirmed, serverDateStart, serverDateEnd);
         
         public async Task<bool> UpdateTicketAsCancellationRequested(int id)
         {
-            // The conditional update only moves Incomplete rows. It returns false for a missing id
+            // The conditional update only moves Unsent rows. It returns false for a missing id
             // or any other state.
             var count = await Db.ExecuteAsync(
                 "UPDATE Tickets SET State = ? WHERE Id = ? AND State = ?",
-                (int) TicketState.CancellationRequested, id, (int) TicketState.Incomplete);
+                (int) TicketState.CancellationRequested, id, (int) TicketState.Unsent);
             return count > 0;
         }
 

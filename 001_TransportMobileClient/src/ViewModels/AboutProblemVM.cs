@@ -135,7 +135,7 @@ namespace TransportMobileClient.ViewModels
             var tq = await _rep.KeyValues.GetTariffsVersion();
 
             await _server.SendProblemAndLogInfo(
-                req: new SendProblemAndLogInfoRequest
+                request: new SendProblemAndLogInfoRequest
                 {
                     PhoneNumber       = phoneNumber,
                     DeviceTime        = DateTimeOffset.Now,
@@ -146,7 +146,7 @@ namespace TransportMobileClient.ViewModels
                     DeviceData = _deviceMetrics.Get(deviceId)
                 },
 
-                log: logs);
+                logs: logs);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using JetBrains.Annotations;
@@ -105,13 +106,13 @@ namespace TransportMobileClient.ViewModels
             var tq = await _rep.KeyValues.GetTariffsVersion();
 
             await _server.CloseAccount(
-                req: new CloseAccountRequest
+                request: new CloseAccountRequest
                 {
                     PhoneNumber       = phoneNumber,
                     DeviceTime        = DateTimeOffset.Now,
                     TariffsFileVersion = tq,
                     MessageFromUser   = "ХВАТИТ!!!1!"
-                });
+                }, CancellationToken.None);
         }
     }
 }

@@ -317,7 +317,7 @@ namespace TransportMobileClient.ViewModels
                 if (isSbp)
                 {
                     Log.Debug($"Получена ссылка '{response.GateUrl}' для пополнения баланса через СБП");
-                    await _openSbpUrl(response.GateUrl);
+                    await _openSbpUrl.Invoke(response.GateUrl);
                     // After handing off to the SBP link the screen closes; the result is not
                     // tracked here.
                     await Navigation.GoBackAsync();

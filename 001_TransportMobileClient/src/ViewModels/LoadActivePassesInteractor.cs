@@ -99,23 +99,23 @@ namespace TransportMobileClient.ViewModels
             int regionId)
         {
             return new ActivePassRow(
-                ActivePass: activePass,
-                PassDesc: pass.Description + " - " + pass.Price.Formatted() + "₽",
-                LastStatusDateTime: activePass.LastStatusDateTime.ToLocalTime(),
-                RegionDesc: $"{regionId} - {RegionMap.GetNameById(regionId)}",
-                AllowedRoutesString: string.Join(", ", allowedRoutes.Select(x => $"№{x.Number}{x.Letter}")),
+                Source: activePass,
+                Description: pass.Description + " - " + pass.Price.Formatted() + "₽",
+                Date: activePass.LastStatusDateTime.ToLocalTime(),
+                Region: $"{regionId} - {RegionMap.GetNameById(regionId)}",
+                Routes: string.Join(", ", allowedRoutes.Select(x => $"№{x.Number}{x.Letter}")),
 
                 // кописта - но здесь полезнее выглядит
-                RemainingTravelCount: activePass.RemainingTravelCount,
-                PassAppDesc: pass.Description,
+                RemaingTravelCount: activePass.RemainingTravelCount,
+                Name: pass.Description,
                 Price: pass.Price,
                 RegionName: RegionMap.GetNameById(regionId),
                 TravelCount: pass.TravelCount,
                 IsByDate: pass.IsByDate,
                 IsDelayedActivation: pass.IsDelayedActivation,
                 ExtendedDescription: pass.ExtendedDescription,
-                BeginDate: GetBeginDate(pass, activePass).ToLocalTime(),
-                EndDate: activePass.EndDateTime?.ToLocalTime());
+                BeginDateTime: GetBeginDate(pass, activePass).ToLocalTime(),
+                EndDateTime: activePass.EndDateTime?.ToLocalTime());
         }
 
         private static DateTimeOffset GetBeginDate(Storage.Pass pass, ActivePass activePass)

@@ -87,16 +87,16 @@ namespace TransportMobileClient.ViewModels
             bool isDirectPayment)
         {
             return new PassForBuyingRow(
-                Pass: pass,
-                PassRow: pass.Description + " - " + pass.Price.Formatted() + "₽",
-                RegionRow: $"{regionId} - {RegionMap.GetNameById(regionId)}",
-                AllowedRoutesRow: string.Join(", ", allowedRoutes.Select(x => $"№{x.Number}{x.Letter}")),
+                Source: pass,
+                Description: pass.Description + " - " + pass.Price.Formatted() + "₽",
+                Region: $"{regionId} - {RegionMap.GetNameById(regionId)}",
+                Routes: string.Join(", ", allowedRoutes.Select(x => $"№{x.Number}{x.Letter}")),
                 Price: pass.Price,
                 RegionId: regionId,
-                PassRowDesc: pass.Description,
-                BuyCallback: onBuyPass,
+                Name: pass.Description,
+                OnBuyPass: onBuyPass,
                 IsByDate: pass.IsByDate,
-                Now: now,
+                StartDate: now,
                 EndDate: pass.CalculateEndDate(now),
                 ExtendedDescription: pass.ExtendedDescription,
                 IsDirectPayment: isDirectPayment);

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -108,7 +109,7 @@ namespace TransportMobileClient.ViewModels
                 DeviceTime = DateTimeOffset.Now,
             };
 
-            var response = await _server.GetReplenishments(req);
+            var response = await _server.GetReplenishments(req, CancellationToken.None);
 
             return response;
         }

@@ -214,7 +214,7 @@ namespace TransportMobileClient.ViewModels
 
         private async Task ChooseRegion()
         {
-            RegionVM? selectedRegion = await Dialogs.ShowRegionSelection(Regions, IsCancellable: true);
+            RegionVM? selectedRegion = await Dialogs.ShowRegionSelection(Regions, canCancel: true);
             // A cancelled dialog returns null, which keeps the current region instead of clearing
             // the filter.
             if (selectedRegion != null)
@@ -296,8 +296,8 @@ namespace TransportMobileClient.ViewModels
             }
 
             var overlappingPass = await _getActivePassWithOverlappingDatesInteractor.Run(
-                startDate: row.StartDate,
-                endDate: row.EndDate
+                rowStartDate: row.StartDate,
+                rowEndDate: row.EndDate
             );
 
             // When an overlapping active pass exists, the yes/no question already serves as the

@@ -12,8 +12,6 @@ using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
 using System.Windows.Input;
-using TransportMobileClient.Resources;
-using ExtensionMethods = TransportMobileClient.Utils.ExtensionMethods;
 
 namespace TransportMobileClient.ViewModels
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -138,7 +139,7 @@ namespace TransportMobileClient.ViewModels
         public ICommand ChooseRegionCmd => new DelegateCommandAsync(ChooseRegion);
         private async Task ChooseRegion()
         {
-            var region = await Dialogs.ShowRegionSelection(Regions, allowAll: true);
+            var region = await Dialogs.ShowRegionSelection(Regions, canCancel: true);
             if (region != null) SelectedRegion = region;
         }
 
@@ -207,7 +208,7 @@ namespace TransportMobileClient.ViewModels
                     PhoneNumber = (await _userData.GetVerifiedPhoneNumber()),
                     TariffsFileVersion = await _rep.KeyValues.GetTariffsVersion(),
                     DeviceTime = DeviceTime.Now(),
-                });
+                }, CancellationToken.None);
                 // HideBusy is called before the result dialog so the busy overlay does not cover
                 // it.
                 await HideBusy();

@@ -62,7 +62,7 @@ namespace TransportMobileClient.ViewModels
         private static void LogFoundSubRoutes(IEnumerable<Route> subRoutes)
         {
             var sb = new StringBuilder("Найдены подмаршруты для показа:\n");
-            sb.AppendJoin('\n', subRoutes);
+            sb.Append(string.Join("\n", subRoutes));
             // The lambda overload builds the log message only if debug logging is enabled.
             Log.Debug(() => sb.ToString());
         }

@@ -23,6 +23,8 @@ namespace TransportMobileClient.ViewModels
         /// </summary>
         public ICommand ShowAboutProblemCmd => new DelegateCommandAsync(ShowAboutProblem);
 
+        private Task ShowAboutProblem() => Navigation.ShowAboutProblem();
+
         public ICommand OpenTelegramChannelCmd => new DelegateCommandAsync(OpenTelegramChannel);
 
         /// <summary>
@@ -34,7 +36,7 @@ namespace TransportMobileClient.ViewModels
             Busy.Run(async () =>
             {
                 await _launcher.OpenAsync("https://t.me/example_channel");
-                await Navigation.ShowMain(goBack: false);
+                await Navigation.ShowMain(showChooseRegion: false);
             },
                 _ => Log.Error(_, "Ошибка открытия ссылки телеграм-канала"));
     }

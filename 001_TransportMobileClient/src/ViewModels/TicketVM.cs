@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NLog;
@@ -183,7 +184,7 @@ namespace TransportMobileClient.ViewModels
                 TicketConfirmed();
                 // Keeps the confirmed state on screen for a second before navigating away. Any
                 // other Action value leaves the user on this screen.
-                await _tasking.Delay(TimeSpan.FromSeconds(1));
+                await _tasking.Delay(TimeSpan.FromSeconds(1), CancellationToken.None);
 
                 if (_data.Action == TicketVmActionOnConfirmation.Back)
                 {
@@ -193,7 +194,7 @@ namespace TransportMobileClient.ViewModels
                 
                 if (_data.Action == TicketVmActionOnConfirmation.ActivePasses)
                 {
-                    await Navigation.ShowActivePasses();
+                    await Navigation.ShowActivePasses(fromMenu: false);
                 }
             }
             catch (Exception e)
@@ -341,7 +342,7 @@ namespace TransportMobileClient.ViewModels
                 // removed.
                 _subscriptions?.RemoveAt(TicketDirectPaymentStartedSubscriptionIndex);
                 
-                await _openSbpUrl(Ticket.GateUrl);
+                await _openSbpUrl.Invoke(Ticket.GateUrl);
             }
         }
 

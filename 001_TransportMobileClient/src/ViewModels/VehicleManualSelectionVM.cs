@@ -124,7 +124,7 @@ namespace TransportMobileClient.ViewModels
                     await _saveSelectedRouteRegionIdIfNew.Run(route.RegionId);
                     var qr = NewRouteQr(route, SelectedVehicle.Number);
                     // No zone is attached when the vehicle is chosen by number.
-                    var state = new RouteState(route, qr, zone: null);
+                    var state = new RouteState(route, qr, Zone: null);
                     
                     await Navigation.ShowMainWithSelectedRoute(state);
                 },

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
@@ -58,7 +59,7 @@ namespace TransportMobileClient.Features.Registration
                     DeviceTime = DateTimeOffset.Now,
                     PhoneNumber = phoneNumber,
                     TariffsFileVersion = -1
-                });
+                }, CancellationToken.None);
                 
                 var selectedRegion = await _dialogs.ShowRegionSelection(ToRegionVM(resp.Regions), false);
                 // Null means the user closed the region dialog without picking one.

@@ -27,7 +27,7 @@ public class GetPassForBuyingInteractor
             return null;
         }
 
-        var passToBuy = await _passForBuyingSelector(routeId);
+        var passToBuy = await _passForBuyingSelector.Invoke(routeId);
         if (passToBuy is null)
         {
             Log.Debug("НЕТ доступного проездного для покупки");
@@ -44,7 +44,7 @@ public class GetPassForBuyingInteractor
         // fall through to buying.
         if (lastTicket is {IsPassForBuying: true, PassId: not null} && lastTicket.PassId == passToBuy.Id)
         {
-            if (lastTicket.State == TicketState.Approved)
+            if (lastTicket.State == TicketState.Confirmed)
             {
                 Log.Debug($"Последний билет - это одобренный проездной, покупать НЕ нужно | {nameof(lastTicket.PassId)}={lastTicket.PassId}");
                 return null;

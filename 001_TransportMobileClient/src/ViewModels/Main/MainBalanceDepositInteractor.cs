@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
@@ -152,7 +153,7 @@ namespace TransportMobileClient.ViewModels.Main
 					TariffsFileVersion = localVersion
 				};
 
-				GetRegionsListResponse resp = await _server.GetRegionList(req);
+				GetRegionsListResponse resp = await _server.GetRegionList(req, CancellationToken.None);
 				return resp.Regions;
 			}
 			finally

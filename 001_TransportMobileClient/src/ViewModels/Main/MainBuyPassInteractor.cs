@@ -92,7 +92,7 @@ namespace TransportMobileClient.ViewModels.Main
 			// The last ticket decides both the precondition check and the next order number.
 			Ticket lastTicket = await _rep.Tickets.GetLastTicket(phoneNumber);
 
-			// A null state means there are no tickets yet. Only New or WaitForConfirmation block a
+			// A null state means there are no tickets yet. Only an Unsent last ticket blocks a
 			// purchase.
 			CheckPreconditions(lastTicket?.State);
 
@@ -111,10 +111,9 @@ namespace TransportMobileClient.ViewModels.Main
 		}
 
 
-		private static void CheckPreconditions(TicketState? lastTicketState)
+		private static void CheckPreconditions(int? lastTicketState)
 		{
-			if (lastTicketState == TicketState.New ||
-				lastTicketState == TicketState.WaitForConfirmation)
+			if (lastTicketState == TicketState.Unsent)
 			{
 				throw new PreconditionException("Нельзя купить проездной, пока оформляется старый билет/проездной");
 			}

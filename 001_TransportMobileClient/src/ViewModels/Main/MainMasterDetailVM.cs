@@ -170,7 +170,11 @@ namespace TransportMobileClient.ViewModels.Main
 
         public ICommand ShowSupportCmd => new DelegateCommandAsync(ShowSupport);
 
+        private Task ShowSupport() => Navigation.ShowSupport();
+
         public ICommand CloseAccountCmd => new DelegateCommandAsync(CloseAccount);
+
+        private Task CloseAccount() => Navigation.ShowAccountClosing();
         
         public ICommand ShowSettingsCmd => new DelegateCommandAsync(ShowSettings);
 
@@ -181,6 +185,8 @@ namespace TransportMobileClient.ViewModels.Main
         }
 
         public ICommand ShowTicketSymbolDemoCmd => new DelegateCommandAsync(ShowTicketSymbolDemo);
+
+        private Task ShowTicketSymbolDemo() => Navigation.ShowTicketSymbolDemo();
 
         public ICommand LogoutCmd => new DelegateCommandAsync(LogoutWithConfirmation);
 

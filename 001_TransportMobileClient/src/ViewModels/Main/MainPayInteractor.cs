@@ -78,11 +78,11 @@ namespace TransportMobileClient.ViewModels.Main
             await ShowNewTicket(newTicket);
         }
 
-        private static void CheckPreconditions(TicketState? lastTicketState)
+        private static void CheckPreconditions(int? lastTicketState)
         {
             // Only one ticket may be in registration at a time: a new one is refused while the
             // last is waiting for depart time or registration.
-            if (lastTicketState == TicketState.RequestedDepartTime || lastTicketState == TicketState.DepartTimeReceivedRequestingRegistration)
+            if (lastTicketState == TicketState.Unsent)
                 throw new PreconditionException("Нельзя оплатить новый билет, пока оформляется старый");
         }
 

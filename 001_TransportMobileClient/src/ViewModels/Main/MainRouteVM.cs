@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NLog;
-using TransportMobileClient.Enums;
 using TransportMobileClient.Services.QRCode;
 using TransportMobileClient.Storage;
 using TransportMobileClient.Utils;

@@ -193,7 +193,7 @@ public class MainSelectRouteByQrCodeInteractor : InteractorBase
             var vehicleNumber = resp.VehicleNumber;
             // The zone and handbook date are left null because the server response does not
             // provide them.
-            return new RouteQr(carrierId, routeId, vehicleNumber, SelectZone: null, HandBookDate: null);
+            return new RouteQr(carrierId, routeId, vehicleNumber);
         }
         catch (ResponseErrorException e)
         {

@@ -2,6 +2,7 @@ using Prism.Navigation;
 using Server.Client;
 using Server.Client.Models;
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using TransportMobileClient.Storage;
 using TransportMobileClient.Utils;
@@ -143,7 +144,7 @@ public class MainSelectSubRouteInteractor : InteractorBase
                 TariffsFileVersion = await _rep.KeyValues.GetTariffsVersion()
             };
 
-            var rsp = await _server.GetVehicleRoute(request);
+            var rsp = await _server.GetVehicleRoute(request, CancellationToken.None);
 
             if (!rsp.RouteDetermined)
             {

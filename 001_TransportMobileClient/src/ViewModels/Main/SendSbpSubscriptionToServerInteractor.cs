@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using NLog;
 using Server.Client;
@@ -87,7 +88,7 @@ namespace TransportMobileClient.ViewModels.Main
             
             // The server may answer with a link to a page where the subscription has to be
             // confirmed; that link is opened if it is present.
-            var response = await _server.SubscribeDirectPaymentOnCarrier(request);
+            var response = await _server.SubscribeDirectPaymentOnCarrier(request, CancellationToken.None);
             
             if (response.GateUrl != null)
             {

@@ -6,16 +6,11 @@ using System.Windows.Input;
 using static TransportMobileClient.ViewModels.BusyExtensions;
 using static Server.Client.ResponseErrorException;
 using static TransportMobileClient.ViewModels.NavigationExtensions;
-using MobileClient.Model.SignatureScan;
 using Xamarin.Essentials;
-using TransportMobileClient.Barcode;
 using TransportMobileClient.ViewModels;
 using TransportMobileClient.Utils;
-using TransportMobileClient.Api;
 using TransportMobileClient.Storage;
-using TransportMobileClient.Features.Main;
 using TransportMobileClient.Services.DeviceMetrics;
-using TransportMobileClient.ElectronicSignature;
 using Prism.Navigation;
 using Prism.Common;
 using NLog;
@@ -187,7 +182,7 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
                 // The number is rebuilt rather than reusing phone; both calls read the same
                 // PhoneNumber, so they match.
                 await _userDataStorage.SaveVerifiedPhoneNumber(GetFullPhoneNumber(), result.ServerId, _deviceId, result.ReRegisterTimes);
-                await _regInteractor.ShowSuccessfulRegistrationMessage(result.OldPrivenixUser, result.ReRegisterTimes);
+                await _regInteractor.ShowSuccessfulRegistrationMessage(result.OldLitepassUser, result.ReRegisterTimes);
 
                 // State is cleared before navigation so a later return to this screen starts
                 // empty, but the Update that follows writes the current fields back into it.
@@ -294,6 +289,8 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
         }
 
         public ICommand ShowLicenseCmd => new DelegateCommandAsync(ShowLicense);
+
+        private Task ShowLicense() => Navigation.ShowLicense();
         
         public ICommand SkipCodeCmd => new DelegateCommandAsync(SkipCode)
             .ObservesCanExecute(() => CanSkipCode);

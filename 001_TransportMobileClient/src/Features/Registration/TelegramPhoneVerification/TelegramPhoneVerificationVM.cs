@@ -7,7 +7,6 @@ using Server.Client;
 using Server.Client.Models;
 using TransportMobileClient.Services;
 using TransportMobileClient.Services.DeviceMetrics;
-using TransportMobileClient.Services.MessageBox;
 using TransportMobileClient.Storage;
 using TransportMobileClient.Utils;
 using TransportMobileClient.ViewModels;
@@ -119,19 +118,19 @@ namespace TransportMobileClient.Features.Registration.TelegramPhoneVerification
                     TariffsFileVersion = -1,
                 });
 
-                // Wait keeps the stored link, so a later resume or appearing polls the same link
+                // New (still waiting) keeps the stored link, so a later resume or appearing polls the same link
                 // again.
-                if (response.LinkStatus == TelegramRegistrationStatusEnm.Wait)
+                if (response.LinkStatus == TelegramRegistrationStatusEnm.New)
                 {
                     await Busy.Hide();
                     await Dialogs.ShowError(response.LinkStatusDescription);
                     return;
                 }
 
-                // Fail and Timeout discard the stored link, so the next CheckStatus returns early
+                // DifferentPhone and Expired discard the stored link, so the next CheckStatus returns early
                 // until the user requests a new link.
-                if (response.LinkStatus == TelegramRegistrationStatusEnm.Fail ||
-                    response.LinkStatus == TelegramRegistrationStatusEnm.Timeout)
+                if (response.LinkStatus == TelegramRegistrationStatusEnm.DifferentPhone ||
+                    response.LinkStatus == TelegramRegistrationStatusEnm.Expired)
                 {
                     await _userDataStorage.DeleteTelegramLink();
                     await Busy.Hide();
@@ -151,7 +150,7 @@ namespace TransportMobileClient.Features.Registration.TelegramPhoneVerification
                 // not restored on a later visit.
                 State.ResetTelegramPhoneVerification();
                 // Main becomes the new root, so back navigation cannot return to registration.
-                await Navigation.ShowMain(isNewRoot: true);
+                await Navigation.ShowMain(showChooseRegion: true);
                 await Busy.Hide();
             }
             catch (ResponseErrorException ex)
@@ -272,6 +271,8 @@ namespace TransportMobileClient.Features.Registration.TelegramPhoneVerification
         }
 
         public ICommand ShowLicenseCmd => new DelegateCommandAsync(ShowLicense);
+
+        private Task ShowLicense() => Navigation.ShowLicense();
 
         private void Update()
         {

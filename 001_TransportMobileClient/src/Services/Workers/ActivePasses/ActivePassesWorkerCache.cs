@@ -41,7 +41,7 @@ namespace TransportMobileClient.Services.Workers.ActivePasses
                 return;
             foreach (var newPass in actualPasses)
             {
-                var oldPass = oldPassesMap.GetValueOrDefault(newPass.Id);
+                var oldPass = oldPassesMap.TryGetValue(newPass.Id, out var found) ? found : null;
                 if (oldPass == null)
                     continue;
                 // Keeps the lower remaining count, so a ride used locally but not yet reflected by

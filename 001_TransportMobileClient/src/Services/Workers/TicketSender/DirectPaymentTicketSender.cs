@@ -111,8 +111,8 @@ namespace TransportMobileClient.Services.Workers.TicketSender
                 else
                 {
                     // Every changed status other than Confirmed cancels the ticket; only
-                    // FundsNotDebited is given a distinct reason.
-                    var reason = response.Status == DirectPaymentStatusEnum.FundsNotDebited ? ": ошибка на этапе снятия средств со счета клиента" : " пользователем";
+                    // MoneyTransferError is given a distinct reason.
+                    var reason = response.Status == DirectPaymentStatusEnum.MoneyTransferError ? ": ошибка на этапе снятия средств со счета клиента" : " пользователем";
                     await CancelTicketLocally(ticket, $"{ticket.GetKind()} отменён{reason}.", false);
                 }
             }

@@ -116,7 +116,7 @@ namespace TransportMobileClient.Services.Workers.TicketSender
         private async Task ProcessUnsentDirectTicket(Ticket ticket, CancellationToken cancel)
         {
             var tariffsFileVer = await _rep.KeyValues.GetTariffsVersion();
-            await _directPaymentSender(ticket, tariffsFileVer, cancel);
+            await _directPaymentSender.Invoke(ticket, tariffsFileVer, cancel);
         }
 
         private async Task ProcessUnsentWalletTicket(Ticket ticket, CancellationToken cancel)
@@ -418,11 +418,11 @@ namespace TransportMobileClient.Services.Workers.TicketSender
 
             static int ToTicketState(DirectPaymentStatusEnum? status) => status switch
             {
-                DirectPaymentStatusEnum.PAYMENT_AUTHORISED => -1,
-                DirectPaymentStatusEnum.PAYMENT_CAPTURED => 1,
-                DirectPaymentStatusEnum.PAYMENT_ERROR => 3,
-                DirectPaymentStatusEnum.PAYMENT_CANCELLED => 3,
-                DirectPaymentStatusEnum.PAYMENT_EXPIRED => 3,
+                DirectPaymentStatusEnum.MoneyTransferSuccess => -1,
+                DirectPaymentStatusEnum.ClientPaymentCompleted => 1,
+                DirectPaymentStatusEnum.MoneyTransferError => 3,
+                DirectPaymentStatusEnum.ClientCancelRequested => 3,
+                DirectPaymentStatusEnum.OperationCancelled => 3,
                 _ => -1
             };
         }
