@@ -4,6 +4,7 @@ using Prism.AppModel;
 using Prism.Common;
 using Prism.Events;
 using Prism.Ioc;
+using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
 using Prism.Services.Dialogs;
@@ -29,6 +30,7 @@ namespace Prism.DryIoc
             extension.RegisterSingleton(typeof(IPageDialogService), typeof(PageDialogService));
             extension.RegisterSingleton(typeof(IDialogService), typeof(DialogService));
             ModalPopped += (_, args) => PageNavigationService.OnPagePopped(this, args.Modal);
+            ViewModelLocationProvider.DefaultViewModelFactory = (_, viewModelType) => extension.Resolve(viewModelType);
 
             initializer?.RegisterTypes(extension);
             RegisterTypes(extension);
