@@ -20,7 +20,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TransportMobileClient
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : PrismApplication, IApp
     {
         /// <summary>

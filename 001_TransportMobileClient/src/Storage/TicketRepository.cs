@@ -54,7 +54,7 @@ namespace TransportMobileClient.Storage
         /// Pass purchases (PassId set, ActivePassId null) are excluded. Results are newest first.
         /// </summary>
         public Task<List<Ticket>> GetTicketsByPhone(string phoneNumber) 
-            => Table().Where(x => (x.PhoneNumber == phoneNumber && (x.PassId == null)) || (x.PassId != null && x.ActivePassId != null) ).OrderByDescending(x => x.Id).ToListAsync();
+            => Table().Where(x => x.PhoneNumber == phoneNumber && (x.PassId == null || (x.PassId != null && x.ActivePassId != null))).OrderByDescending(x => x.Id).ToListAsync();
         public Task<List<Ticket>> GetPassBuyingsByPhone(string phoneNumber)
             => Table().Where(x => x.PhoneNumber == phoneNumber && x.PassId != null && x.ActivePassId == null).OrderByDescending(x => x.Id).ToListAsync();
         /// <summary>

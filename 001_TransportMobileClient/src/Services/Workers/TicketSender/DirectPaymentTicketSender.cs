@@ -26,14 +26,14 @@ namespace TransportMobileClient.Services.Workers.TicketSender
         }
 
         /// <summary>
-        /// Only Unsent and Cancelled tickets are handled; tickets in any other state are left
+        /// Only Unsent and CancellationRequested tickets are handled; tickets in any other state are left
         /// untouched.
         /// </summary>
         public async Task Invoke(Ticket ticket, int tariffsFileVer, CancellationToken cancel)
         {
             if (ticket.State == (int) TicketState.Unsent)
                 await PayTicket(ticket, tariffsFileVer, cancel);
-            else if (ticket.State == (int) TicketState.Cancelled)
+            else if (ticket.State == (int) TicketState.CancellationRequested)
                 await TryCancelTicket(ticket, tariffsFileVer, cancel);
         }
 
