@@ -13,6 +13,12 @@ public class CarrierData
     public List<VehicleData> Vehicles { get; set; } = new();
 }
 
+public class AutoReplenishmentData
+{
+    public int Below { get; set; }
+    public int Amount { get; set; }
+}
+
 public class VehicleData
 {
     public string Number { get; set; }
@@ -33,6 +39,7 @@ public class TransitData
     public Trip[] Trips { get; set; } = Array.Empty<Trip>();
     public LongTicketType[] LongTicketTypes { get; set; } = Array.Empty<LongTicketType>();
     public LongTicketTypeToRouteBinding[] LongTicketBindings { get; set; } = Array.Empty<LongTicketTypeToRouteBinding>();
+    public AutoReplenishmentData AutoReplenishment { get; set; } = new();
     public string[] TicketSymbols { get; set; } = Array.Empty<string>();
     public string[] TicketColors { get; set; } = Array.Empty<string>();
 

@@ -242,6 +242,34 @@ public class TransitState
             throw new ApiError(ErrorCodes.InsufficientFunds, "Недостаточно средств на счете");
         account.Balance += amount;
         account.BalanceTime = DateTimeOffset.Now;
+        if (amount < 0)
+            StartAutoReplenishmentIfLow(account);
+    }
+
+    /// <summary>
+    /// With auto-replenishment on, a charge that leaves the balance below the data file's threshold starts a
+    /// top-up from the rider's card, which waits for the bank's stub call like any other.
+    /// </summary>
+    private void StartAutoReplenishmentIfLow(Account account)
+    {
+        if (!account.AutoReplenishment || account.Balance >= Data.AutoReplenishment.Below
+            || Replenishments.Any(x => x.Phone == account.Phone && x.Replenishment.Status == ReplenishmentStatusDTO.AutoNew))
+            return;
+        var replenishment = new ReplenishmentDTO
+        {
+            Id = NextId(),
+            DateAdded = DateTimeOffset.Now,
+            ClientDeviceId = account.Id,
+            Amount = Data.AutoReplenishment.Amount,
+            ClientId = account.ServerId,
+            IsAutoReplenishment = true,
+            BankOperationId = Guid.NewGuid().ToString("N"),
+            Status = ReplenishmentStatusDTO.AutoNew,
+            LastStatusDateTime = DateTimeOffset.Now,
+            BankName = "Банковская карта"
+        };
+        Replenishments.Add((account.Phone, replenishment));
+        Console.WriteLine($"[stub] auto-replenishment {replenishment.Id} of {replenishment.Amount / 100m} ₽ for {account.Phone} waits (pay: POST /stub/replenishments/{replenishment.Id}/pay)");
     }
 
     public TicketRecord IssueTicket(string phone, Guid operationId, int amount, int? longTicketId)

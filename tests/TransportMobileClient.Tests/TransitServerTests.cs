@@ -109,15 +109,21 @@ namespace TransportMobileClient.Tests
             Assert.Equal(36500, await Balance(client));
             Assert.True((await client.CheckIfPaymentExists(new CheckIfPaymentExistsRequest { PhoneNumber = Phone, ClientOperationId = operation }, None)).PaymentExists);
 
+            await client.SetAutoReplenishment(new SetAutoReplenishmentRequest { PhoneNumber = Phone, UseAutoReplenishment = true });
             var pass = await client.PurchaseLongTicket(new PurchaseLongTicketRequest
             {
                 PhoneNumber = Phone, OperationId = Guid.NewGuid(), LongTicketTypeId = 203, Amount = 32000, Series = "9001234567-00", Number = 1
             }, None);
             Assert.Equal(4500, await Balance(client));
+            var automatic = (await client.GetReplenishments(new GetReplenishmentsRequest { PhoneNumber = Phone }, None)).Replenishments.Last();
+            Assert.Equal(ReplenishmentStatusDTO.AutoNew, automatic.Status);
+            await server.Post($"stub/replenishments/{automatic.Id}/pay");
+            Assert.True((await client.GetBalance(new GetBalanceRequest { PhoneNumber = Phone }, None)).IsLastReplenishmentAutomatic);
+
             var passId = int.Parse(pass.LongTicketId);
             for (var ride = 0; ride < 10; ride++)
                 await Pay(client, Guid.NewGuid(), 3500, passId);
-            Assert.Equal(4500, await Balance(client));
+            Assert.Equal(4500 + automatic.Amount, await Balance(client));
             var usedUp = await Assert.ThrowsAsync<ResponseErrorException>(() => Pay(client, Guid.NewGuid(), 3500, passId));
             Assert.Equal(23, usedUp.ErrorCode);
             Assert.Empty((await client.GetLongTickets(new GetLongTicketsRequest { PhoneNumber = Phone }, None)).LongTickets);
