@@ -129,7 +129,7 @@ namespace Prism.Navigation
         {
             var from = PageUtilities.GetCurrentPage(application);
             var created = new List<Page>();
-            var root = await BuildChain(segments, parameters, created, null, false);
+            var root = await BuildChain(segments, parameters, created, null);
             if (created.Skip(1).Any(p => p.Parent == null && p != root))
                 throw new InvalidOperationException($"'{string.Join("/", segments)}' has a page with no FlyoutPage or NavigationPage to hold it.");
 
@@ -155,7 +155,7 @@ namespace Prism.Navigation
 
             if (owner is FlyoutPage flyout && useModalNavigation != true)
             {
-                var detail = await BuildChain(segments, parameters, created, null, false);
+                var detail = await BuildChain(segments, parameters, created, null);
                 OnNavigatedFrom(from, parameters);
                 var oldDetail = flyout.Detail;
                 flyout.Detail = detail;
@@ -164,19 +164,15 @@ namespace Prism.Navigation
             }
             else
             {
-                var navigation = owner as NavigationPage ?? owner.Parent as NavigationPage;
-                if (useModalNavigation == true || navigation == null)
-                {
-                    var root = await BuildChain(segments, parameters, created, null, false);
-                    OnNavigatedFrom(from, parameters);
+                // A chain that starts with its own FlyoutPage or NavigationPage is shown modally, as is
+                // any chain from a page with no NavigationPage around it.
+                var navigation = useModalNavigation == true ? null : owner as NavigationPage ?? owner.Parent as NavigationPage;
+                var root = await BuildChain(segments, parameters, created, navigation);
+                OnNavigatedFrom(from, parameters);
+                if (navigation == null || root is NavigationPage || root is FlyoutPage)
                     await application.MainPage.Navigation.PushModalAsync(root, animated);
-                }
                 else
-                {
-                    await BuildChain(segments, parameters, created, navigation, false);
-                    OnNavigatedFrom(from, parameters);
                     foreach (var page in created.Where(p => p.Parent == null)) await navigation.PushAsync(page, animated);
-                }
             }
             foreach (var page in created) OnNavigatedTo(page, parameters);
         }
@@ -187,7 +183,7 @@ namespace Prism.Navigation
         /// stack. Pages meant for <paramref name="pushTarget"/> are left unparented for the caller to push.
         /// </summary>
         /// <returns>The first page.</returns>
-        private async Task<Page> BuildChain(List<string> segments, INavigationParameters parameters, List<Page> created, NavigationPage pushTarget, bool animated)
+        private async Task<Page> BuildChain(List<string> segments, INavigationParameters parameters, List<Page> created, NavigationPage pushTarget)
         {
             Page root = null;
             Page previous = null;
@@ -205,7 +201,7 @@ namespace Prism.Navigation
                 }
                 else if (navigation != null && navigation != pushTarget && !(page is NavigationPage) && !(page is FlyoutPage))
                 {
-                    await navigation.PushAsync(page, animated);
+                    await navigation.PushAsync(page, false);
                 }
                 if (page is NavigationPage newNavigation) navigation = newNavigation;
                 previous = page;
