@@ -28,51 +28,51 @@ public static partial class ApiRoutes
     {
         var data = state.Data;
 
-        Post<RegisterNewDeviceRequest, ServerResponse>(app, state, "RegisterNewDevice", (r, c) =>
+        Post<RegisterNewDeviceRequest, ServerResponse>(app, state, "RegisterNewDevice", (request, call) =>
         {
-            state.SendSms(state.StartRegistration(r, c.Body, c.Signature));
+            state.SendSms(state.StartRegistration(request, call.Body, call.Signature));
             return new ServerResponse();
         });
-        Post<StandartRequest, ServerResponse>(app, state, "ResendSMS", (r, c) =>
+        Post<StandartRequest, ServerResponse>(app, state, "ResendSMS", (request, call) =>
         {
-            state.SendSms(state.PendingFor(r.PhoneNumber, c.Body, c.Signature));
+            state.SendSms(state.PendingFor(request.PhoneNumber, call.Body, call.Signature));
             return new ServerResponse();
         });
         Post<ConfirmRegistrationRequest, RegisterNewDeviceResponse>(app, state, "ConfirmRegistration",
-            (r, c) => state.Confirm(r.PhoneNumber, r.ConfirmationCode, c.Body, c.Signature));
-        Post<RegisterNewDeviceRequest, RegisterTelegramNewDeviceResponse>(app, state, "RegisterTelegramNewDevice", (r, c) =>
+            (request, call) => state.Confirm(request.PhoneNumber, request.ConfirmationCode, call.Body, call.Signature));
+        Post<RegisterNewDeviceRequest, RegisterTelegramNewDeviceResponse>(app, state, "RegisterTelegramNewDevice", (request, call) =>
         {
             var token = Guid.NewGuid().ToString("N");
             var link = new TelegramLink
             {
                 Token = token,
                 Link = $"https://t.me/TransitExampleBot?start={token}",
-                Phone = r.PhoneNumber,
-                Registration = state.StartRegistration(r, c.Body, c.Signature)
+                Phone = request.PhoneNumber,
+                Registration = state.StartRegistration(request, call.Body, call.Signature)
             };
             state.TelegramLinks.Add(link);
             Console.WriteLine($"[stub] Telegram link for {link.Phone}: {link.Link} (confirm: POST /stub/telegram/{link.Phone}/confirm)");
             return new RegisterTelegramNewDeviceResponse { TelegramRegisterLink = link.Link };
         });
         Post<RegisterTelegramLinkStatusRequest, RegisterTelegramLinkStatusResponse>(app, state, "RegisterTelegramLinkStatus",
-            (r, c) => TelegramLinkStatus(state, r, c));
-        Post<LoginRequest, ServerResponse>(app, state, "Login", (r, c) =>
+            (request, call) => TelegramLinkStatus(state, request, call));
+        Post<LoginRequest, ServerResponse>(app, state, "Login", (request, call) =>
         {
-            c.Account(r).DeviceData = r.DeviceData ?? c.Account(r).DeviceData;
+            call.Account(request).DeviceData = request.DeviceData ?? call.Account(request).DeviceData;
             return new ServerResponse();
         });
-        Post<GetFilesRequest, GetFilesResponse>(app, state, "GetFiles", (r, c) =>
+        Post<GetFilesRequest, GetFilesResponse>(app, state, "GetFiles", (request, call) =>
         {
-            c.Account(r);
+            call.Account(request);
             return new GetFilesResponse
             {
-                TariffsFile = r.CurrentVersion == data.Version ? null : data.TariffsFile(),
+                TariffsFile = request.CurrentVersion == data.Version ? null : data.TariffsFile(),
                 ServerTariffsFileVersion = data.Version
             };
         });
-        Post<GetBalanceRequest, GetBalanceResponse>(app, state, "GetBalance", (r, c) =>
+        Post<GetBalanceRequest, GetBalanceResponse>(app, state, "GetBalance", (request, call) =>
         {
-            var account = c.Account(r);
+            var account = call.Account(request);
             return new GetBalanceResponse
             {
                 Balance = account.Balance,
@@ -81,16 +81,16 @@ public static partial class ApiRoutes
                 IsLastReplenishmentAutomatic = account.LastReplenishmentAutomatic
             };
         });
-        Post<PaymentRequest, PaymentResponse>(app, state, "Payment", (r, c) => Payment(state, r, c));
-        Post<CheckIfPaymentExistsRequest, CheckIfPaymentExistsResponse>(app, state, "CheckIfPaymentExists", (r, c) =>
+        Post<PaymentRequest, PaymentResponse>(app, state, "Payment", (request, call) => Payment(state, request, call));
+        Post<CheckIfPaymentExistsRequest, CheckIfPaymentExistsResponse>(app, state, "CheckIfPaymentExists", (request, call) =>
         {
-            var account = c.Account(r);
-            var ticket = state.Tickets.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == r.ClientOperationId);
-            var pass = state.Passes.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == r.ClientOperationId).Pass;
+            var account = call.Account(request);
+            var ticket = state.Tickets.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == request.ClientOperationId);
+            var pass = state.Passes.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == request.ClientOperationId).Pass;
             if (ticket == null && pass == null)
             {
                 // The rider gave the operation up: a Payment that comes later for it is refused.
-                state.CancelledOperations.Add(r.ClientOperationId);
+                state.CancelledOperations.Add(request.ClientOperationId);
                 return new CheckIfPaymentExistsResponse { PaymentExists = false, ServerTariffsFileVersion = data.Version };
             }
             return new CheckIfPaymentExistsResponse
@@ -100,23 +100,23 @@ public static partial class ApiRoutes
                 ServerTicketTime = ticket?.Time ?? pass.DateAdded,
                 PictureId = ticket?.Symbol,
                 PictureColorId = ticket?.Color,
-                CheckURL = ticket != null ? state.CheckUrl(c.BaseUrl, "tickets", ticket.Id) : pass.CheckURL,
+                CheckURL = ticket != null ? state.CheckUrl(call.BaseUrl, "tickets", ticket.Id) : pass.CheckURL,
                 ServerTariffsFileVersion = data.Version
             };
         });
-        Post<PurchaseLongTicketRequest, PurchaseLongTicketResponse>(app, state, "PurchaseLongTicket", (r, c) =>
+        Post<PurchaseLongTicketRequest, PurchaseLongTicketResponse>(app, state, "PurchaseLongTicket", (request, call) =>
         {
-            var account = c.Account(r);
-            var pass = state.Passes.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == r.OperationId).Pass;
+            var account = call.Account(request);
+            var pass = state.Passes.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == request.OperationId).Pass;
             if (pass == null)
             {
-                if (state.CancelledOperations.Contains(r.OperationId))
+                if (state.CancelledOperations.Contains(request.OperationId))
                     throw new ApiError(ErrorCodes.OperationCancelled, "Операция отменена");
-                var type = state.PassType(r.LongTicketTypeId);
-                TransitState.CheckAmount(r.Amount, type.Price);
+                var type = state.PassType(request.LongTicketTypeId);
+                TransitState.CheckAmount(request.Amount, type.Price);
                 state.ChangeBalance(account, -type.Price);
-                pass = state.IssuePass(account, r.OperationId, type, r.Series, r.Number, r.ClientStartOperationTime);
-                pass = WithCheck(state, c.BaseUrl, pass);
+                pass = state.IssuePass(account, request.OperationId, type, request.Series, request.Number, request.ClientStartOperationTime);
+                pass = WithCheck(state, call.BaseUrl, pass);
                 Console.WriteLine($"[stub] {account.Phone} bought pass {pass.Id} '{type.Name}' for {type.Price / 100m} ₽");
             }
             return new PurchaseLongTicketResponse
@@ -126,13 +126,13 @@ public static partial class ApiRoutes
                 CheckURL = pass.CheckURL
             };
         });
-        Post<GetLongTicketsRequest, GetLongTicketsResponse>(app, state, "GetLongTickets", (r, c) =>
+        Post<GetLongTicketsRequest, GetLongTicketsResponse>(app, state, "GetLongTickets", (request, call) =>
         {
-            var account = c.Account(r);
+            var account = call.Account(request);
             var now = DateTimeOffset.Now;
             var types = data.LongTicketTypes
-                .Where(x => r.OrganizationId == 0 || x.OrganizationId == r.OrganizationId)
-                .Where(x => r.RouteFileId == 0 || data.LongTicketBindings.Any(b => b.LongTicketTypeId == x.Id && b.RouteFileId == r.RouteFileId))
+                .Where(x => request.OrganizationId == 0 || x.OrganizationId == request.OrganizationId)
+                .Where(x => request.RouteFileId == 0 || data.LongTicketBindings.Any(b => b.LongTicketTypeId == x.Id && b.RouteFileId == request.RouteFileId))
                 .Select(x => x.Id).ToList();
             return new GetLongTicketsResponse
             {
@@ -141,32 +141,32 @@ public static partial class ApiRoutes
                     .Select(x => x.Pass).ToArray()
             };
         });
-        Post<GetAvailableLongTicketTypesRequest, GetAvailableLongTicketTypesResponse>(app, state, "GetAvailableLongTicketTypes", (r, c) =>
+        Post<GetAvailableLongTicketTypesRequest, GetAvailableLongTicketTypesResponse>(app, state, "GetAvailableLongTicketTypes", (request, call) =>
         {
-            c.Account(r);
+            call.Account(request);
             return new GetAvailableLongTicketTypesResponse
             {
                 LongTicketTypes = data.LongTicketTypes
-                    .Where(x => r.OrganizationId == 0 || x.OrganizationId == r.OrganizationId)
-                    .Where(x => r.RouteFileId == 0 || data.PassValidOnRoute(x.Id, new Trip { Id = r.RouteFileId }))
+                    .Where(x => request.OrganizationId == 0 || x.OrganizationId == request.OrganizationId)
+                    .Where(x => request.RouteFileId == 0 || data.PassValidOnRoute(x.Id, new Trip { Id = request.RouteFileId }))
                     .ToList(),
                 ServerTariffsFileVersion = data.Version
             };
         });
-        Post<StartReplenishmentRequest, StartReplenishmentResponse>(app, state, "StartReplenishment", (r, c) =>
+        Post<StartReplenishmentRequest, StartReplenishmentResponse>(app, state, "StartReplenishment", (request, call) =>
         {
-            var account = c.Account(r);
-            if (r.Amount <= 0)
+            var account = call.Account(request);
+            if (request.Amount <= 0)
                 throw new ApiError(ErrorCodes.WrongAmount, "Неверная сумма пополнения");
-            var isSbp = r.Source == ReplenishmentSource.SBP;
+            var isSbp = request.Source == ReplenishmentSource.SBP;
             var replenishment = new ReplenishmentDTO
             {
                 Id = state.NextId(),
                 DateAdded = DateTimeOffset.Now,
                 ClientDeviceId = account.Id,
-                Amount = r.Amount,
+                Amount = request.Amount,
                 ClientId = account.ServerId,
-                IdJoin = r.ClientTransactionId,
+                IdJoin = request.ClientTransactionId,
                 BankOperationId = Guid.NewGuid().ToString("N"),
                 Status = ReplenishmentStatusDTO.New,
                 LastStatusDateTime = DateTimeOffset.Now,
@@ -174,45 +174,45 @@ public static partial class ApiRoutes
             };
             state.Replenishments.Add((account.Phone, replenishment));
             var gateUrl = isSbp
-                ? SbpLink("BR", replenishment.Id, r.Amount)
-                : $"{c.BaseUrl}/stub/gate/replenishments/{replenishment.Id}";
-            Console.WriteLine($"[stub] replenishment {replenishment.Id} of {r.Amount / 100m} ₽ for {account.Phone} waits: {gateUrl} (pay: POST /stub/replenishments/{replenishment.Id}/pay)");
+                ? SbpLink("BR", replenishment.Id, request.Amount)
+                : $"{call.BaseUrl}/stub/gate/replenishments/{replenishment.Id}";
+            Console.WriteLine($"[stub] replenishment {replenishment.Id} of {request.Amount / 100m} ₽ for {account.Phone} waits: {gateUrl} (pay: POST /stub/replenishments/{replenishment.Id}/pay)");
             return new StartReplenishmentResponse { GateUrl = gateUrl, ServerTariffsFileVersion = data.Version };
         });
-        Post<GetReplenishmentsRequest, GetReplenishmentsResponse>(app, state, "GetReplenishments", (r, c) =>
+        Post<GetReplenishmentsRequest, GetReplenishmentsResponse>(app, state, "GetReplenishments", (request, call) =>
         {
-            var account = c.Account(r);
+            var account = call.Account(request);
             // From FromId on, that one included, so the newest row the app holds comes back with its status.
             return new GetReplenishmentsResponse
             {
                 Replenishments = state.Replenishments
-                    .Where(x => x.Phone == account.Phone && x.Replenishment.Id >= (r.FromId ?? 0))
+                    .Where(x => x.Phone == account.Phone && x.Replenishment.Id >= (request.FromId ?? 0))
                     .Select(x => x.Replenishment).ToArray()
             };
         });
-        Post<SetAutoReplenishmentRequest, ServerResponse>(app, state, "SetAutoReplenishment", (r, c) =>
+        Post<SetAutoReplenishmentRequest, ServerResponse>(app, state, "SetAutoReplenishment", (request, call) =>
         {
-            c.Account(r).AutoReplenishment = r.UseAutoReplenishment;
+            call.Account(request).AutoReplenishment = request.UseAutoReplenishment;
             return new ServerResponse();
         });
-        Post<WithCarrierStandardRequest, GetVehicleNumbersResponse>(app, state, "GetVehicleNumbers", (r, c) =>
+        Post<WithCarrierStandardRequest, GetVehicleNumbersResponse>(app, state, "GetVehicleNumbers", (request, call) =>
         {
-            c.Account(r);
-            var carrier = data.Carriers.FirstOrDefault(x => x.Id == r.CarrierId)
+            call.Account(request);
+            var carrier = data.Carriers.FirstOrDefault(x => x.Id == request.CarrierId)
                           ?? throw new ApiError(ErrorCodes.UnknownCarrier, "Неизвестный перевозчик");
             return new GetVehicleNumbersResponse { VehicleNumbers = carrier.Vehicles.Select(x => x.Number).ToArray() };
         });
-        Post<GetVehicleRouteRequest, GetVehicleRouteResponse>(app, state, "GetVehicleRoute", (r, c) =>
+        Post<GetVehicleRouteRequest, GetVehicleRouteResponse>(app, state, "GetVehicleRoute", (request, call) =>
         {
-            c.Account(r);
-            var found = data.FindVehicle(x => x.Number == r.VehicleNumber);
-            var subRouteId = found?.Carrier.Id == r.CarrierId ? found?.Vehicle.SubRouteId : null;
+            call.Account(request);
+            var found = data.FindVehicle(x => x.Number == request.VehicleNumber);
+            var subRouteId = found?.Carrier.Id == request.CarrierId ? found?.Vehicle.SubRouteId : null;
             return new GetVehicleRouteResponse { RouteDetermined = subRouteId.HasValue, RouteFileId = subRouteId ?? 0 };
         });
-        Post<GetSbpLinkInfoRequest, GetSbpLinkInfoResponse>(app, state, "GetSbpLinkInfo", (r, c) =>
+        Post<GetSbpLinkInfoRequest, GetSbpLinkInfoResponse>(app, state, "GetSbpLinkInfo", (request, call) =>
         {
-            c.Account(r);
-            var (carrier, vehicle) = data.FindVehicle(x => x.SbpLink != null && x.SbpLink == r.Link)
+            call.Account(request);
+            var (carrier, vehicle) = data.FindVehicle(x => x.SbpLink != null && x.SbpLink == request.Link)
                                      ?? throw new ApiError(ErrorCodes.UnknownSbpLink, "Маршрут по ссылке СБП не найден");
             return new GetSbpLinkInfoResponse
             {
@@ -225,16 +225,16 @@ public static partial class ApiRoutes
                 RegionCode = data.FindRoute(carrier.Id, vehicle.RouteId)?.Trip.RegionId ?? 0
             };
         });
-        Post<BaseDeviceRequest, GetRegionsListResponse>(app, state, "GetRegionsList", (r, c) =>
+        Post<BaseDeviceRequest, GetRegionsListResponse>(app, state, "GetRegionsList", (request, call) =>
         {
-            c.Account(r);
+            call.Account(request);
             return new GetRegionsListResponse { Regions = data.Regions };
         });
-        Post<CloseAccountRequest, ServerResponse>(app, state, "CloseAccount", (r, c) =>
+        Post<CloseAccountRequest, ServerResponse>(app, state, "CloseAccount", (request, call) =>
         {
-            var account = c.Account(r);
+            var account = call.Account(request);
             state.Accounts.Remove(account.Phone);
-            Console.WriteLine($"[stub] account {account.Phone} closed, balance {account.Balance / 100m} ₽: {r.MessageFromUser}");
+            Console.WriteLine($"[stub] account {account.Phone} closed, balance {account.Balance / 100m} ₽: {request.MessageFromUser}");
             return new ServerResponse();
         });
         app.MapPost("/api/v1/SendProblemAndLogInfo", async context =>
@@ -242,30 +242,30 @@ public static partial class ApiRoutes
             var form = await context.Request.ReadFormAsync();
             var body = Encoding.UTF8.GetBytes(form["json"].ToString());
             var logSize = (int)(form.Files["file"]?.Length ?? 0);
-            await Answer(context, state, body, (SendProblemAndLogInfoRequest r, Call c) =>
+            await Answer(context, state, body, (SendProblemAndLogInfoRequest request, Call call) =>
             {
-                var account = c.Account(r);
-                if (r.LogFileSize != logSize)
+                var account = call.Account(request);
+                if (request.LogFileSize != logSize)
                     throw new ApiError(ErrorCodes.LogSizeMismatch, "Файл логов получен не полностью");
-                state.Problems.Add(new ProblemReport { Phone = account.Phone, Description = r.Description, LogSize = logSize, Time = DateTimeOffset.Now });
-                Console.WriteLine($"[stub] problem report from {account.Phone} ({logSize} bytes of logs): {r.Description}");
+                state.Problems.Add(new ProblemReport { Phone = account.Phone, Description = request.Description, LogSize = logSize, Time = DateTimeOffset.Now });
+                Console.WriteLine($"[stub] problem report from {account.Phone} ({logSize} bytes of logs): {request.Description}");
                 return new SendProblemAndLogInfoResponse();
             });
         });
         MapDirectPayments(app, state);
     }
 
-    private static RegisterTelegramLinkStatusResponse TelegramLinkStatus(TransitState state, RegisterTelegramLinkStatusRequest r, Call c)
+    private static RegisterTelegramLinkStatusResponse TelegramLinkStatus(TransitState state, RegisterTelegramLinkStatusRequest request, Call call)
     {
-        var link = state.TelegramLinks.FirstOrDefault(x => x.Link == r.TelegramRegisterLink);
+        var link = state.TelegramLinks.FirstOrDefault(x => x.Link == request.TelegramRegisterLink);
         if (link == null || DateTimeOffset.Now - link.Registration.Created > TransitState.CodeLifetime && link.Result == null)
             return new RegisterTelegramLinkStatusResponse
             {
                 LinkStatus = TelegramRegistrationStatusEnm.Expired,
                 LinkStatusDescription = "Ссылка устарела, запросите новую"
             };
-        TransitState.CheckSignature(link.Registration.PublicKey, c.Body, c.Signature);
-        if (r.PhoneNumber != link.Phone || (link.ConfirmedPhone != null && link.ConfirmedPhone != link.Phone))
+        TransitState.CheckSignature(link.Registration.PublicKey, call.Body, call.Signature);
+        if (request.PhoneNumber != link.Phone || (link.ConfirmedPhone != null && link.ConfirmedPhone != link.Phone))
             return new RegisterTelegramLinkStatusResponse
             {
                 LinkStatus = TelegramRegistrationStatusEnm.DifferentPhone,
@@ -292,27 +292,27 @@ public static partial class ApiRoutes
     /// A ride paid from the balance, or with a pass when LongTicketId is given; the same operation id
     /// answers the same ticket again without a second charge.
     /// </summary>
-    private static PaymentResponse Payment(TransitState state, PaymentRequest r, Call c)
+    private static PaymentResponse Payment(TransitState state, PaymentRequest request, Call call)
     {
-        var account = c.Account(r);
-        var ticket = state.Tickets.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == r.ClientOperationId);
+        var account = call.Account(request);
+        var ticket = state.Tickets.FirstOrDefault(x => x.Phone == account.Phone && x.OperationId == request.ClientOperationId);
         if (ticket == null)
         {
-            if (state.CancelledOperations.Contains(r.ClientOperationId))
+            if (state.CancelledOperations.Contains(request.ClientOperationId))
                 throw new ApiError(ErrorCodes.OperationCancelled, "Операция отменена");
-            var (trip, subTrip) = FindRoute(state.Data, r.OrganizationId, r.ItineraryId);
-            if (r.LongTicketId.HasValue)
+            var (trip, subTrip) = FindRoute(state.Data, request.OrganizationId, request.ItineraryId);
+            if (request.LongTicketId.HasValue)
             {
-                state.RideOnPass(account, r.LongTicketId.Value, trip);
-                ticket = state.IssueTicket(account.Phone, r.ClientOperationId, 0, r.LongTicketId);
+                state.RideOnPass(account, request.LongTicketId.Value, trip);
+                ticket = state.IssueTicket(account.Phone, request.ClientOperationId, 0, request.LongTicketId);
             }
             else
             {
-                TransitState.CheckAmount(r.Amount, TransitData.RidePrice(trip, subTrip, r.ZoneEntranceStationNumber, r.ZoneExitStationNumber, r.ForwardDirection));
-                state.ChangeBalance(account, -r.Amount);
-                ticket = state.IssueTicket(account.Phone, r.ClientOperationId, r.Amount, null);
+                TransitState.CheckAmount(request.Amount, TransitData.RidePrice(trip, subTrip, request.ZoneEntranceStationNumber, request.ZoneExitStationNumber, request.ForwardDirection));
+                state.ChangeBalance(account, -request.Amount);
+                ticket = state.IssueTicket(account.Phone, request.ClientOperationId, request.Amount, null);
             }
-            Console.WriteLine($"[stub] {account.Phone} paid ticket {ticket.Id} on '{subTrip?.Name ?? trip.Name}' {(r.LongTicketId.HasValue ? $"with pass {r.LongTicketId}" : $"for {r.Amount / 100m} ₽")}");
+            Console.WriteLine($"[stub] {account.Phone} paid ticket {ticket.Id} on '{subTrip?.Name ?? trip.Name}' {(request.LongTicketId.HasValue ? $"with pass {request.LongTicketId}" : $"for {request.Amount / 100m} ₽")}");
         }
         return new PaymentResponse
         {
@@ -320,7 +320,7 @@ public static partial class ApiRoutes
             PictureId = ticket.Symbol,
             PictureColorId = ticket.Color,
             ServerTicketTime = ticket.Time,
-            CheckURL = ticket.LongTicketId.HasValue ? null : state.CheckUrl(c.BaseUrl, "tickets", ticket.Id),
+            CheckURL = ticket.LongTicketId.HasValue ? null : state.CheckUrl(call.BaseUrl, "tickets", ticket.Id),
             ServerTariffsFileVersion = state.Data.Version
         };
     }

@@ -11,15 +11,15 @@ public static partial class ApiRoutes
     {
         var data = state.Data;
 
-        Post<DirectPaymentStartRequest, DirectPaymentStartResponse>(app, state, "DirectPaymentStart", (r, c) =>
+        Post<DirectPaymentStartRequest, DirectPaymentStartResponse>(app, state, "DirectPaymentStart", (request, call) =>
         {
-            var account = c.Account(r);
-            var payment = FindStarted(state, account, r.OperationId) ?? StartPayment(state, account, r, () =>
+            var account = call.Account(request);
+            var payment = FindStarted(state, account, request.OperationId) ?? StartPayment(state, account, request, () =>
             {
-                var (trip, subTrip) = FindRoute(data, r.OrganizationId, r.ItineraryId);
+                var (trip, subTrip) = FindRoute(data, request.OrganizationId, request.ItineraryId);
                 if (!trip.PayBySbp)
                     throw new ApiError(ErrorCodes.SbpNotAllowed, "Оплата через СБП на этом маршруте недоступна");
-                TransitState.CheckAmount(r.Amount, TransitData.RidePrice(trip, subTrip, r.ZoneEntranceStationNumber, r.ZoneExitStationNumber, r.ForwardDirection));
+                TransitState.CheckAmount(request.Amount, TransitData.RidePrice(trip, subTrip, request.ZoneEntranceStationNumber, request.ZoneExitStationNumber, request.ForwardDirection));
                 return trip.CarrierId;
             });
             return new DirectPaymentStartResponse
@@ -32,21 +32,21 @@ public static partial class ApiRoutes
                 Status = payment.Status
             };
         });
-        Post<DirectPaymentStartLongTicketRequest, DirectPaymentStartLongTicketResponse>(app, state, "DirectPaymentStartLongTicket", (r, c) =>
+        Post<DirectPaymentStartLongTicketRequest, DirectPaymentStartLongTicketResponse>(app, state, "DirectPaymentStartLongTicket", (request, call) =>
         {
-            var account = c.Account(r);
-            var payment = FindStarted(state, account, r.OperationId) ?? StartPayment(state, account, r, () =>
+            var account = call.Account(request);
+            var payment = FindStarted(state, account, request.OperationId) ?? StartPayment(state, account, request, () =>
             {
-                var type = state.PassType(r.LongTicketTypeId);
+                var type = state.PassType(request.LongTicketTypeId);
                 if (!type.PayBySbp)
                     throw new ApiError(ErrorCodes.SbpNotAllowed, "Покупка этого проездного через СБП недоступна");
-                TransitState.CheckAmount(r.Amount, type.Price);
+                TransitState.CheckAmount(request.Amount, type.Price);
                 return type.OrganizationId;
             });
-            payment.LongTicketTypeId = r.LongTicketTypeId;
-            payment.Series = r.Series;
-            payment.Number = r.Number;
-            payment.StartTime = r.ClientStartOperationTime;
+            payment.LongTicketTypeId = request.LongTicketTypeId;
+            payment.Series = request.Series;
+            payment.Number = request.Number;
+            payment.StartTime = request.ClientStartOperationTime;
             return new DirectPaymentStartLongTicketResponse
             {
                 TaskCreateTime = payment.Created,
@@ -57,9 +57,9 @@ public static partial class ApiRoutes
                 Status = payment.Status
             };
         });
-        Post<DirectPaymentStatusRequest, DirectPaymentStatusResponse>(app, state, "DirectPaymentStatus", (r, c) =>
+        Post<DirectPaymentStatusRequest, DirectPaymentStatusResponse>(app, state, "DirectPaymentStatus", (request, call) =>
         {
-            var payment = FindPayment(state, c.Account(r), r.DirectPaymentId);
+            var payment = FindPayment(state, call.Account(request), request.DirectPaymentId);
             return new DirectPaymentStatusResponse
             {
                 TaskCreateTime = payment.Created,
@@ -73,50 +73,50 @@ public static partial class ApiRoutes
                     PictureId = payment.Ticket.Symbol,
                     PictureColorId = payment.Ticket.Color
                 },
-                CheckURL = payment.Pass?.CheckURL ?? (payment.Ticket == null ? null : state.CheckUrl(c.BaseUrl, "tickets", payment.Ticket.Id)),
+                CheckURL = payment.Pass?.CheckURL ?? (payment.Ticket == null ? null : state.CheckUrl(call.BaseUrl, "tickets", payment.Ticket.Id)),
                 Status = payment.Status
             };
         });
-        Post<DirectPaymentCancelRequest, DirectPaymentCancelResponse>(app, state, "DirectPaymentCancel", (r, c) =>
+        Post<DirectPaymentCancelRequest, DirectPaymentCancelResponse>(app, state, "DirectPaymentCancel", (request, call) =>
         {
-            var payment = FindPayment(state, c.Account(r), r.DirectPaymentId);
+            var payment = FindPayment(state, call.Account(request), request.DirectPaymentId);
             if (payment.Ticket != null || payment.Pass != null)
                 throw new ApiError(ErrorCodes.DirectPaymentNotCancellable, "Оплата уже проведена, отменить нельзя");
             payment.Status = DirectPaymentStatusEnum.OperationCancelled;
             Console.WriteLine($"[stub] direct payment {payment.Id} cancelled by {payment.Phone}");
             return new DirectPaymentCancelResponse();
         });
-        Post<DirectPaymentSubscribeOnCarrierRequest, DirectPaymentSubscribeOnCarrierResponse>(app, state, "DirectPaymentSubscribeOnCarrier", (r, c) =>
+        Post<DirectPaymentSubscribeOnCarrierRequest, DirectPaymentSubscribeOnCarrierResponse>(app, state, "DirectPaymentSubscribeOnCarrier", (request, call) =>
         {
-            var account = c.Account(r);
-            if (!r.Subscribe)
+            var account = call.Account(request);
+            if (!request.Subscribe)
             {
-                state.Subscriptions.RemoveAll(x => x.Phone == account.Phone && x.CarrierId == r.CarrierId);
+                state.Subscriptions.RemoveAll(x => x.Phone == account.Phone && x.CarrierId == request.CarrierId);
                 return new DirectPaymentSubscribeOnCarrierResponse();
             }
-            if (data.Carriers.All(x => x.Id != r.CarrierId))
+            if (data.Carriers.All(x => x.Id != request.CarrierId))
                 throw new ApiError(ErrorCodes.UnknownCarrier, "Неизвестный перевозчик");
-            var subscription = state.Subscriptions.FirstOrDefault(x => x.Phone == account.Phone && x.CarrierId == r.CarrierId);
+            var subscription = state.Subscriptions.FirstOrDefault(x => x.Phone == account.Phone && x.CarrierId == request.CarrierId);
             if (subscription == null)
             {
-                subscription = new SubscriptionRecord { Id = state.NextId(), Phone = account.Phone, CarrierId = r.CarrierId };
+                subscription = new SubscriptionRecord { Id = state.NextId(), Phone = account.Phone, CarrierId = request.CarrierId };
                 state.Subscriptions.Add(subscription);
             }
             if (subscription.Confirmed)
                 return new DirectPaymentSubscribeOnCarrierResponse { HasActiveSubscription = true };
             var gateUrl = SbpLink("SB", subscription.Id, 0);
-            Console.WriteLine($"[stub] SBP subscription {subscription.Id} of {account.Phone} on carrier {r.CarrierId} waits: {gateUrl} (confirm: POST /stub/subscriptions/{subscription.Id}/confirm)");
+            Console.WriteLine($"[stub] SBP subscription {subscription.Id} of {account.Phone} on carrier {request.CarrierId} waits: {gateUrl} (confirm: POST /stub/subscriptions/{subscription.Id}/confirm)");
             return new DirectPaymentSubscribeOnCarrierResponse { GateUrl = gateUrl };
         });
-        Post<StandartRequest, ServerResponse>(app, state, "DirectPaymentUnSubscribeFromAllCarriers", (r, c) =>
+        Post<StandartRequest, ServerResponse>(app, state, "DirectPaymentUnSubscribeFromAllCarriers", (request, call) =>
         {
-            var account = c.Account(r);
+            var account = call.Account(request);
             state.Subscriptions.RemoveAll(x => x.Phone == account.Phone);
             return new ServerResponse();
         });
-        Post<StandartRequest, DirectPaymentActiveSubscribesResponse>(app, state, "DirectPaymentActiveSubscribes", (r, c) =>
+        Post<StandartRequest, DirectPaymentActiveSubscribesResponse>(app, state, "DirectPaymentActiveSubscribes", (request, call) =>
         {
-            var account = c.Account(r);
+            var account = call.Account(request);
             return new DirectPaymentActiveSubscribesResponse
             {
                 ActiveSubscriptionCarrierIds = state.Subscriptions
@@ -136,25 +136,25 @@ public static partial class ApiRoutes
     /// A new payment waiting for the bank; with a confirmed subscription on the carrier it needs no bank
     /// link, but it still waits for its stub call.
     /// </summary>
-    private static DirectPaymentRecord StartPayment(TransitState state, Account account, DirectPaymentStartRequestBase r,
+    private static DirectPaymentRecord StartPayment(TransitState state, Account account, DirectPaymentStartRequestBase request,
         Func<int> checkAndGetCarrierId)
     {
-        if (state.CancelledOperations.Contains(r.OperationId))
+        if (state.CancelledOperations.Contains(request.OperationId))
             throw new ApiError(ErrorCodes.OperationCancelled, "Операция отменена");
         var carrierId = checkAndGetCarrierId();
         var payment = new DirectPaymentRecord
         {
             Id = state.NextId(),
-            OperationId = r.OperationId,
+            OperationId = request.OperationId,
             Phone = account.Phone,
-            Amount = r.Amount,
+            Amount = request.Amount,
             Created = DateTimeOffset.Now,
             Status = DirectPaymentStatusEnum.WaitPayment,
             IsSubscription = state.Subscriptions.Any(x => x.Phone == account.Phone && x.CarrierId == carrierId && x.Confirmed)
         };
-        payment.GateUrl = payment.IsSubscription ? null : SbpLink("BD", payment.Id, r.Amount);
+        payment.GateUrl = payment.IsSubscription ? null : SbpLink("BD", payment.Id, request.Amount);
         state.DirectPayments.Add(payment);
-        Console.WriteLine($"[stub] direct payment {payment.Id} of {r.Amount / 100m} ₽ for {account.Phone} waits: {payment.GateUrl ?? "by subscription"} (pay: POST /stub/direct-payments/{payment.Id}/pay)");
+        Console.WriteLine($"[stub] direct payment {payment.Id} of {request.Amount / 100m} ₽ for {account.Phone} waits: {payment.GateUrl ?? "by subscription"} (pay: POST /stub/direct-payments/{payment.Id}/pay)");
         return payment;
     }
 }
