@@ -58,7 +58,8 @@ public static partial class ApiRoutes
             (request, call) => TelegramLinkStatus(state, request, call));
         Post<LoginRequest, ServerResponse>(app, state, "Login", (request, call) =>
         {
-            call.Account(request).DeviceData = request.DeviceData ?? call.Account(request).DeviceData;
+            var account = call.Account(request);
+            account.DeviceData = request.DeviceData ?? account.DeviceData;
             return new ServerResponse();
         });
         Post<GetFilesRequest, GetFilesResponse>(app, state, "GetFiles", (request, call) =>
@@ -258,7 +259,7 @@ public static partial class ApiRoutes
     private static RegisterTelegramLinkStatusResponse TelegramLinkStatus(TransitState state, RegisterTelegramLinkStatusRequest request, Call call)
     {
         var link = state.TelegramLinks.FirstOrDefault(x => x.Link == request.TelegramRegisterLink);
-        if (link == null || DateTimeOffset.Now - link.Registration.Created > TransitState.CodeLifetime && link.Result == null)
+        if (link == null || (link.Result == null && DateTimeOffset.Now - link.Registration.Created > TransitState.CodeLifetime))
             return new RegisterTelegramLinkStatusResponse
             {
                 LinkStatus = TelegramRegistrationStatusEnm.Expired,
