@@ -31,7 +31,7 @@ namespace TransportMobileClient
             ioc.RegisterForNavigation<AppNavigationPage>();
             // Phone verification and Telegram phone verification each have their own page and view
             // model pair.
-            ioc.RegisterForNavigation<PhoneVerificationPage, PhoneVerificationVM>();
+            ioc.RegisterForNavigation<Features.Registration.PhoneVerification.PhoneVerificationPage, PhoneVerificationVM>();
             ioc.RegisterForNavigation<TelegramPhoneVerificationPage, TelegramPhoneVerificationVM>();
             ioc.RegisterForNavigation<TicketListPage, TicketListVM>();
             ioc.RegisterForNavigation<TicketPage, TicketVM>();

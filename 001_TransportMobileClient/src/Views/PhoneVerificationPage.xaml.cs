@@ -1,4 +1,4 @@
-using TransportMobileClient.ViewModels;
+using TransportMobileClient.Features.Registration.PhoneVerification;
 using System;
 using System.ComponentModel;
 using Xamarin.Forms;
