@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TransportMobileClient.Views
 {
-    [XamlFilePath("Views\\TicketPage.xaml")]
     public partial class TicketPage : BaseContentPage
     {
         private readonly ISoundService _soundService;
@@ -59,6 +58,19 @@ namespace TransportMobileClient.Views
 
             imgCheckMark.Opacity = 0;
             lblThankYou.Opacity = 1;
+        }
+
+        /// <summary>
+        /// Loads the XAML at runtime and binds named elements by hand instead of through generated
+        /// field initialisation.
+        /// </summary>
+        private void __InitComponentRuntime()
+        {
+            this.LoadFromXaml(typeof(TicketPage));
+            // FindByName returns null if the XAML lacks this name, so both fields depend on
+            // matching x:Name values.
+            this.imgCheckMark = this.FindByName<Image>("imgCheckMark");
+            this.lblThankYou = this.FindByName<Label>("lblThankYou");
         }
     }
 }
