@@ -26,14 +26,14 @@ namespace TransportMobileClient.Services.Workers.TicketSender
         }
 
         /// <summary>
-        /// Only Unsent and Cancelled tickets are handled; tickets in any other state are left
+        /// Only Unsent and CancellationRequested tickets are handled; tickets in any other state are left
         /// untouched.
         /// </summary>
         public async Task Invoke(Ticket ticket, int tariffsFileVer, CancellationToken cancel)
         {
             if (ticket.State == (int) TicketState.Unsent)
                 await PayTicket(ticket, tariffsFileVer, cancel);
-            else if (ticket.State == (int) TicketState.Cancelled)
+            else if (ticket.State == (int) TicketState.CancellationRequested)
                 await TryCancelTicket(ticket, tariffsFileVer, cancel);
         }
 
@@ -111,8 +111,8 @@ namespace TransportMobileClient.Services.Workers.TicketSender
                 else
                 {
                     // Every changed status other than Confirmed cancels the ticket; only
-                    // FundsNotDebited is given a distinct reason.
-                    var reason = response.Status == DirectPaymentStatusEnum.FundsNotDebited ? ": ошибка на этапе снятия средств со счета клиента" : " пользователем";
+                    // MoneyTransferError is given a distinct reason.
+                    var reason = response.Status == DirectPaymentStatusEnum.MoneyTransferError ? ": ошибка на этапе снятия средств со счета клиента" : " пользователем";
                     await CancelTicketLocally(ticket, $"{ticket.GetKind()} отменён{reason}.", false);
                 }
             }
