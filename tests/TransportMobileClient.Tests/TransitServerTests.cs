@@ -8,6 +8,7 @@ using Server.Client.Models;
 using Server.Client.Models.Data;
 using Server.Client.Models.DirectPayment;
 using Server.Client.Utils;
+using TransportMobileClient.Services;
 using Xunit;
 
 namespace TransportMobileClient.Tests
@@ -20,16 +21,15 @@ namespace TransportMobileClient.Tests
         private const string Phone = "+79001234567";
         private static readonly CancellationToken None = CancellationToken.None;
 
-        /// <summary>A phone's key pair, signing as 001's SignService does (SHA256, PKCS#1, XML keys).</summary>
-        private sealed class Device : ISignService, ITestFlagStorage
+        /// <summary>A phone's key pair in XML as 001's RsaKeyGenerator makes it; 001's SignService signs with it.</summary>
+        private sealed class Device : ISignatureKeyProvider, ITestFlagStorage
         {
             private readonly RSA _rsa = RSA.Create(2048);
             public string PublicKey => _rsa.ToXmlString(false);
-            public Task<string> CalculateSignature(byte[] data) =>
-                Task.FromResult(Convert.ToBase64String(_rsa.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)));
+            public Task<string> GetSignatureKey() => Task.FromResult(_rsa.ToXmlString(true));
             public Task<bool> IsTestMode() => Task.FromResult(false);
             public Task SetTestMode(bool value) => Task.CompletedTask;
-            public ServerClient Client(StubServer server) => new(server.HttpClientFactory, this, this);
+            public ServerClient Client(StubServer server) => new(server.HttpClientFactory, new SignService(this), this);
         }
 
         private static async Task<ServerClient> Registered(StubServer server, string phone = Phone)
