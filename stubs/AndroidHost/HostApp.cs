@@ -1,0 +1,195 @@
+// Stand-in for the Android head (002 MainActivity.cs): starts the app as MainActivity.OnCreate does, on one UI
+// thread, and runs the text screen's commands on it. Tests start the app through HostApp.Start the same way.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using TransportMobileClient;
+using Xamarin.Forms;
+
+namespace AndroidHost
+{
+    public sealed class HostApp : IDisposable
+    {
+        private readonly UiThread _ui = new UiThread();
+        private readonly PhoneNotificationManager _notificationManager = new PhoneNotificationManager();
+        private readonly FormsPlatform _platform;
+        private readonly TextScreen _screen;
+
+        private HostApp()
+        {
+            _platform = new FormsPlatform(_ui);
+            _screen = new TextScreen(_platform);
+        }
+
+        public App App { get; private set; } = null!;
+
+        /// <summary>The page the user sees (inside flyout and navigation pages, the newest modal page first).</summary>
+        public Page? CurrentPage => Invoke(() => _screen.CurrentPage);
+
+        public object? CurrentViewModel => Invoke(() => _screen.CurrentPage?.BindingContext);
+
+        /// <summary>
+        /// Starts the app with its data (data.db, secure storage, logs/) in dataDir and the ServerClient's requests
+        /// sent to serverUrl, then waits until the start has settled. Xamarin.Forms is static: one at a time per
+        /// process; a later start needs its own data folder.
+        /// </summary>
+        public static HostApp Start(string dataDir, string serverUrl)
+        {
+            dataDir = Path.GetFullPath(dataDir);
+            Directory.CreateDirectory(dataDir);
+            // App.InitDatabase and the secure storage keep their files in MyDocuments, on Linux XDG_DOCUMENTS_DIR.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", dataDir);
+            var host = new HostApp();
+            host.Invoke(() => host.Create(dataDir, new Uri(serverUrl)));
+            host.WaitIdle();
+            return host;
+        }
+
+        private void Create(string dataDir, Uri serverUrl)
+        {
+            App.InitLogging(Path.Combine(dataDir, "logs"));
+            _platform.Init(new[] { typeof(App).Assembly });
+            App = new App(new HostInitializer(_notificationManager, new PhonePermissionService(),
+                new ServerHttpClientFactory(serverUrl)));
+            _screen.Dialogs = page => Array.Empty<View>();
+            _platform.Load(App);
+            // The activity's start, after OnCreate.
+            App.SendStart();
+        }
+
+        public T Invoke<T>(Func<T> function) => _ui.Invoke(function);
+
+        public void Invoke(Action action) => _ui.Invoke(action);
+
+        /// <summary>Prints the screen as the text screen shows it.</summary>
+        public string Show() => Invoke(_screen.Render);
+
+        /// <summary>
+        /// Runs one text-screen command (tap N, type N TEXT, toggle N, back, alert yes|no, scan TEXT, navigate N URL,
+        /// sleep, resume, wait SECONDS, show) and returns what it printed and the screen after it; null for quit.
+        /// </summary>
+        public string? Command(string line)
+        {
+            var parts = line.Trim().Split(' ', 2);
+            var verb = parts[0];
+            var argument = parts.Length > 1 ? parts[1].Trim() : "";
+            var message = "";
+            switch (verb)
+            {
+                case "":
+                case "show":
+                    break;
+                case "quit":
+                    return null;
+                case "wait":
+                    if (!double.TryParse(argument, System.Globalization.NumberStyles.Float,
+                            System.Globalization.CultureInfo.InvariantCulture, out var seconds))
+                        message = "usage: wait SECONDS";
+                    else Thread.Sleep(TimeSpan.FromSeconds(seconds));
+                    break;
+                case "sleep":
+                    // The activity's stop: MainActivity.OnStop removes the notifications, then the app sleeps.
+                    Invoke(() =>
+                    {
+                        _notificationManager.Dispose();
+                        App.SendSleep();
+                    });
+                    break;
+                case "resume":
+                    Invoke(App.SendResume);
+                    break;
+                case "back":
+                    message = Invoke(Back);
+                    break;
+                case "scan":
+                    message = Invoke(() =>
+                    {
+                        _screen.Render();
+                        return _screen.ScanTarget is { } index
+                            ? _screen.Execute("scan", index + " " + argument)
+                            : "no QR camera preview on the screen";
+                    });
+                    break;
+                case "tap":
+                case "type":
+                case "toggle":
+                case "navigate":
+                case "alert":
+                    message = Invoke(() => _screen.Execute(verb, argument));
+                    break;
+                default:
+                    message = "unknown command: " + verb +
+                              " (tap N, type N TEXT, toggle N, back, alert yes|no, scan TEXT, navigate N URL, sleep, resume, wait SECONDS, show, quit)";
+                    break;
+            }
+
+            WaitIdle();
+            return (message.Length > 0 ? message + Environment.NewLine : "") + Show();
+        }
+
+        /// <summary>The hardware back button as MainActivity.OnBackPressed and the Forms platform pass it on.</summary>
+        private string Back()
+        {
+            if (_platform.Alerts.Count > 0)
+            {
+                _platform.AnswerAlert(false);
+                return "";
+            }
+
+            if (App.IsDialogShown()) return "back: a dialog is open, the back button is swallowed";
+            // The open flyout menu (a drawer) takes the back button first and closes.
+            if (TextScreen.FindFlyout(_platform.TopPage) is { IsPresented: true } flyout)
+            {
+                flyout.IsPresented = false;
+                return "";
+            }
+            if (_platform.TopPage?.SendBackButtonPressed() == true) return "";
+            // Nothing handled it: Android closes the activity, which stops it.
+            _notificationManager.Dispose();
+            App.SendSleep();
+            return "back: not handled, the activity closes and the app sleeps (resume brings it back)";
+        }
+
+        /// <summary>Waits until the UI thread and the server requests have been quiet for a moment (at most 10 s).</summary>
+        public void WaitIdle()
+        {
+            var stopwatch = Stopwatch.StartNew();
+            var quiet = TimeSpan.FromMilliseconds(200);
+            while (stopwatch.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                if (_ui.IsIdleFor(quiet) && ServerHttpClientFactory.RequestsInFlight == 0) return;
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Waits until the condition, checked on the UI thread, holds; false after the timeout.</summary>
+        public bool WaitFor(Func<bool> condition, TimeSpan timeout)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (!Invoke(condition))
+            {
+                if (stopwatch.Elapsed > timeout) return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        /// <summary>The activity's stop (the app sleeps, its workers pause), then the UI thread ends.</summary>
+        public void Dispose()
+        {
+            try
+            {
+                Invoke(() =>
+                {
+                    App?.SendSleep();
+                    _platform.Dispose();
+                });
+            }
+            finally
+            {
+                _ui.Dispose();
+            }
+        }
+    }
+}
