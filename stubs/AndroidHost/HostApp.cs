@@ -52,7 +52,6 @@ namespace AndroidHost
             _platform.Init(new[] { typeof(App).Assembly });
             App = new App(new HostInitializer(_notificationManager, new PhonePermissionService(),
                 new ServerHttpClientFactory(serverUrl)));
-            _screen.Dialogs = page => Array.Empty<View>();
             _platform.Load(App);
             // The activity's start, after OnCreate.
             App.SendStart();

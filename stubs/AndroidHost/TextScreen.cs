@@ -30,9 +30,6 @@ namespace AndroidHost
         /// <summary>The page the user sees: the top page, through flyout, navigation and tabbed pages.</summary>
         public Page? CurrentPage => Shown(_platform.TopPage);
 
-        /// <summary>Extra lines shown after the page, before the alert (the dialogs of the page).</summary>
-        public Func<Page, IEnumerable<View>>? Dialogs { get; set; }
-
         public static Page? Shown(Page? page)
         {
             while (true)
@@ -76,12 +73,6 @@ namespace AndroidHost
             foreach (var item in page.ToolbarItems)
                 Add("Toolbar: " + item.Text, ((IMenuItemController)item).Activate, item);
             Walk(page, 0);
-            foreach (var dialog in Dialogs?.Invoke(page) ?? Enumerable.Empty<View>())
-            {
-                _text.AppendLine("--- dialog ---");
-                Walk(dialog, 0);
-            }
-
             if (_platform.Alerts.LastOrDefault() is { } alert)
             {
                 _text.AppendLine("--- alert ---");
@@ -179,6 +170,14 @@ namespace AndroidHost
             }
 
             var typeName = element.GetType().Name;
+            if (typeName == "DialogContainer" && element.GetType().GetProperty("Dialog")?.GetValue(element) is View dialog)
+            {
+                // Prism's dialog covers the page with a mask: only the dialog takes touches.
+                _text.AppendLine("--- dialog (over the page) ---");
+                Walk(dialog, depth);
+                return;
+            }
+
             if (typeName == "QrCodePreview" && element is View preview)
             {
                 Add("QR camera preview", null, preview, depth, scan: value => Scan(preview, value));
