@@ -24,6 +24,7 @@ namespace AndroidHost
         private readonly List<Page> _modalStack = new List<Page>();
         private readonly List<AlertArguments> _alerts = new List<AlertArguments>();
         private Application? _application;
+        private string _storageDir = "";
 
         public FormsPlatform(UiThread ui)
         {
@@ -34,8 +35,10 @@ namespace AndroidHost
         public IReadOnlyList<AlertArguments> Alerts => _alerts;
 
         /// <summary>What Forms.Init does: Device gets the platform services. Runs on the UI thread.</summary>
-        public void Init(IEnumerable<Assembly> appAssemblies)
+        public void Init(IEnumerable<Assembly> appAssemblies, string storageDir)
         {
+            _storageDir = storageDir;
+            Directory.CreateDirectory(storageDir);
             foreach (var assembly in appAssemblies.ToList())
             foreach (var name in assembly.GetReferencedAssemblies())
             {
@@ -281,8 +284,7 @@ namespace AndroidHost
                 return await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
             }
 
-            public IIsolatedStorageFile GetUserStoreForApplication() =>
-                throw new NotSupportedException("The host keeps no image cache.");
+            public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage(_platform._storageDir);
 
             public void OpenUriAction(Uri uri) => Console.WriteLine("[phone] opens " + uri);
 
@@ -302,6 +304,35 @@ namespace AndroidHost
 
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
                 new SizeRequest(new Size(0, 0));
+        }
+
+        /// <summary>The app's own storage (Forms keeps its image cache there): a folder in the data folder.</summary>
+        private sealed class FolderStorage : IIsolatedStorageFile
+        {
+            private readonly string _root;
+
+            public FolderStorage(string root) => _root = root;
+
+            private string Full(string path) => Path.Combine(_root, path);
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Full(path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) =>
+                Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
+                Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+                Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
 
         private sealed class UiTicker : Ticker

@@ -49,7 +49,7 @@ namespace AndroidHost
         private void Create(string dataDir, Uri serverUrl)
         {
             App.InitLogging(Path.Combine(dataDir, "logs"));
-            _platform.Init(new[] { typeof(App).Assembly });
+            _platform.Init(new[] { typeof(App).Assembly }, Path.Combine(dataDir, "files"));
             App = new App(new HostInitializer(_notificationManager, new PhonePermissionService(),
                 new ServerHttpClientFactory(serverUrl)));
             _platform.Load(App);
