@@ -236,7 +236,7 @@ namespace AndroidHost
             if (source.Count == 0)
             {
                 if (itemsView.EmptyView is View emptyView) Walk(emptyView, depth);
-                else if (itemsView.EmptyView != null) Line(itemsView.EmptyView.ToString(), depth);
+                else if (itemsView.EmptyView != null) Line(itemsView.EmptyView.ToString() ?? "", depth);
                 return;
             }
 
