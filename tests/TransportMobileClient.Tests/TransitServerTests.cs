@@ -98,15 +98,21 @@ namespace TransportMobileClient.Tests
 
             var shortBalance = await Assert.ThrowsAsync<ResponseErrorException>(() => Pay(client, Guid.NewGuid(), 3500));
             Assert.Equal(20, shortBalance.ErrorCode);
-            await TopUp(server, client, 40000);
-            Assert.Equal(40000, await Balance(client));
+            await TopUp(server, client, 50000);
+            Assert.Equal(50000, await Balance(client));
+            var zoneTrip = new PaymentRequest
+            {
+                PhoneNumber = Phone, ClientOperationId = Guid.NewGuid(), Amount = 9000, OrganizationId = 2, ItineraryId = 104,
+                ZoneEntranceStationNumber = 1, ZoneExitStationNumber = 3, ForwardDirection = true
+            };
+            await client.Payment(zoneTrip, None);
 
             var wrongPrice = await Assert.ThrowsAsync<ResponseErrorException>(() => Pay(client, Guid.NewGuid(), 100));
             Assert.Equal(22, wrongPrice.ErrorCode);
             var operation = Guid.NewGuid();
             var ticket = await Pay(client, operation, 3500);
             Assert.Equal(ticket.TicketId, (await Pay(client, operation, 3500)).TicketId);
-            Assert.Equal(36500, await Balance(client));
+            Assert.Equal(37500, await Balance(client));
             Assert.True((await client.CheckIfPaymentExists(new CheckIfPaymentExistsRequest { PhoneNumber = Phone, ClientOperationId = operation }, None)).PaymentExists);
 
             await client.SetAutoReplenishment(new SetAutoReplenishmentRequest { PhoneNumber = Phone, UseAutoReplenishment = true });
@@ -114,7 +120,7 @@ namespace TransportMobileClient.Tests
             {
                 PhoneNumber = Phone, OperationId = Guid.NewGuid(), LongTicketTypeId = 203, Amount = 32000, Series = "9001234567-00", Number = 1
             }, None);
-            Assert.Equal(4500, await Balance(client));
+            Assert.Equal(5500, await Balance(client));
             var automatic = (await client.GetReplenishments(new GetReplenishmentsRequest { PhoneNumber = Phone }, None)).Replenishments.Last();
             Assert.Equal(ReplenishmentStatusDTO.AutoNew, automatic.Status);
             await server.Post($"stub/replenishments/{automatic.Id}/pay");
@@ -123,7 +129,7 @@ namespace TransportMobileClient.Tests
             var passId = int.Parse(pass.LongTicketId);
             for (var ride = 0; ride < 10; ride++)
                 await Pay(client, Guid.NewGuid(), 3500, passId);
-            Assert.Equal(4500 + automatic.Amount, await Balance(client));
+            Assert.Equal(5500 + automatic.Amount, await Balance(client));
             var usedUp = await Assert.ThrowsAsync<ResponseErrorException>(() => Pay(client, Guid.NewGuid(), 3500, passId));
             Assert.Equal(23, usedUp.ErrorCode);
             Assert.Empty((await client.GetLongTickets(new GetLongTicketsRequest { PhoneNumber = Phone }, None)).LongTickets);
