@@ -43,7 +43,7 @@ namespace TransportMobileClient.Views
                 returnType: typeof(List<BankVM>),
                 declaringType: typeof(BankSelectionPicker),
                 defaultValue: null,
-                defaultBindingMode: BindingMode.TwoWay);
+                defaultBindingMode: BindingMode.OneWay);
 
         public static readonly BindableProperty ChooseBankCommandProperty =
             BindableProperty.Create(

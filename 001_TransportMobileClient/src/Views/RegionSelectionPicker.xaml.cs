@@ -30,7 +30,7 @@ namespace TransportMobileClient.Views
                 typeof(List<RegionVM>),
                 typeof(RegionSelectionPicker),
                 null,
-                BindingMode.TwoWay);
+                BindingMode.OneWay);
 
         public static readonly BindableProperty ChooseRegionCommandProperty =
             BindableProperty.Create(
