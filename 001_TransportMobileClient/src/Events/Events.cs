@@ -24,4 +24,9 @@ namespace TransportMobileClient.Events
     /// Флаг состояния автопополнения загружен с сервера и сохранен локально для синхронизации интерфейса
     /// </summary>
     public record AutoReplenishmentFlagFromServerSaved : IEvent;
+
+    /// <summary>
+    /// New tariffs (routes and passes) are stored; what the main page shows from them is refreshed
+    /// </summary>
+    public record TariffsUpdated : IEvent;
 }

@@ -57,7 +57,7 @@ namespace TransportMobileClient.Services.Workers
             // All workers share one Tasking instance, created anew on each Start.
             var tasking = new Tasking();
             _tariffs = new TariffsServerWorker(tasking,
-                new TariffsServerWorkerIteration(_server, _userData, _rep, _deviceMetricsProvider, tasking));
+                new TariffsServerWorkerIteration(_server, _userData, _rep, _deviceMetricsProvider, tasking, _events));
             _balance = new BalanceUpdaterServerWorker(_rep, _server, _userData, _events, _notificationManager, tasking);
             _tickets = NewTicketSenderWorker(tasking);
             _activePasses = NewActivePassesWorker(tasking);

@@ -98,7 +98,10 @@ namespace TransportMobileClient.ViewModels.Main
                 Events.SubscribeUI<TicketCancelledEvent>(OnTicketCancelled),
                 Events.SubscribeUI<ActivePassesUpdated>(OnActivePassesUpdated),
                 Events.SubscribeUI<ActiveSbpSubscriptionsUpdated>(OnActiveSbpSubscriptionsUpdated),
-                Events.SubscribeUI<SavedRegionIdUpdated>(OnSavedRegionIdUpdated)
+                Events.SubscribeUI<SavedRegionIdUpdated>(OnSavedRegionIdUpdated),
+                // The balance block shows only where the stored routes have a wallet carrier, and
+                // a new user's first tariffs arrive after the main page has opened.
+                Events.SubscribeUI<TariffsUpdated>(OnSavedRegionIdUpdated)
             );
 
             _keyboard.HideKeyboard();
@@ -214,7 +217,7 @@ namespace TransportMobileClient.ViewModels.Main
             }
         }
 
-        private async void OnSavedRegionIdUpdated(SavedRegionIdUpdated ev)
+        private async void OnSavedRegionIdUpdated(IEvent ev)
         {
             try
             {

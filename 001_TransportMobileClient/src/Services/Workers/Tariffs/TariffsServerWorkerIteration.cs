@@ -6,6 +6,7 @@ using Server.Client;
 using Server.Client.Models;
 using Server.Client.Models.Data;
 using Server.Client.Utils;
+using TransportMobileClient.Events;
 using TransportMobileClient.Services.DeviceMetrics;
 using TransportMobileClient.Storage;
 using TransportMobileClient.Utils;
@@ -26,6 +27,7 @@ namespace TransportMobileClient.Services.Workers.Tariffs
         private readonly SqliteRepository _rep;
         private readonly IDeviceMetricsProvider _deviceMetricsProvider;
         private readonly ITasking _tasking;
+        private readonly IEvents _events;
 
         /// <summary>
         /// Set after the first login and never reset, so the device logs in only once per instance.
@@ -37,13 +39,15 @@ namespace TransportMobileClient.Services.Workers.Tariffs
             IUserDataStorage userData,
             SqliteRepository rep,
             IDeviceMetricsProvider deviceMetricsProvider,
-            ITasking tasking)
+            ITasking tasking,
+            IEvents events)
         {
             _server = server;
             _userData = userData;
             _rep = rep;
             _deviceMetricsProvider = deviceMetricsProvider;
             _tasking = tasking;
+            _events = events;
         }
 
         public async Task Execute(CancellationToken cancel)
@@ -134,6 +138,7 @@ namespace TransportMobileClient.Services.Workers.Tariffs
             ), cancel);
 
             Log.Debug($"Saved tariffs v{newTariffsVersion}");
+            _events.Publish<TariffsUpdated>();
         }
     }
 }
