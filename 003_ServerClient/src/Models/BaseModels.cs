@@ -103,11 +103,11 @@ namespace Server.Client.Models
     }
 
     /// <summary>
-    /// No DataContract here, so the serializer picks up all public members under their own names
-    /// instead of the opt-in DataMember set.
+    /// The DataContract of the base records applies here too, so the message needs its DataMember.
     /// </summary>
     public record CloseAccountRequest : BaseDeviceRequest
     {
+        [DataMember(Name = "MessageFromUser", EmitDefaultValue = false)]
         public string MessageFromUser { get; set; }
     }
 }
