@@ -3,7 +3,8 @@ using Xamarin.Forms;
 namespace TransportMobileClient.Controls
 {
     /// <summary>
-    /// An entry drawn without the platform's underline; the Android head's entry renderer removes it.
+    /// An entry drawn without the platform's underline; the Android head's renderer for every Entry
+    /// removes it.
     /// </summary>
     public class EntryWithoutUnderline : Entry
     {

@@ -3,8 +3,8 @@ using Xamarin.Forms;
 namespace TransportMobileClient.Views
 {
     /// <summary>
-    /// The corner radius a view is drawn with (v:RoundCornersEffect.CornerRadius="5"); a platform
-    /// renderer reads it, the shared code only keeps it.
+    /// The corner radius a view is meant to be drawn with (v:RoundCornersEffect.CornerRadius="5").
+    /// The shared code only keeps the value; no renderer of the Android head reads it.
     /// </summary>
     public static class RoundCornersEffect
     {
