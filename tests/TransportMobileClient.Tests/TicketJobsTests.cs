@@ -79,8 +79,8 @@ namespace TransportMobileClient.Tests
             phone.WaitFor("Запрошен возврат");
             phone.WaitFor("Билет отменён пользователем", 30);
             phone.Tap("OK");
+            phone.WaitFor("Возврат произведен");
             Assert.Equal(TicketStates.Cancelled, Assert.IsType<TicketVM>(phone.Host.CurrentViewModel).TicketState);
-            Assert.Contains("Возврат произведен", phone.Screen);
             var served = (await Account(phone)).GetProperty("DirectPayments").EnumerateArray().Single(p => p.GetProperty("Id").GetInt32() == payment);
             Assert.Equal("OperationCancelled", served.GetProperty("Status").GetString());
         }
