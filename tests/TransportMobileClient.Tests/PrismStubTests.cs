@@ -168,7 +168,7 @@ namespace TransportMobileClient.Tests
             public IDialogParameters Opened { get; private set; }
             public bool CanCloseDialog() => true;
             public void OnDialogClosed() { }
-            public void OnDialogOpened(IDialogParameters parameters) => Opened = parameters;
+            public void OnDialogOpened(IDialogParameters parameters) { Opened = parameters; RequestClose?.Invoke(null); }
             public void Answer(bool yes) => RequestClose?.Invoke(new DialogParameters { { "Yes", yes } });
         }
 
@@ -281,6 +281,7 @@ namespace TransportMobileClient.Tests
             var shown = Assert.IsType<DialogContainer>(page.Content);
             var vm = Assert.IsType<AskDialogVM>(shown.Dialog.BindingContext);
             Assert.Equal("?", vm.Opened.GetValue<string>("Question"));
+            Assert.Null(closed);
             vm.Answer(true);
 
             Assert.Same(content, page.Content);

@@ -10,7 +10,7 @@ namespace Prism.Services.Dialogs
     /// <summary>
     /// Shows a registered dialog view over the current page: the page's Content is put into a
     /// <see cref="DialogContainer"/> together with a mask and the dialog, and put back when the dialog's
-    /// IDialogAware raises RequestClose (and CanCloseDialog agrees).
+    /// IDialogAware raises RequestClose after it was opened (and CanCloseDialog agrees).
     /// </summary>
     public class DialogService : IDialogService
     {
@@ -45,9 +45,10 @@ namespace Prism.Services.Dialogs
                     dialogAware.OnDialogClosed();
                     callback?.Invoke(new DialogResult { Parameters = result ?? new DialogParameters() });
                 };
-                dialogAware.RequestClose += requestClose;
                 dialogAware.OnDialogOpened(parameters);
                 dialogContainer.Open();
+                // Heard only once the dialog is open: a close asked for while opening goes unheard.
+                dialogAware.RequestClose += requestClose;
             }
             catch (Exception e)
             {
