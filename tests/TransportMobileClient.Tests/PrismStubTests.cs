@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using AndroidHost;
 using DryIoc;
 using Prism;
 using Prism.Commands;
@@ -134,9 +135,15 @@ namespace TransportMobileClient.Tests
             Assert.Equal(1, raised);
             Assert.True(command.CanExecute(null));
         }
+    }
 
-        // Navigation and dialogs through a small app of the test's own pages.
-
+    /// <summary>
+    /// Navigation and dialogs of the Prism stand-in through a small app of the test's own pages, on the host's
+    /// Forms platform and UI thread (Forms keeps its state in statics, hence the host's collection).
+    /// </summary>
+    [Collection(HostCollection.Name)]
+    public class PrismNavigationTests
+    {
         public class ShellPage : FlyoutPage
         {
             public ShellPage() { Flyout = new ContentPage { Title = "Menu" }; }
@@ -148,8 +155,8 @@ namespace TransportMobileClient.Tests
 
         public class PageVM : IInitialize, INavigatedAware, IDestructible
         {
-            public PageVM(Repository repository, INavigationService navigation) { Repository = repository; Navigation = navigation; }
-            public Repository Repository { get; }
+            public PageVM(PrismStubTests.Repository repository, INavigationService navigation) { Repository = repository; Navigation = navigation; }
+            public PrismStubTests.Repository Repository { get; }
             public INavigationService Navigation { get; }
             public INavigationParameters Initialized { get; private set; }
             public INavigationParameters NavigatedTo { get; private set; }
@@ -174,13 +181,6 @@ namespace TransportMobileClient.Tests
 
         private class TestApp : PrismApplication
         {
-            static TestApp()
-            {
-                // Just enough platform for Application and pages (the host's fuller one stands in for the app's runs).
-                Device.PlatformServices = new MinimalPlatform();
-                DependencyService.Register<Xamarin.Forms.Internals.ISystemResourcesProvider, MinimalPlatform>();
-            }
-
             public TestApp() : base(new Initializer()) { }
             protected override void RegisterTypes(IContainerRegistry registry)
             {
@@ -194,102 +194,97 @@ namespace TransportMobileClient.Tests
             public INavigationService AppNavigation => NavigationService;
             private class Initializer : IPlatformInitializer
             {
-                public void RegisterTypes(IContainerRegistry registry) => registry.RegisterSingleton<IClock, Clock>();
+                public void RegisterTypes(IContainerRegistry registry) => registry.RegisterSingleton<PrismStubTests.IClock, PrismStubTests.Clock>();
             }
         }
 
-        private sealed class MinimalPlatform : Xamarin.Forms.Internals.IPlatformServices, Xamarin.Forms.Internals.ISystemResourcesProvider
+        private static async Task OnUiThread(Func<TestApp, Task> test)
         {
-            public bool IsInvokeRequired => false;
-            public string RuntimePlatform => Device.Android;
-            public OSAppTheme RequestedTheme => OSAppTheme.Light;
-            public void BeginInvokeOnMainThread(Action action) => action();
-            public System.Reflection.Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
-            public Xamarin.Forms.Internals.IResourceDictionary GetSystemResources() => new ResourceDictionary();
-            public Xamarin.Forms.Internals.Ticker CreateTicker() => throw new NotSupportedException();
-            public string GetHash(string input) => throw new NotSupportedException();
-            public string GetMD5Hash(string input) => throw new NotSupportedException();
-            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
-            public Color GetNamedColor(string name) => Color.Default;
-            public Task<System.IO.Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
-            public Xamarin.Forms.Internals.IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
-            public void OpenUriAction(Uri uri) => throw new NotSupportedException();
-            public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException();
-            public void QuitApplication() => throw new NotSupportedException();
-            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
+            using var ui = new UiThread();
+            using var platform = new FormsPlatform(ui);
+            ui.Invoke(() => platform.Init(new[] { typeof(PrismNavigationTests).Assembly }, HostCollection.NewDataDir()));
+            var app = ui.Invoke(() => new TestApp());
+            ui.Invoke(() => platform.Load(app));
+            await ui.Invoke(() => test(app));
         }
 
         [Fact]
         public async Task AbsoluteUriBuildsFlyoutNavigationPageAndPageWithViewModelsBoundAndInitialised()
         {
-            var app = new TestApp();
-            var parameters = new NavigationParameters { { "Region", 5 } };
+            await OnUiThread(async app =>
+            {
+                var parameters = new NavigationParameters { { "Region", 5 } };
 
-            var result = await app.AppNavigation.NavigateAsync("/ShellPage/Frame1Page/HomePage", parameters);
+                var result = await app.AppNavigation.NavigateAsync("/ShellPage/Frame1Page/HomePage", parameters);
 
-            Assert.True(result.Success, result.Exception?.ToString());
-            var shell = Assert.IsType<ShellPage>(app.MainPage);
-            var frame = Assert.IsType<Frame1Page>(shell.Detail);
-            var home = Assert.IsType<HomePage>(frame.CurrentPage);
-            Assert.Same(home, PageUtilities.GetCurrentPage(app));
-            var vm = Assert.IsType<PageVM>(home.BindingContext);
-            Assert.Same(shell, ((PageNavigationService)((ShellVM)shell.BindingContext).Navigation).Page);
-            Assert.Same(home, ((PageNavigationService)vm.Navigation).Page);
-            Assert.Same(vm.Navigation, vm.Repository.Navigation);
-            Assert.Equal(5, vm.Initialized.GetValue<int>("Region"));
-            Assert.Same(parameters, vm.NavigatedTo);
+                Assert.True(result.Success, result.Exception?.ToString());
+                var shell = Assert.IsType<ShellPage>(app.MainPage);
+                var frame = Assert.IsType<Frame1Page>(shell.Detail);
+                var home = Assert.IsType<HomePage>(frame.CurrentPage);
+                Assert.Same(home, PageUtilities.GetCurrentPage(app));
+                var vm = Assert.IsType<PageVM>(home.BindingContext);
+                Assert.Same(shell, ((PageNavigationService)((ShellVM)shell.BindingContext).Navigation).Page);
+                Assert.Same(home, ((PageNavigationService)vm.Navigation).Page);
+                Assert.Same(vm.Navigation, vm.Repository.Navigation);
+                Assert.Equal(5, vm.Initialized.GetValue<int>("Region"));
+                Assert.Same(parameters, vm.NavigatedTo);
+            });
         }
 
         [Fact]
         public async Task GoBackWithParametersReachesThePreviousViewModelWithWhatTheLeavingOneAdded()
         {
-            var app = new TestApp();
-            await app.AppNavigation.NavigateAsync("/ShellPage/Frame1Page/HomePage");
-            var home = (PageVM)PageUtilities.GetCurrentPage(app).BindingContext;
-            await home.Navigation.NavigateAsync("DetailPage", animated: false);
-            var detailPage = PageUtilities.GetCurrentPage(app);
-            var detail = (PageVM)detailPage.BindingContext;
-            detail.AddOnLeaving = "Canceled";
+            await OnUiThread(async app =>
+            {
+                await app.AppNavigation.NavigateAsync("/ShellPage/Frame1Page/HomePage");
+                var home = (PageVM)PageUtilities.GetCurrentPage(app).BindingContext;
+                await home.Navigation.NavigateAsync("DetailPage", animated: false);
+                var detailPage = PageUtilities.GetCurrentPage(app);
+                var detail = (PageVM)detailPage.BindingContext;
+                detail.AddOnLeaving = "Canceled";
 
-            var result = await detail.Navigation.GoBackAsync(new NavigationParameters { { "Selected", "A" } });
+                var result = await detail.Navigation.GoBackAsync(new NavigationParameters { { "Selected", "A" } });
 
-            Assert.True(result.Success, result.Exception?.ToString());
-            Assert.Equal("A", home.NavigatedTo.GetValue<string>("Selected"));
-            Assert.True(home.NavigatedTo.ContainsKey("Canceled"));
-            Assert.True(detail.Destroyed);
-            Assert.Null(home.NavigatedTo.GetValue<string>("Missing"));
+                Assert.True(result.Success, result.Exception?.ToString());
+                Assert.Equal("A", home.NavigatedTo.GetValue<string>("Selected"));
+                Assert.True(home.NavigatedTo.ContainsKey("Canceled"));
+                Assert.True(detail.Destroyed);
+                Assert.Null(home.NavigatedTo.GetValue<string>("Missing"));
 
-            await home.Navigation.NavigateAsync("DetailPage", animated: false);
-            var again = (PageVM)PageUtilities.GetCurrentPage(app).BindingContext;
-            again.AddOnLeaving = "Back";
-            await ((NavigationPage)PageUtilities.GetCurrentPage(app).Parent).PopAsync();
-            Assert.True(home.NavigatedTo.ContainsKey("Back"));
-            Assert.True(again.Destroyed);
+                await home.Navigation.NavigateAsync("DetailPage", animated: false);
+                var again = (PageVM)PageUtilities.GetCurrentPage(app).BindingContext;
+                again.AddOnLeaving = "Back";
+                await ((NavigationPage)PageUtilities.GetCurrentPage(app).Parent).PopAsync();
+                Assert.True(home.NavigatedTo.ContainsKey("Back"));
+                Assert.True(again.Destroyed);
+            });
         }
 
         [Fact]
         public async Task DialogIsShownOverTheCurrentPageUntilItClosesAndItsResultReachesTheCallback()
         {
-            var app = new TestApp();
-            await app.AppNavigation.NavigateAsync("/ShellPage/Frame1Page/HomePage");
-            var page = (ContentPage)PageUtilities.GetCurrentPage(app);
-            var content = page.Content = new Label { Text = "under" };
-            var dialogs = app.Container.Resolve<IDialogService>();
-            IDialogResult closed = null;
+            await OnUiThread(async app =>
+            {
+                await app.AppNavigation.NavigateAsync("/ShellPage/Frame1Page/HomePage");
+                var page = (ContentPage)PageUtilities.GetCurrentPage(app);
+                var content = page.Content = new Label { Text = "under" };
+                var dialogs = app.Container.Resolve<IDialogService>();
+                IDialogResult closed = null;
 
-            dialogs.ShowDialog("AskDialog", new DialogParameters { { "Question", "?" } }, r => closed = r);
-            var shown = Assert.IsType<DialogContainer>(page.Content);
-            var vm = Assert.IsType<AskDialogVM>(shown.Dialog.BindingContext);
-            Assert.Equal("?", vm.Opened.GetValue<string>("Question"));
-            Assert.Null(closed);
-            vm.Answer(true);
+                dialogs.ShowDialog("AskDialog", new DialogParameters { { "Question", "?" } }, r => closed = r);
+                var shown = Assert.IsType<DialogContainer>(page.Content);
+                var vm = Assert.IsType<AskDialogVM>(shown.Dialog.BindingContext);
+                Assert.Equal("?", vm.Opened.GetValue<string>("Question"));
+                Assert.Null(closed);
+                vm.Answer(true);
 
-            Assert.Same(content, page.Content);
-            Assert.Null(closed.Exception);
-            Assert.True(closed.Parameters.GetValue<bool>("Yes"));
+                Assert.Same(content, page.Content);
+                Assert.Null(closed.Exception);
+                Assert.True(closed.Parameters.GetValue<bool>("Yes"));
 
-            dialogs.ShowDialog("NoSuchDialog", null, r => closed = r);
-            Assert.NotNull(closed.Exception);
+                dialogs.ShowDialog("NoSuchDialog", null, r => closed = r);
+                Assert.NotNull(closed.Exception);
+            });
         }
     }
 }
