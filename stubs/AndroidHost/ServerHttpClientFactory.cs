@@ -1,5 +1,5 @@
-// Stand-in for the phone's network as the Android head gives it to the ServerClient: every request the ServerClient
-// makes goes to the stub server at TRANSIT_SERVER_URL instead of the hosts written in ServerClient.cs.
+// Stand-in for the Android head (002): the network as the phone gives it to the ServerClient. Every request the
+// ServerClient makes goes to the stub server at TRANSIT_SERVER_URL instead of the hosts written in ServerClient.cs.
 using System;
 using System.Net.Http;
 using System.Threading;

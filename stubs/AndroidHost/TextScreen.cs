@@ -1,6 +1,6 @@
-// Stand-in for the phone's screen and touch (the Android head's renderers): prints the page on top, its visible
-// elements with indexes, and the open alert; carries out tap/type/toggle/scan/navigate/alert on those elements as the
-// renderers pass a touch to Xamarin.Forms. Everything here runs on the UI thread.
+// Stand-in for the Android head (002): its screen and touch, as its renderers give them. Prints the page on top, its
+// visible elements with indexes and the open alert; carries out tap/type/toggle/scan/navigate/alert on those elements
+// as the renderers pass a touch to Xamarin.Forms. Everything here runs on the UI thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,6 +21,9 @@ namespace AndroidHost
             new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         private readonly ConditionalWeakTable<WebView, string> _loadedUrls = new ConditionalWeakTable<WebView, string>();
         private readonly ConditionalWeakTable<View, object> _scannedPreviews = new ConditionalWeakTable<View, object>();
+
+        /// <summary>Above 0 while walking inside an element whose line already gives its texts: only targets print.</summary>
+        private int _summarized;
 
         public TextScreen(FormsPlatform platform)
         {
@@ -189,11 +192,28 @@ namespace AndroidHost
             if (taps.Count > 0 && element is View view)
             {
                 Add("Tap: " + Summary(view), () => Tap(taps, view), view, depth);
-                depth++;
+                WalkSummarized(view, depth + 1);
+                return;
             }
 
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Walk(child, depth);
+        }
+
+        private void WalkSummarized(Element element, int depth, bool self = false)
+        {
+            _summarized++;
+            try
+            {
+                if (self) Walk(element, depth);
+                else
+                    foreach (var child in ((IElementController)element).LogicalChildren)
+                        Walk(child, depth);
+            }
+            finally
+            {
+                _summarized--;
+            }
         }
 
         private void WalkList(ListView listView, int depth)
@@ -226,7 +246,7 @@ namespace AndroidHost
             if (listView == null) Line("Group: " + text, depth);
             else if (group < 0) Add("Item: " + text, () => listView.NotifyRowTapped(index, cell), listView, depth);
             else Add("Item: " + text, () => listView.NotifyRowTapped(group, index, cell), listView, depth);
-            if (cell is ViewCell { View: { } cellView }) Walk(cellView, depth + 1);
+            if (cell is ViewCell { View: { } cellView }) WalkSummarized(cellView, depth + 1, self: true);
         }
 
         private void WalkItems(ItemsView itemsView, int depth)
@@ -274,8 +294,7 @@ namespace AndroidHost
                 }, view, depth);
             else if (!selectable) Line("Group: " + Summary(view), depth);
             else Line("Item: " + Summary(view), depth);
-            foreach (var child in ((IElementController)view).LogicalChildren)
-                Walk(child, depth + 1);
+            WalkSummarized(view, depth + 1);
         }
 
         /// <summary>The item's view made from the template as the items renderer makes it: once per item.</summary>
@@ -380,8 +399,10 @@ namespace AndroidHost
                 Collect(child, texts);
         }
 
-        private void Line(string text, int depth) =>
-            _text.Append(' ', 5 + depth * 2).AppendLine(text.Replace("\n", " ").Trim());
+        private void Line(string text, int depth)
+        {
+            if (_summarized == 0) _text.Append(' ', 5 + depth * 2).AppendLine(text.Replace("\n", " ").Trim());
+        }
 
         private void Add(string text, Action? tap, Element element, int depth = 0, Action<string>? type = null,
             Action? toggle = null, Action<string>? scan = null, Action<string>? navigate = null)
