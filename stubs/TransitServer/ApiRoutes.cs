@@ -117,6 +117,7 @@ public static partial class ApiRoutes
                 TransitState.CheckAmount(request.Amount, type.Price);
                 state.ChangeBalance(account, -type.Price);
                 pass = state.IssuePass(account, request.OperationId, type, request.Series, request.Number, request.ClientStartOperationTime);
+                account.BalanceTime = TransitState.BalanceTimeAfter(pass.DateAdded);
                 pass = WithCheck(state, call.BaseUrl, pass);
                 Console.WriteLine($"[stub] {account.Phone} bought pass {pass.Id} '{type.Name}' for {type.Price / 100m} ₽");
             }
@@ -312,6 +313,7 @@ public static partial class ApiRoutes
                 TransitState.CheckAmount(request.Amount, TransitData.RidePrice(trip, subTrip, request.ZoneEntranceStationNumber, request.ZoneExitStationNumber, request.ForwardDirection));
                 state.ChangeBalance(account, -request.Amount);
                 ticket = state.IssueTicket(account.Phone, request.ClientOperationId, request.Amount, null);
+                account.BalanceTime = TransitState.BalanceTimeAfter(ticket.Time);
             }
             Console.WriteLine($"[stub] {account.Phone} paid ticket {ticket.Id} on '{subTrip?.Name ?? trip.Name}' {(request.LongTicketId.HasValue ? $"with pass {request.LongTicketId}" : $"for {request.Amount / 100m} ₽")}");
         }

@@ -236,12 +236,18 @@ public class TransitState
         };
     }
 
+    /// <summary>
+    /// The balance's time: the app keeps it in whole seconds and subtracts from the balance the sales it holds
+    /// confirmed after it, so it is the whole second after the last change or sale.
+    /// </summary>
+    public static DateTimeOffset BalanceTimeAfter(DateTimeOffset time) => DateTimeOffset.FromUnixTimeSeconds(time.ToUnixTimeSeconds() + 1);
+
     public void ChangeBalance(Account account, int amount)
     {
         if (account.Balance + amount < 0)
             throw new ApiError(ErrorCodes.InsufficientFunds, "Недостаточно средств на счете");
         account.Balance += amount;
-        account.BalanceTime = DateTimeOffset.Now;
+        account.BalanceTime = BalanceTimeAfter(DateTimeOffset.Now);
         if (amount < 0)
             StartAutoReplenishmentIfLow(account);
     }
