@@ -78,7 +78,7 @@ namespace TransportMobileClient.Tests
         }
 
         /// <summary>Job 1 as a new user does it, up to the code typed; the app then shows the welcome.</summary>
-        public async Task RegisterByPhone(string code = null)
+        public async Task RegisterByPhone()
         {
             WaitFor("Не пользуетесь Телеграм");
             Tap("Не пользуетесь Телеграм");
@@ -87,7 +87,7 @@ namespace TransportMobileClient.Tests
             Do("toggle", "Switch");
             Tap("Получить код");
             Tap("OK");
-            Type("Введите код из СМС", code ?? await Server.SmsCode(Number));
+            Type("Введите код из СМС", await Server.SmsCode(Number));
             Tap("Зарегистрироваться");
         }
 
@@ -160,8 +160,8 @@ namespace TransportMobileClient.Tests
             var code = await phone.Server.SmsCode(Phone.Number);
             phone.Type("Введите код из СМС", code == "111111" ? "222222" : "111111");
             phone.Tap("Зарегистрироваться");
-            var screen = phone.WaitFor("dialog");
-            Assert.Contains("код", screen, StringComparison.OrdinalIgnoreCase);
+            phone.WaitFor("Неверный код подтверждения");
+            phone.Tap("OK");
             Assert.Equal("PhoneVerificationPage", phone.PageName);
         }
 
