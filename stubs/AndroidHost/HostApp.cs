@@ -43,6 +43,8 @@ namespace AndroidHost
             var host = new HostApp();
             host.Invoke(() => host.Create(dataDir, new Uri(serverUrl)));
             host.WaitIdle();
+            // The first commands refer to the screen as it is shown after the start.
+            host.Show();
             return host;
         }
 
@@ -179,11 +181,10 @@ namespace AndroidHost
         {
             try
             {
-                Invoke(() =>
-                {
-                    App?.SendSleep();
-                    _platform.Dispose();
-                });
+                Invoke(() => App?.SendSleep());
+                // The workers pause on their own threads; an app started next in this process must not meet them.
+                WaitIdle();
+                Invoke(_platform.Dispose);
             }
             finally
             {
