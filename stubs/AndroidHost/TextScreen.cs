@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -156,6 +157,10 @@ namespace AndroidHost
                 case Switch toggle:
                     Add("Switch: " + (toggle.IsToggled ? "on" : "off"), null, toggle, depth,
                         toggle: () => toggle.IsToggled = !toggle.IsToggled);
+                    return;
+                case CheckBox checkBox:
+                    Add("CheckBox: " + (checkBox.IsChecked ? "on" : "off"), null, checkBox, depth,
+                        toggle: () => checkBox.IsChecked = !checkBox.IsChecked);
                     return;
                 case WebView webView:
                     Load(webView);
@@ -381,7 +386,27 @@ namespace AndroidHost
         {
             var texts = new List<string>();
             Collect(element, texts);
+            if (texts.Count == 0) CollectImages(element, texts);
             return string.Join(" | ", texts);
+        }
+
+        /// <summary>An element with no text is told by its images, e.g. (Close) for resource://...Resources.Close.svg.</summary>
+        private static void CollectImages(Element element, List<string> texts)
+        {
+            if (element is VisualElement { IsVisible: false }) return;
+            var source = element.GetType().GetProperty("Source")?.GetValue(element) switch
+            {
+                UriImageSource uri => uri.Uri?.ToString(),
+                FileImageSource file => file.File,
+                _ => null,
+            };
+            if (!string.IsNullOrEmpty(source))
+            {
+                var name = Path.GetFileNameWithoutExtension(source.TrimEnd('/'));
+                texts.Add("(" + name.Substring(name.LastIndexOf('.') + 1) + ")");
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                CollectImages(child, texts);
         }
 
         private static void Collect(Element element, List<string> texts)
