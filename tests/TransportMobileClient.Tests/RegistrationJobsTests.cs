@@ -173,6 +173,8 @@ namespace TransportMobileClient.Tests
             phone.Type("000 000-00-00", "9001234567");
             phone.Do("toggle", "Switch");
             phone.Tap("Зарегистрироваться");
+            // The user goes to Telegram once the app has asked for the link and opened it.
+            Assert.True(phone.Host.WaitFor(() => !phone.Host.Show().Contains("(busy)"), TimeSpan.FromSeconds(15)));
 
             phone.Host.Command("sleep");
             phone.Host.Command("resume");
@@ -207,7 +209,7 @@ namespace TransportMobileClient.Tests
             await phone.RegisterToMainPage();
             phone.OpenMenu("Связь с разработчиком");
             phone.Tap("Отправить лог");
-            Assert.Equal("AboutProblemPage", phone.PageName);
+            phone.WaitFor("Введите текст обращения");
             phone.Type("Введите текст обращения", "Не открывается билет");
             phone.Tap("Отправить лог");
             phone.WaitFor("Сообщение отправлено");
@@ -225,7 +227,9 @@ namespace TransportMobileClient.Tests
             await using var phone = await Phone.Start();
             await phone.RegisterToMainPage();
             phone.OpenMenu("Закрыть аккаунт");
+            phone.WaitFor("Закрытие аккаунта");
             phone.Tap("Закрыть аккаунт");
+            phone.WaitFor("alert yes");
             phone.Host.Command("alert yes");
             phone.WaitFor("Ваш аккаунт закрыт");
             phone.Tap("OK");
@@ -242,6 +246,7 @@ namespace TransportMobileClient.Tests
             await phone.RegisterToMainPage();
             // The logout icon beside the phone number at the menu's top.
             phone.OpenMenu("Tap:");
+            phone.WaitFor("alert yes");
             phone.Host.Command("alert yes");
             phone.WaitFor("Не пользуетесь Телеграм");
             Assert.Equal("TelegramPhoneVerificationPage", phone.PageName);
