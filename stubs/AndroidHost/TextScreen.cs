@@ -81,7 +81,7 @@ namespace AndroidHost
             {
                 _text.AppendLine("--- alert ---");
                 _text.AppendLine("    " + alert.Title);
-                _text.AppendLine("    " + alert.Message);
+                _text.AppendLine("    " + alert.Message?.Replace("\n", "\n    "));
                 if (alert.Accept != null) _text.AppendLine("    alert yes: " + alert.Accept);
                 _text.AppendLine("    alert no: " + alert.Cancel);
             }
@@ -105,6 +105,8 @@ namespace AndroidHost
                 return _platform.AnswerAlert(argument == "yes") ? "" : "no alert is open";
             }
 
+            // The alert is modal: the page under it takes no touches until it is answered.
+            if (_platform.Alerts.Count > 0) return "an alert is open: answer it with alert yes|no";
             var parts = argument.Split(' ', 2);
             if (!int.TryParse(parts[0], out var index) || index < 0 || index >= _targets.Count)
                 return $"no element {parts[0]} on the screen";
