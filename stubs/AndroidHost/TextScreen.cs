@@ -69,10 +69,11 @@ namespace AndroidHost
 
             _text.AppendLine($"=== {page.Title} ({page.GetType().Name}) ===");
             // The flyout's menu button stands in the navigation bar of the detail's root page.
-            if (FindFlyout(top) is { IsPresented: false, Flyout: not null } flyout
+            var navigationBar = NavigationPage.GetHasNavigationBar(page);
+            if (navigationBar && FindFlyout(top) is { IsPresented: false, Flyout: not null } flyout
                 && (page.Parent is not NavigationPage navigation || navigation.RootPage == page))
                 Add("Menu button", () => flyout.IsPresented = true, page);
-            if (page.Parent is NavigationPage && NavigationPage.GetTitleView(page) is { } titleView)
+            if (navigationBar && page.Parent is NavigationPage && NavigationPage.GetTitleView(page) is { } titleView)
                 Walk(titleView, 0);
             foreach (var item in page.ToolbarItems)
                 Add("Toolbar: " + item.Text, ((IMenuItemController)item).Activate, item);
