@@ -277,7 +277,7 @@ namespace AndroidHost
                 }
 
                 WalkItem(itemsView, grouped.GroupHeaderTemplate, item, false, depth);
-                foreach (var child in (IEnumerable)item)
+                foreach (var child in item as IEnumerable ?? Array.Empty<object>())
                     WalkItem(itemsView, itemsView.ItemTemplate, child, true, depth + 1);
             }
         }
