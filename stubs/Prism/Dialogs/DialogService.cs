@@ -36,14 +36,24 @@ namespace Prism.Services.Dialogs
                     ?? throw new InvalidOperationException($"The dialog '{name}' needs a ContentPage to be shown over.");
                 var dialogContainer = new DialogContainer(page, view);
 
+                Action<IDialogParameters> close = result =>
+                {
+                    dialogContainer.Close();
+                    dialogAware.OnDialogClosed();
+                    callback?.Invoke(new DialogResult { Parameters = result ?? new DialogParameters() });
+                };
                 Action<IDialogParameters> requestClose = null;
                 requestClose = result =>
                 {
                     if (!dialogAware.CanCloseDialog()) return;
                     dialogAware.RequestClose -= requestClose;
-                    dialogContainer.Close();
-                    dialogAware.OnDialogClosed();
-                    callback?.Invoke(new DialogResult { Parameters = result ?? new DialogParameters() });
+                    close(result);
+                };
+                // The page going away (navigation destroys it) takes the dialog with it, closed without a result.
+                dialogContainer.Dismiss = () =>
+                {
+                    dialogAware.RequestClose -= requestClose;
+                    close(null);
                 };
                 dialogAware.OnDialogOpened(parameters);
                 dialogContainer.Open();
@@ -84,6 +94,9 @@ namespace Prism.Services.Dialogs
         public BoxView Mask { get; }
 
         public View Dialog { get; }
+
+        /// <summary>Closes the dialog without a result, as when its page is destroyed.</summary>
+        internal Action Dismiss { get; set; }
 
         internal void Open()
         {

@@ -7,6 +7,7 @@ using Prism.AppModel;
 using Prism.Common;
 using Prism.Ioc;
 using Prism.Mvvm;
+using Prism.Services.Dialogs;
 using Xamarin.Forms;
 
 namespace Prism.Navigation
@@ -252,11 +253,17 @@ namespace Prism.Navigation
             if (page != null) ForPageAndViewModel<INavigatedAware>(page, a => a.OnNavigatedTo(parameters));
         }
 
-        /// <summary>Destroys the page, the pages it holds and their view models.</summary>
+        /// <summary>Destroys the page, the pages it holds and their view models; dialogs open over them close.</summary>
         private static void Destroy(Page page)
         {
             foreach (var inner in PageUtilities.GetPagesWithin(page).ToList())
+            {
+                var dialogs = new List<DialogContainer>();
+                for (var dialog = (inner as ContentPage)?.Content as DialogContainer; dialog != null; dialog = dialog.PageContent as DialogContainer)
+                    dialogs.Add(dialog);
+                foreach (var dialog in dialogs) dialog.Dismiss();
                 ForPageAndViewModel<IDestructible>(inner, d => d.Destroy());
+            }
         }
 
         private static void ForPageAndViewModel<T>(Page page, Action<T> action) where T : class
