@@ -69,10 +69,11 @@ namespace AndroidHost
 
             _text.AppendLine($"=== {page.Title} ({page.GetType().Name}) ===");
             // The flyout's menu button stands in the navigation bar of the detail's root page.
-            if (FindFlyout(top) is { IsPresented: false, Flyout: not null } flyout
+            var navigationBar = NavigationPage.GetHasNavigationBar(page);
+            if (navigationBar && FindFlyout(top) is { IsPresented: false, Flyout: not null } flyout
                 && (page.Parent is not NavigationPage navigation || navigation.RootPage == page))
                 Add("Menu button", () => flyout.IsPresented = true, page);
-            if (page.Parent is NavigationPage && NavigationPage.GetTitleView(page) is { } titleView)
+            if (navigationBar && page.Parent is NavigationPage && NavigationPage.GetTitleView(page) is { } titleView)
                 Walk(titleView, 0);
             foreach (var item in page.ToolbarItems)
                 Add("Toolbar: " + item.Text, ((IMenuItemController)item).Activate, item);
@@ -81,7 +82,7 @@ namespace AndroidHost
             {
                 _text.AppendLine("--- alert ---");
                 _text.AppendLine("    " + alert.Title);
-                _text.AppendLine("    " + alert.Message);
+                _text.AppendLine("    " + alert.Message?.Replace("\n", "\n    "));
                 if (alert.Accept != null) _text.AppendLine("    alert yes: " + alert.Accept);
                 _text.AppendLine("    alert no: " + alert.Cancel);
             }
@@ -105,6 +106,8 @@ namespace AndroidHost
                 return _platform.AnswerAlert(argument == "yes") ? "" : "no alert is open";
             }
 
+            // The alert is modal: the page under it takes no touches until it is answered.
+            if (_platform.Alerts.Count > 0) return "an alert is open: answer it with alert yes|no";
             var parts = argument.Split(' ', 2);
             if (!int.TryParse(parts[0], out var index) || index < 0 || index >= _targets.Count)
                 return $"no element {parts[0]} on the screen";
@@ -274,7 +277,7 @@ namespace AndroidHost
                 }
 
                 WalkItem(itemsView, grouped.GroupHeaderTemplate, item, false, depth);
-                foreach (var child in (IEnumerable)item)
+                foreach (var child in item as IEnumerable ?? Array.Empty<object>())
                     WalkItem(itemsView, itemsView.ItemTemplate, child, true, depth + 1);
             }
         }
