@@ -245,7 +245,7 @@ namespace TransportMobileClient.Tests
             await using var phone = await Phone.Start();
             await phone.RegisterToMainPage();
             // The logout icon beside the phone number at the menu's top.
-            phone.OpenMenu("Tap:");
+            phone.OpenMenu("(logout)");
             phone.WaitFor("alert yes");
             phone.Host.Command("alert yes");
             phone.WaitFor("Не пользуетесь Телеграм");
