@@ -15,6 +15,7 @@ namespace AndroidHost
         private readonly PhoneNotificationManager _notificationManager = new PhoneNotificationManager();
         private readonly FormsPlatform _platform;
         private readonly TextScreen _screen;
+        private bool _stopped;
 
         private HostApp()
         {
@@ -64,7 +65,8 @@ namespace AndroidHost
         public void Invoke(Action action) => _ui.Invoke(action);
 
         /// <summary>Prints the screen as the text screen shows it.</summary>
-        public string Show() => Invoke(_screen.Render);
+        public string Show() =>
+            (_stopped ? "(the app is in the background: resume brings it back)" + Environment.NewLine : "") + Invoke(_screen.Render);
 
         /// <summary>
         /// Runs one text-screen command (tap N, type N TEXT, toggle N, back, alert yes|no, scan TEXT, navigate N URL,
@@ -90,14 +92,10 @@ namespace AndroidHost
                     else Thread.Sleep(TimeSpan.FromSeconds(seconds));
                     break;
                 case "sleep":
-                    // The activity's stop: MainActivity.OnStop removes the notifications, then the app sleeps.
-                    Invoke(() =>
-                    {
-                        _notificationManager.Dispose();
-                        App.SendSleep();
-                    });
+                    Invoke(Stop);
                     break;
                 case "resume":
+                    _stopped = false;
                     Invoke(App.SendResume);
                     break;
                 case "back":
@@ -147,9 +145,16 @@ namespace AndroidHost
             }
             if (_platform.TopPage?.SendBackButtonPressed() == true) return "";
             // Nothing handled it: Android closes the activity, which stops it.
+            Stop();
+            return "back: not handled, the activity closes and the app sleeps (resume brings it back)";
+        }
+
+        /// <summary>The activity's stop: MainActivity.OnStop removes the notifications, then the app sleeps.</summary>
+        private void Stop()
+        {
+            _stopped = true;
             _notificationManager.Dispose();
             App.SendSleep();
-            return "back: not handled, the activity closes and the app sleeps (resume brings it back)";
         }
 
         /// <summary>Waits until the UI thread and the server requests have been quiet for a moment (at most 10 s).</summary>
