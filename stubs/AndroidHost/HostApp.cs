@@ -1,6 +1,7 @@
 // Stand-in for the Android head (002 MainActivity.cs): starts the app as MainActivity.OnCreate does, on one UI
 // thread, and runs the text screen's commands on it. Tests start the app through HostApp.Start the same way.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -157,16 +158,31 @@ namespace AndroidHost
             App.SendSleep();
         }
 
-        /// <summary>Waits until the UI thread and the server requests have been quiet for a moment (at most 10 s).</summary>
+        /// <summary>
+        /// Waits until the app has been quiet for a moment (at most 10 s): the UI thread idle, no server request
+        /// open and next to no processor time used (work on other threads, such as making a key, counts as busy).
+        /// </summary>
         public void WaitIdle()
         {
-            var stopwatch = Stopwatch.StartNew();
             var quiet = TimeSpan.FromMilliseconds(200);
+            var stopwatch = Stopwatch.StartNew();
+            var samples = new Queue<(TimeSpan At, TimeSpan Processor)>();
             while (stopwatch.Elapsed < TimeSpan.FromSeconds(10))
             {
-                if (_ui.IsIdleFor(quiet) && ServerHttpClientFactory.RequestsInFlight == 0) return;
+                var now = (stopwatch.Elapsed, ProcessorTime());
+                samples.Enqueue(now);
+                while (samples.Count > 1 && now.Elapsed - samples.Peek().At > quiet) samples.Dequeue();
+                var (at, processor) = samples.Peek();
+                var calm = now.Elapsed - at >= quiet * 0.75 && now.Item2 - processor < quiet / 10;
+                if (calm && _ui.IsIdleFor(quiet) && ServerHttpClientFactory.RequestsInFlight == 0) return;
                 Thread.Sleep(20);
             }
+        }
+
+        private static TimeSpan ProcessorTime()
+        {
+            using var process = Process.GetCurrentProcess();
+            return process.TotalProcessorTime;
         }
 
         /// <summary>Waits until the condition, checked on the UI thread, holds; false after the timeout.</summary>
