@@ -236,12 +236,22 @@ public class TransitState
         };
     }
 
+    /// <summary>
+    /// The time of a balance change and of the ticket or pass that made it, in whole seconds: the app keeps the
+    /// balance's actualization time in whole seconds and takes a ticket confirmed after it off the balance it shows.
+    /// </summary>
+    public static DateTimeOffset WholeSecondsNow()
+    {
+        var now = DateTimeOffset.Now;
+        return now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
+    }
+
     public void ChangeBalance(Account account, int amount)
     {
         if (account.Balance + amount < 0)
             throw new ApiError(ErrorCodes.InsufficientFunds, "Недостаточно средств на счете");
         account.Balance += amount;
-        account.BalanceTime = DateTimeOffset.Now;
+        account.BalanceTime = WholeSecondsNow();
         if (amount < 0)
             StartAutoReplenishmentIfLow(account);
     }
@@ -274,7 +284,7 @@ public class TransitState
 
     public TicketRecord IssueTicket(string phone, Guid operationId, int amount, int? longTicketId)
     {
-        var now = DateTimeOffset.Now;
+        var now = WholeSecondsNow();
         var (symbol, color) = Data.SymbolOfDay(now);
         var ticket = new TicketRecord
         {
@@ -289,7 +299,7 @@ public class TransitState
     public LongTicket IssuePass(Account account, Guid operationId, LongTicketType type, string series, int number,
         DateTimeOffset? startTime)
     {
-        var now = DateTimeOffset.Now;
+        var now = WholeSecondsNow();
         var pass = new LongTicket
         {
             Id = NextId(),
