@@ -160,8 +160,13 @@ namespace TransportMobileClient.ViewModels.Main
 		{
 			get => _isSbpSubscriptionEnabled;
 			// The backing field does not change here. It changes only after the server confirms,
-			// so a read right after a set still returns the old value.
-			set => SetSbpSubscriptionEnabledWithServerNotification(value);
+			// so a read right after a set still returns the old value. The switch's two-way binding
+			// hands back every value raised here, so only a change reaches the server.
+			set
+			{
+				if (value != _isSbpSubscriptionEnabled)
+					SetSbpSubscriptionEnabledWithServerNotification(value);
+			}
 		}
 
 		
