@@ -154,6 +154,10 @@ namespace AndroidHost
                     Add("Switch: " + (toggle.IsToggled ? "on" : "off"), null, toggle, depth,
                         toggle: () => toggle.IsToggled = !toggle.IsToggled);
                     return;
+                case CheckBox box:
+                    Add("CheckBox: " + (box.IsChecked ? "on" : "off"), null, box, depth,
+                        toggle: () => box.IsChecked = !box.IsChecked);
+                    return;
                 case WebView webView:
                     Load(webView);
                     Add("WebView: " + UrlOf(webView), null, webView, depth, navigate: url => Navigate(webView, url));
