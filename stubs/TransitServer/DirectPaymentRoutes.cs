@@ -17,8 +17,6 @@ public static partial class ApiRoutes
             var payment = FindStarted(state, account, request.OperationId) ?? StartPayment(state, account, request, () =>
             {
                 var (trip, subTrip) = FindRoute(data, request.OrganizationId, request.ItineraryId);
-                if (!trip.PayBySbp)
-                    throw new ApiError(ErrorCodes.SbpNotAllowed, "Оплата через СБП на этом маршруте недоступна");
                 TransitState.CheckAmount(request.Amount, TransitData.RidePrice(trip, subTrip, request.ZoneEntranceStationNumber, request.ZoneExitStationNumber, request.ForwardDirection));
                 return trip.CarrierId;
             });
@@ -38,8 +36,6 @@ public static partial class ApiRoutes
             var payment = FindStarted(state, account, request.OperationId) ?? StartPayment(state, account, request, () =>
             {
                 var type = state.PassType(request.LongTicketTypeId);
-                if (!type.PayBySbp)
-                    throw new ApiError(ErrorCodes.SbpNotAllowed, "Покупка этого проездного через СБП недоступна");
                 TransitState.CheckAmount(request.Amount, type.Price);
                 return type.OrganizationId;
             });

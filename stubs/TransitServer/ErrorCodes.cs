@@ -16,7 +16,6 @@ public static class ErrorCodes
     public const int UnknownPassType = 24;
     public const int UnknownCarrier = 25;
     public const int OperationCancelled = 26;
-    public const int SbpNotAllowed = 27;
     public const int UnknownDirectPayment = 30;
     public const int DirectPaymentNotCancellable = 31;
     public const int WrongAmount = 32;

@@ -419,7 +419,9 @@ namespace TransportMobileClient.ViewModels
 
         public static async Task<string> ShowQrScanning(this INavigationService nav, QrCodeScanningVmParams ps)
 		{
-			var qrTaskCompletionSource = new TaskCompletionSource<string>();
+			// The caller goes on once the scanner page has closed, not inside the page's own handler,
+			// so a dialog it shows (an unknown route) is not laid over the closing page.
+			var qrTaskCompletionSource = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
 
 			var navigationParameters = new NavigationParameters
 			{
