@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -80,7 +81,7 @@ namespace AndroidHost
             {
                 _text.AppendLine("--- alert ---");
                 _text.AppendLine("    " + alert.Title);
-                _text.AppendLine("    " + alert.Message);
+                _text.AppendLine("    " + alert.Message?.Replace("\n", "\n    "));
                 if (alert.Accept != null) _text.AppendLine("    alert yes: " + alert.Accept);
                 _text.AppendLine("    alert no: " + alert.Cancel);
             }
@@ -104,6 +105,8 @@ namespace AndroidHost
                 return _platform.AnswerAlert(argument == "yes") ? "" : "no alert is open";
             }
 
+            // The alert is modal: the page under it takes no touches until it is answered.
+            if (_platform.Alerts.Count > 0) return "an alert is open: answer it with alert yes|no";
             var parts = argument.Split(' ', 2);
             if (!int.TryParse(parts[0], out var index) || index < 0 || index >= _targets.Count)
                 return $"no element {parts[0]} on the screen";
@@ -157,9 +160,9 @@ namespace AndroidHost
                     Add("Switch: " + (toggle.IsToggled ? "on" : "off"), null, toggle, depth,
                         toggle: () => toggle.IsToggled = !toggle.IsToggled);
                     return;
-                case CheckBox box:
-                    Add("CheckBox: " + (box.IsChecked ? "on" : "off"), null, box, depth,
-                        toggle: () => box.IsChecked = !box.IsChecked);
+                case CheckBox checkBox:
+                    Add("CheckBox: " + (checkBox.IsChecked ? "on" : "off"), null, checkBox, depth,
+                        toggle: () => checkBox.IsChecked = !checkBox.IsChecked);
                     return;
                 case WebView webView:
                     Load(webView);
@@ -385,7 +388,27 @@ namespace AndroidHost
         {
             var texts = new List<string>();
             Collect(element, texts);
+            if (texts.Count == 0) CollectImages(element, texts);
             return string.Join(" | ", texts);
+        }
+
+        /// <summary>An element with no text is told by its images, e.g. (Close) for resource://...Resources.Close.svg.</summary>
+        private static void CollectImages(Element element, List<string> texts)
+        {
+            if (element is VisualElement { IsVisible: false }) return;
+            var source = element.GetType().GetProperty("Source")?.GetValue(element) switch
+            {
+                UriImageSource uri => uri.Uri?.ToString(),
+                FileImageSource file => file.File,
+                _ => null,
+            };
+            if (!string.IsNullOrEmpty(source))
+            {
+                var name = Path.GetFileNameWithoutExtension(source.TrimEnd('/'));
+                texts.Add("(" + name.Substring(name.LastIndexOf('.') + 1) + ")");
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                CollectImages(child, texts);
         }
 
         private static void Collect(Element element, List<string> texts)

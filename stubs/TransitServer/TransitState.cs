@@ -237,21 +237,17 @@ public class TransitState
     }
 
     /// <summary>
-    /// The time of a balance change and of the ticket or pass that made it, in whole seconds: the app keeps the
-    /// balance's actualization time in whole seconds and takes a ticket confirmed after it off the balance it shows.
+    /// The balance's time: the app keeps it in whole seconds and subtracts from the balance the sales it holds
+    /// confirmed after it, so it is the whole second after the last change or sale.
     /// </summary>
-    public static DateTimeOffset WholeSecondsNow()
-    {
-        var now = DateTimeOffset.Now;
-        return now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
-    }
+    public static DateTimeOffset BalanceTimeAfter(DateTimeOffset time) => DateTimeOffset.FromUnixTimeSeconds(time.ToUnixTimeSeconds() + 1);
 
     public void ChangeBalance(Account account, int amount)
     {
         if (account.Balance + amount < 0)
             throw new ApiError(ErrorCodes.InsufficientFunds, "Недостаточно средств на счете");
         account.Balance += amount;
-        account.BalanceTime = WholeSecondsNow();
+        account.BalanceTime = BalanceTimeAfter(DateTimeOffset.Now);
         if (amount < 0)
             StartAutoReplenishmentIfLow(account);
     }
@@ -284,7 +280,7 @@ public class TransitState
 
     public TicketRecord IssueTicket(string phone, Guid operationId, int amount, int? longTicketId)
     {
-        var now = WholeSecondsNow();
+        var now = DateTimeOffset.Now;
         var (symbol, color) = Data.SymbolOfDay(now);
         var ticket = new TicketRecord
         {
@@ -299,7 +295,7 @@ public class TransitState
     public LongTicket IssuePass(Account account, Guid operationId, LongTicketType type, string series, int number,
         DateTimeOffset? startTime)
     {
-        var now = WholeSecondsNow();
+        var now = DateTimeOffset.Now;
         var pass = new LongTicket
         {
             Id = NextId(),
