@@ -148,9 +148,8 @@ namespace TransportMobileClient.Tests
             phone.WaitFor("10 поездок за неделю за 320.00 ₽");
             phone.Tap("Купить проездной");
             phone.WaitFor("Оплачен");
+            // Back on the main page the route stays chosen, now with the pass to pay.
             phone.Host.Command("back");
-
-            Rider.ChooseRouteByHand(phone, "№12 |", "А123ВС46");
             Assert.True(Rider.Shows(phone.WaitFor("Использовать проездной"), "10"), phone.Screen);
             phone.Tap("Использовать проездной");
             phone.WaitFor("Спасибо!");

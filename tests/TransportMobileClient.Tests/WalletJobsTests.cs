@@ -24,8 +24,8 @@ namespace TransportMobileClient.Tests
             phone.WaitFor("Оплачен");
             Assert.Equal(80m, await Rider.Balance(phone));
 
+            // Back from the bought pass is the list of active passes (the menu's "Мои проездные").
             phone.Host.Command("back");
-            phone.OpenMenu("Мои проездные");
             var screen = phone.WaitFor("10 поездок на маршруте №12 за 7 дней");
             Assert.Equal("ActivePassListPage", phone.PageName);
             Assert.Contains("Действует по: | " + DateTime.Now.AddDays(7).ToString("dd.MM.yyyy"), screen);
