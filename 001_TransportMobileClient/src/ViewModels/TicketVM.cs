@@ -153,6 +153,14 @@ namespace TransportMobileClient.ViewModels
                     Events.SubscribeUI<TicketDirectPaymentStarted>(OnTicketDirectPaymentStarted));
 
                 await UpdateTicketAsync();
+                // Confirmed before the subscription (the event, once handled, clears the
+                // subscriptions): handled as the event would have been, so the action on
+                // confirmation still follows.
+                if (Ticket.State == Storage.TicketState.Confirmed && _subscriptions != null)
+                {
+                    OnTicketConfirmed(new TicketConfirmedEvent(Ticket.Id));
+                    return;
+                }
                 // If the gate URL is already stored, it opens now. Otherwise it waits for
                 // TicketDirectPaymentStarted.
                 await NavigateToSbpReplenishmentIfNeeded();
