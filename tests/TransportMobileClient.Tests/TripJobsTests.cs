@@ -148,8 +148,7 @@ namespace TransportMobileClient.Tests
             phone.WaitFor("10 поездок за неделю за 320.00 ₽");
             phone.Tap("Купить проездной");
             phone.WaitFor("Оплачен");
-            // Back on the main page the route stays chosen, now with the pass to pay.
-            phone.Host.Command("back");
+            // A second later the ticket page goes back by itself; the route stays chosen, now with the pass to pay.
             Assert.True(Rider.Shows(phone.WaitFor("Использовать проездной"), "10"), phone.Screen);
             phone.Tap("Использовать проездной");
             phone.WaitFor("Спасибо!");

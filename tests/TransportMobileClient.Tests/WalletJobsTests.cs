@@ -24,9 +24,8 @@ namespace TransportMobileClient.Tests
             phone.WaitFor("Оплачен");
             Assert.Equal(80m, await Rider.Balance(phone));
 
-            // Back from the bought pass is the list of active passes (the menu's "Мои проездные").
-            phone.Host.Command("back");
-            var screen = phone.WaitFor("10 поездок на маршруте №12 за 7 дней");
+            // A second later the ticket page gives way to the active passes (the menu's "Мои проездные").
+            var screen = phone.WaitFor("| Курская область | Маршруты №12");
             Assert.Equal("ActivePassListPage", phone.PageName);
             Assert.Contains("Действует по: | " + DateTime.Now.AddDays(7).ToString("dd.MM.yyyy"), screen);
         }
