@@ -200,8 +200,7 @@ namespace TransportMobileClient.Tests
             await phone.Server.Post($"stub/subscriptions/{subscription.GetProperty("Id").GetInt32()}/confirm");
             phone.Host.Command("sleep");
             phone.Host.Command("resume");
-            phone.Host.Command("wait 7");
-            Assert.Contains("Switch: on", phone.Screen);
+            phone.WaitFor("Switch: on", 20);
         }
 
         [Theory]
