@@ -376,6 +376,9 @@ namespace TransportMobileClient.Views
             // The source is set directly from the current view model address each time the page
             // appears, so a returning user starts the bank page again from the view model's Url.
             webView.Source = new UrlWebViewSource { Url = ((DepositVM)BindingContext).Url };
+            // Setting the source by hand drops its binding to Url, which the deposit command sets later
+            // for a card payment, so the bindings are applied again.
+            ApplyBindings();
 
             // On iOS a fixed height of 40 is requested. The value -1 leaves the height unset so
             // the layout sizes the view.
@@ -431,7 +434,7 @@ namespace TransportMobileClient.Views
         /// Binds controls to view-model properties by name, so these names must match members of
         /// DepositVM.
         /// </summary>
-        private void ApplyBindings()
+        private new void ApplyBindings()
         {
             webView.SetBinding(WebView.SourceProperty, nameof(DepositVM.Url));
             // Two-way by default for CheckBox.IsChecked, so ticking it updates
