@@ -1,6 +1,7 @@
 // Stand-in for the Android head (002 MainActivity.cs): starts the app as MainActivity.OnCreate does, on one UI
 // thread, and runs the text screen's commands on it. Tests start the app through HostApp.Start the same way.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -15,6 +16,7 @@ namespace AndroidHost
         private readonly PhoneNotificationManager _notificationManager = new PhoneNotificationManager();
         private readonly FormsPlatform _platform;
         private readonly TextScreen _screen;
+        private bool _stopped;
 
         private HostApp()
         {
@@ -43,6 +45,8 @@ namespace AndroidHost
             var host = new HostApp();
             host.Invoke(() => host.Create(dataDir, new Uri(serverUrl)));
             host.WaitIdle();
+            // The first commands refer to the screen as it is shown after the start.
+            host.Show();
             return host;
         }
 
@@ -62,7 +66,8 @@ namespace AndroidHost
         public void Invoke(Action action) => _ui.Invoke(action);
 
         /// <summary>Prints the screen as the text screen shows it.</summary>
-        public string Show() => Invoke(_screen.Render);
+        public string Show() =>
+            (_stopped ? "(the app is in the background: resume brings it back)" + Environment.NewLine : "") + Invoke(_screen.Render);
 
         /// <summary>
         /// Runs one text-screen command (tap N, type N TEXT, toggle N, back, alert yes|no, scan TEXT, navigate N URL,
@@ -88,14 +93,10 @@ namespace AndroidHost
                     else Thread.Sleep(TimeSpan.FromSeconds(seconds));
                     break;
                 case "sleep":
-                    // The activity's stop: MainActivity.OnStop removes the notifications, then the app sleeps.
-                    Invoke(() =>
-                    {
-                        _notificationManager.Dispose();
-                        App.SendSleep();
-                    });
+                    Invoke(Stop);
                     break;
                 case "resume":
+                    _stopped = false;
                     Invoke(App.SendResume);
                     break;
                 case "back":
@@ -145,21 +146,43 @@ namespace AndroidHost
             }
             if (_platform.TopPage?.SendBackButtonPressed() == true) return "";
             // Nothing handled it: Android closes the activity, which stops it.
-            _notificationManager.Dispose();
-            App.SendSleep();
+            Stop();
             return "back: not handled, the activity closes and the app sleeps (resume brings it back)";
         }
 
-        /// <summary>Waits until the UI thread and the server requests have been quiet for a moment (at most 10 s).</summary>
+        /// <summary>The activity's stop: MainActivity.OnStop removes the notifications, then the app sleeps.</summary>
+        private void Stop()
+        {
+            _stopped = true;
+            _notificationManager.Dispose();
+            App.SendSleep();
+        }
+
+        /// <summary>
+        /// Waits until the app has been quiet for a moment (at most 10 s): the UI thread idle, no server request
+        /// open and next to no processor time used (work on other threads, such as making a key, counts as busy).
+        /// </summary>
         public void WaitIdle()
         {
-            var stopwatch = Stopwatch.StartNew();
             var quiet = TimeSpan.FromMilliseconds(200);
+            var stopwatch = Stopwatch.StartNew();
+            var samples = new Queue<(TimeSpan At, TimeSpan Processor)>();
             while (stopwatch.Elapsed < TimeSpan.FromSeconds(10))
             {
-                if (_ui.IsIdleFor(quiet) && ServerHttpClientFactory.RequestsInFlight == 0) return;
+                var now = (stopwatch.Elapsed, ProcessorTime());
+                samples.Enqueue(now);
+                while (samples.Count > 1 && now.Elapsed - samples.Peek().At > quiet) samples.Dequeue();
+                var (at, processor) = samples.Peek();
+                var calm = now.Elapsed - at >= quiet * 0.75 && now.Item2 - processor < quiet / 10;
+                if (calm && _ui.IsIdleFor(quiet) && ServerHttpClientFactory.RequestsInFlight == 0) return;
                 Thread.Sleep(20);
             }
+        }
+
+        private static TimeSpan ProcessorTime()
+        {
+            using var process = Process.GetCurrentProcess();
+            return process.TotalProcessorTime;
         }
 
         /// <summary>Waits until the condition, checked on the UI thread, holds; false after the timeout.</summary>
@@ -179,11 +202,10 @@ namespace AndroidHost
         {
             try
             {
-                Invoke(() =>
-                {
-                    App?.SendSleep();
-                    _platform.Dispose();
-                });
+                Invoke(() => App?.SendSleep());
+                // The workers pause on their own threads; an app started next in this process must not meet them.
+                WaitIdle();
+                Invoke(_platform.Dispose);
             }
             finally
             {

@@ -1,9 +1,10 @@
-// Stand-in for the phone's screen and touch (the Android head's renderers): prints the page on top, its visible
-// elements with indexes, and the open alert; carries out tap/type/toggle/scan/navigate/alert on those elements as the
-// renderers pass a touch to Xamarin.Forms. Everything here runs on the UI thread.
+// Stand-in for the Android head (002): its screen and touch, as its renderers give them. Prints the page on top, its
+// visible elements with indexes and the open alert; carries out tap/type/toggle/scan/navigate/alert on those elements
+// as the renderers pass a touch to Xamarin.Forms. Everything here runs on the UI thread.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -21,6 +22,9 @@ namespace AndroidHost
             new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         private readonly ConditionalWeakTable<WebView, string> _loadedUrls = new ConditionalWeakTable<WebView, string>();
         private readonly ConditionalWeakTable<View, object> _scannedPreviews = new ConditionalWeakTable<View, object>();
+
+        /// <summary>Above 0 while walking inside an element whose line already gives its texts: only targets print.</summary>
+        private int _summarized;
 
         public TextScreen(FormsPlatform platform)
         {
@@ -65,10 +69,11 @@ namespace AndroidHost
 
             _text.AppendLine($"=== {page.Title} ({page.GetType().Name}) ===");
             // The flyout's menu button stands in the navigation bar of the detail's root page.
-            if (FindFlyout(top) is { IsPresented: false, Flyout: not null } flyout
+            var navigationBar = NavigationPage.GetHasNavigationBar(page);
+            if (navigationBar && FindFlyout(top) is { IsPresented: false, Flyout: not null } flyout
                 && (page.Parent is not NavigationPage navigation || navigation.RootPage == page))
                 Add("Menu button", () => flyout.IsPresented = true, page);
-            if (page.Parent is NavigationPage && NavigationPage.GetTitleView(page) is { } titleView)
+            if (navigationBar && page.Parent is NavigationPage && NavigationPage.GetTitleView(page) is { } titleView)
                 Walk(titleView, 0);
             foreach (var item in page.ToolbarItems)
                 Add("Toolbar: " + item.Text, ((IMenuItemController)item).Activate, item);
@@ -77,7 +82,7 @@ namespace AndroidHost
             {
                 _text.AppendLine("--- alert ---");
                 _text.AppendLine("    " + alert.Title);
-                _text.AppendLine("    " + alert.Message);
+                _text.AppendLine("    " + alert.Message?.Replace("\n", "\n    "));
                 if (alert.Accept != null) _text.AppendLine("    alert yes: " + alert.Accept);
                 _text.AppendLine("    alert no: " + alert.Cancel);
             }
@@ -101,6 +106,8 @@ namespace AndroidHost
                 return _platform.AnswerAlert(argument == "yes") ? "" : "no alert is open";
             }
 
+            // The alert is modal: the page under it takes no touches until it is answered.
+            if (_platform.Alerts.Count > 0) return "an alert is open: answer it with alert yes|no";
             var parts = argument.Split(' ', 2);
             if (!int.TryParse(parts[0], out var index) || index < 0 || index >= _targets.Count)
                 return $"no element {parts[0]} on the screen";
@@ -154,6 +161,10 @@ namespace AndroidHost
                     Add("Switch: " + (toggle.IsToggled ? "on" : "off"), null, toggle, depth,
                         toggle: () => toggle.IsToggled = !toggle.IsToggled);
                     return;
+                case CheckBox checkBox:
+                    Add("CheckBox: " + (checkBox.IsChecked ? "on" : "off"), null, checkBox, depth,
+                        toggle: () => checkBox.IsChecked = !checkBox.IsChecked);
+                    return;
                 case WebView webView:
                     Load(webView);
                     Add("WebView: " + UrlOf(webView), null, webView, depth, navigate: url => Navigate(webView, url));
@@ -189,11 +200,28 @@ namespace AndroidHost
             if (taps.Count > 0 && element is View view)
             {
                 Add("Tap: " + Summary(view), () => Tap(taps, view), view, depth);
-                depth++;
+                WalkSummarized(view, depth + 1);
+                return;
             }
 
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Walk(child, depth);
+        }
+
+        private void WalkSummarized(Element element, int depth, bool self = false)
+        {
+            _summarized++;
+            try
+            {
+                if (self) Walk(element, depth);
+                else
+                    foreach (var child in ((IElementController)element).LogicalChildren)
+                        Walk(child, depth);
+            }
+            finally
+            {
+                _summarized--;
+            }
         }
 
         private void WalkList(ListView listView, int depth)
@@ -226,7 +254,7 @@ namespace AndroidHost
             if (listView == null) Line("Group: " + text, depth);
             else if (group < 0) Add("Item: " + text, () => listView.NotifyRowTapped(index, cell), listView, depth);
             else Add("Item: " + text, () => listView.NotifyRowTapped(group, index, cell), listView, depth);
-            if (cell is ViewCell { View: { } cellView }) Walk(cellView, depth + 1);
+            if (cell is ViewCell { View: { } cellView }) WalkSummarized(cellView, depth + 1, self: true);
         }
 
         private void WalkItems(ItemsView itemsView, int depth)
@@ -249,7 +277,7 @@ namespace AndroidHost
                 }
 
                 WalkItem(itemsView, grouped.GroupHeaderTemplate, item, false, depth);
-                foreach (var child in (IEnumerable)item)
+                foreach (var child in item as IEnumerable ?? Array.Empty<object>())
                     WalkItem(itemsView, itemsView.ItemTemplate, child, true, depth + 1);
             }
         }
@@ -274,8 +302,7 @@ namespace AndroidHost
                 }, view, depth);
             else if (!selectable) Line("Group: " + Summary(view), depth);
             else Line("Item: " + Summary(view), depth);
-            foreach (var child in ((IElementController)view).LogicalChildren)
-                Walk(child, depth + 1);
+            WalkSummarized(view, depth + 1);
         }
 
         /// <summary>The item's view made from the template as the items renderer makes it: once per item.</summary>
@@ -362,7 +389,27 @@ namespace AndroidHost
         {
             var texts = new List<string>();
             Collect(element, texts);
+            if (texts.Count == 0) CollectImages(element, texts);
             return string.Join(" | ", texts);
+        }
+
+        /// <summary>An element with no text is told by its images, e.g. (Close) for resource://...Resources.Close.svg.</summary>
+        private static void CollectImages(Element element, List<string> texts)
+        {
+            if (element is VisualElement { IsVisible: false }) return;
+            var source = element.GetType().GetProperty("Source")?.GetValue(element) switch
+            {
+                UriImageSource uri => uri.Uri?.ToString(),
+                FileImageSource file => file.File,
+                _ => null,
+            };
+            if (!string.IsNullOrEmpty(source))
+            {
+                var name = Path.GetFileNameWithoutExtension(source.TrimEnd('/'));
+                texts.Add("(" + name.Substring(name.LastIndexOf('.') + 1) + ")");
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                CollectImages(child, texts);
         }
 
         private static void Collect(Element element, List<string> texts)
@@ -380,8 +427,10 @@ namespace AndroidHost
                 Collect(child, texts);
         }
 
-        private void Line(string text, int depth) =>
-            _text.Append(' ', 5 + depth * 2).AppendLine(text.Replace("\n", " ").Trim());
+        private void Line(string text, int depth)
+        {
+            if (_summarized == 0) _text.Append(' ', 5 + depth * 2).AppendLine(text.Replace("\n", " ").Trim());
+        }
 
         private void Add(string text, Action? tap, Element element, int depth = 0, Action<string>? type = null,
             Action? toggle = null, Action<string>? scan = null, Action<string>? navigate = null)

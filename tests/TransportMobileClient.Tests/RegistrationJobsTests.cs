@@ -78,7 +78,7 @@ namespace TransportMobileClient.Tests
         }
 
         /// <summary>Job 1 as a new user does it, up to the code typed; the app then shows the welcome.</summary>
-        public async Task RegisterByPhone(string code = null)
+        public async Task RegisterByPhone()
         {
             WaitFor("Не пользуетесь Телеграм");
             Tap("Не пользуетесь Телеграм");
@@ -87,7 +87,7 @@ namespace TransportMobileClient.Tests
             Do("toggle", "Switch");
             Tap("Получить код");
             Tap("OK");
-            Type("Введите код из СМС", code ?? await Server.SmsCode(Number));
+            Type("Введите код из СМС", await Server.SmsCode(Number));
             Tap("Зарегистрироваться");
         }
 
@@ -160,8 +160,8 @@ namespace TransportMobileClient.Tests
             var code = await phone.Server.SmsCode(Phone.Number);
             phone.Type("Введите код из СМС", code == "111111" ? "222222" : "111111");
             phone.Tap("Зарегистрироваться");
-            var screen = phone.WaitFor("dialog");
-            Assert.Contains("код", screen, StringComparison.OrdinalIgnoreCase);
+            phone.WaitFor("Неверный код подтверждения");
+            phone.Tap("OK");
             Assert.Equal("PhoneVerificationPage", phone.PageName);
         }
 
@@ -173,6 +173,8 @@ namespace TransportMobileClient.Tests
             phone.Type("000 000-00-00", "9001234567");
             phone.Do("toggle", "Switch");
             phone.Tap("Зарегистрироваться");
+            // The user goes to Telegram once the app has asked for the link and opened it.
+            Assert.True(phone.Host.WaitFor(() => !phone.Host.Show().Contains("(busy)"), TimeSpan.FromSeconds(15)));
 
             phone.Host.Command("sleep");
             phone.Host.Command("resume");
@@ -207,7 +209,7 @@ namespace TransportMobileClient.Tests
             await phone.RegisterToMainPage();
             phone.OpenMenu("Связь с разработчиком");
             phone.Tap("Отправить лог");
-            Assert.Equal("AboutProblemPage", phone.PageName);
+            phone.WaitFor("Введите текст обращения");
             phone.Type("Введите текст обращения", "Не открывается билет");
             phone.Tap("Отправить лог");
             phone.WaitFor("Сообщение отправлено");
@@ -225,7 +227,9 @@ namespace TransportMobileClient.Tests
             await using var phone = await Phone.Start();
             await phone.RegisterToMainPage();
             phone.OpenMenu("Закрыть аккаунт");
+            phone.WaitFor("Закрытие аккаунта");
             phone.Tap("Закрыть аккаунт");
+            phone.WaitFor("alert yes");
             phone.Host.Command("alert yes");
             phone.WaitFor("Ваш аккаунт закрыт");
             phone.Tap("OK");
@@ -241,7 +245,8 @@ namespace TransportMobileClient.Tests
             await using var phone = await Phone.Start();
             await phone.RegisterToMainPage();
             // The logout icon beside the phone number at the menu's top.
-            phone.OpenMenu("Tap:");
+            phone.OpenMenu("(logout)");
+            phone.WaitFor("alert yes");
             phone.Host.Command("alert yes");
             phone.WaitFor("Не пользуетесь Телеграм");
             Assert.Equal("TelegramPhoneVerificationPage", phone.PageName);

@@ -10,7 +10,7 @@ namespace Prism.Services.Dialogs
     /// <summary>
     /// Shows a registered dialog view over the current page: the page's Content is put into a
     /// <see cref="DialogContainer"/> together with a mask and the dialog, and put back when the dialog's
-    /// IDialogAware raises RequestClose (and CanCloseDialog agrees).
+    /// IDialogAware raises RequestClose after it was opened (and CanCloseDialog agrees).
     /// </summary>
     public class DialogService : IDialogService
     {
@@ -36,18 +36,29 @@ namespace Prism.Services.Dialogs
                     ?? throw new InvalidOperationException($"The dialog '{name}' needs a ContentPage to be shown over.");
                 var dialogContainer = new DialogContainer(page, view);
 
+                Action<IDialogParameters> close = result =>
+                {
+                    dialogContainer.Close();
+                    dialogAware.OnDialogClosed();
+                    callback?.Invoke(new DialogResult { Parameters = result ?? new DialogParameters() });
+                };
                 Action<IDialogParameters> requestClose = null;
                 requestClose = result =>
                 {
                     if (!dialogAware.CanCloseDialog()) return;
                     dialogAware.RequestClose -= requestClose;
-                    dialogContainer.Close();
-                    dialogAware.OnDialogClosed();
-                    callback?.Invoke(new DialogResult { Parameters = result ?? new DialogParameters() });
+                    close(result);
                 };
-                dialogAware.RequestClose += requestClose;
+                // The page going away (navigation destroys it) takes the dialog with it, closed without a result.
+                dialogContainer.Dismiss = () =>
+                {
+                    dialogAware.RequestClose -= requestClose;
+                    close(null);
+                };
                 dialogAware.OnDialogOpened(parameters);
                 dialogContainer.Open();
+                // Heard only once the dialog is open: a close asked for while opening goes unheard.
+                dialogAware.RequestClose += requestClose;
             }
             catch (Exception e)
             {
@@ -83,6 +94,9 @@ namespace Prism.Services.Dialogs
         public BoxView Mask { get; }
 
         public View Dialog { get; }
+
+        /// <summary>Closes the dialog without a result, as when its page is destroyed.</summary>
+        internal Action Dismiss { get; set; }
 
         internal void Open()
         {
