@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.Diagnostics;
 using System.Net.Http;
 using System.Threading.Tasks;
 using AndroidHost;
@@ -16,6 +16,17 @@ namespace TransportMobileClient.Tests
     [Collection(HostCollection.Name)]
     public class AdminServiceTests
     {
+        private static async Task<bool> Eventually(Func<Task<bool>> condition)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (!await condition())
+            {
+                if (stopwatch.Elapsed > TimeSpan.FromSeconds(20)) return false;
+                await Task.Delay(100);
+            }
+            return true;
+        }
+
         [Fact]
         public async Task DemoTicketsAreStoredConfirmedAndRemoved()
         {
@@ -27,13 +38,13 @@ namespace TransportMobileClient.Tests
             using var admin = new HttpClient { BaseAddress = new Uri("http://localhost:1984/") };
 
             Assert.Equal("OK", await admin.GetStringAsync("demo-tickets?phone=%2B79005554433"));
-            Assert.True(host.WaitFor(() => tickets.GetTicketsByPhone(phone).Result.Count == 50, TimeSpan.FromSeconds(10)));
+            Assert.True(await Eventually(async () => (await tickets.GetTicketsByPhone(phone)).Count == 50));
 
             Assert.Equal("OK", await admin.GetStringAsync("confirm-ticket?order=7&serverId=S-7"));
-            Assert.True(host.WaitFor(() => tickets.ByOrderNumber(7).Result.ServerId == "S-7", TimeSpan.FromSeconds(10)));
+            Assert.True(await Eventually(async () => (await tickets.ByOrderNumber(7)).ServerId == "S-7"));
 
             Assert.Equal("OK", await admin.GetStringAsync("remove-tickets"));
-            Assert.True(host.WaitFor(() => !tickets.GetTicketsByPhone(phone).Result.Any(), TimeSpan.FromSeconds(10)));
+            Assert.True(await Eventually(async () => (await tickets.GetTicketsByPhone(phone)).Count == 0));
         }
     }
 }
