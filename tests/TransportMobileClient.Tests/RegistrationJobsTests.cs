@@ -214,10 +214,11 @@ namespace TransportMobileClient.Tests
             phone.Tap("Отправить лог");
             phone.WaitFor("Сообщение отправлено");
             phone.Tap("OK");
+            phone.WaitFor("Выбрать маршрут");
 
-            var problems = await phone.Server.Http.GetStringAsync("stub/problems");
-            Assert.Contains("Не открывается билет", problems);
-            Assert.DoesNotContain("\"LogSize\":0", problems);
+            var problem = System.Text.Json.JsonDocument.Parse(await phone.Server.Http.GetStringAsync("stub/problems")).RootElement.EnumerateArray().Single();
+            Assert.Equal("Не открывается билет", problem.GetProperty("Description").GetString());
+            Assert.True(problem.GetProperty("LogSize").GetInt32() > 0);
             Assert.Equal("MainPage", phone.PageName);
         }
 
