@@ -59,8 +59,6 @@ namespace DryIoc
         /// <summary>Resolves <paramref name="serviceType"/>; each argument is used for any constructor
         /// parameter, at any depth, whose type it fits.</summary>
         object Resolve(Type serviceType, object serviceKey = null, params object[] arguments);
-
-        T Resolve<T>(params object[] arguments);
     }
 
     public class Container : IContainer
@@ -95,11 +93,6 @@ namespace DryIoc
         public bool IsRegistered(Type serviceType, object serviceKey = null)
         {
             return Find(serviceType, serviceKey) != null;
-        }
-
-        public T Resolve<T>(params object[] arguments)
-        {
-            return (T)Resolve(typeof(T), null, arguments);
         }
 
         public object Resolve(Type serviceType, object serviceKey = null, params object[] arguments)

@@ -33,11 +33,6 @@ public static partial class ApiRoutes
             state.SendSms(state.StartRegistration(request, call.Body, call.Signature));
             return new ServerResponse();
         });
-        Post<StandartRequest, ServerResponse>(app, state, "ResendSMS", (request, call) =>
-        {
-            state.SendSms(state.PendingFor(request.PhoneNumber, call.Body, call.Signature));
-            return new ServerResponse();
-        });
         Post<ConfirmRegistrationRequest, RegisterNewDeviceResponse>(app, state, "ConfirmRegistration",
             (request, call) => state.Confirm(request.PhoneNumber, request.ConfirmationCode, call.Body, call.Signature));
         Post<RegisterNewDeviceRequest, RegisterTelegramNewDeviceResponse>(app, state, "RegisterTelegramNewDevice", (request, call) =>
@@ -141,18 +136,6 @@ public static partial class ApiRoutes
                 LongTickets = state.Passes
                     .Where(x => x.Phone == account.Phone && TransitState.IsInForce(x.Pass, now) && types.Contains(x.Pass.LongTicketTypeId))
                     .Select(x => x.Pass).ToArray()
-            };
-        });
-        Post<GetAvailableLongTicketTypesRequest, GetAvailableLongTicketTypesResponse>(app, state, "GetAvailableLongTicketTypes", (request, call) =>
-        {
-            call.Account(request);
-            return new GetAvailableLongTicketTypesResponse
-            {
-                LongTicketTypes = data.LongTicketTypes
-                    .Where(x => request.OrganizationId == 0 || x.OrganizationId == request.OrganizationId)
-                    .Where(x => request.RouteFileId == 0 || data.PassValidOnRoute(x.Id, new Trip { Id = request.RouteFileId }))
-                    .ToList(),
-                ServerTariffsFileVersion = data.Version
             };
         });
         Post<StartReplenishmentRequest, StartReplenishmentResponse>(app, state, "StartReplenishment", (request, call) =>

@@ -1,4 +1,4 @@
-// Stand-in for the ticketing server (see README "Stub server"): the api/v1 routes of 003_ServerClient and the
+// Stand-in for the ticketing server (see README "Stub server"): the api/v1 routes the app calls through 003_ServerClient and the
 // /stub routes, state in memory, tariffs from tariffs.json beside it. Loopback only.
 using Microsoft.AspNetCore.Builder;
 

@@ -8,17 +8,13 @@ namespace Xamarin.Essentials
 {
     public static class Launcher
     {
-        public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri));
-
-        public static Task OpenAsync(Uri uri)
+        public static Task OpenAsync(string uri)
         {
-            Console.WriteLine("[launcher] " + uri.OriginalString);
+            Console.WriteLine("[launcher] " + new Uri(uri).OriginalString);
             return Task.CompletedTask;
         }
 
-        public static Task<bool> TryOpenAsync(string uri) => TryOpenAsync(new Uri(uri));
-
-        public static async Task<bool> TryOpenAsync(Uri uri)
+        public static async Task<bool> TryOpenAsync(string uri)
         {
             await OpenAsync(uri);
             return true;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 
@@ -9,7 +8,7 @@ namespace TransportMobileClient.Tests
 {
     /// <summary>
     /// The stand-in ticketing server (stubs/TransitServer) started in the test's process on a free loopback
-    /// port, and an IHttpClientFactory that sends ServerClient's requests there.
+    /// port.
     /// </summary>
     public sealed class StubServer : IAsyncDisposable
     {
@@ -20,15 +19,12 @@ namespace TransportMobileClient.Tests
             _app = app;
             BaseUrl = baseUrl;
             Http = new HttpClient { BaseAddress = baseUrl };
-            HttpClientFactory = new RedirectingFactory(baseUrl);
         }
 
         public Uri BaseUrl { get; }
 
         /// <summary>For the /stub routes: the SMS code, bank and Telegram confirmations.</summary>
         public HttpClient Http { get; }
-
-        public Server.Client.IHttpClientFactory HttpClientFactory { get; }
 
         public static async Task<StubServer> Start()
         {
@@ -48,25 +44,6 @@ namespace TransportMobileClient.Tests
         {
             Http.Dispose();
             await _app.DisposeAsync();
-        }
-
-        private sealed class RedirectingFactory : Server.Client.IHttpClientFactory
-        {
-            private readonly Uri _target;
-            public RedirectingFactory(Uri target) => _target = target;
-            public HttpClient Create(bool withServerCertificateValidation) => new(new Redirect(_target));
-
-            private sealed class Redirect : DelegatingHandler
-            {
-                private readonly Uri _target;
-                public Redirect(Uri target) : base(new HttpClientHandler()) => _target = target;
-
-                protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
-                {
-                    request.RequestUri = new Uri(_target, request.RequestUri!.PathAndQuery);
-                    return base.SendAsync(request, token);
-                }
-            }
         }
     }
 }

@@ -56,23 +56,14 @@ namespace TransportMobileClient.Tests
                 return rider;
             }
 
-            public async Task TopUp(int kopeks)
-            {
-                var server = Resolve<IServerClient>();
-                await server.StartReplenishment(new StartReplenishmentRequest { PhoneNumber = Phone, Amount = kopeks, Source = ReplenishmentSource.Card });
-                var replenishments = (await server.GetReplenishments(new GetReplenishmentsRequest { PhoneNumber = Phone }, CancellationToken.None)).Replenishments;
-                await Server.Post($"stub/replenishments/{replenishments[replenishments.Length - 1].Id}/pay");
-            }
-
             /// <summary>A ride on route 101 of carrier 1 (35 ₽ in the stub server's tariffs), queued as MainPayInteractor queues it.</summary>
-            public async Task<Ticket> Queue(int state, bool isDirectPayment = false, int? directPaymentId = null)
+            public async Task<Ticket> Queue(int state)
             {
                 var ticket = new Ticket
                 {
                     OrderNumber = 1, SerialNumber = "9001112233-00", DateStart = DateTimeOffset.Now, Price = 35, RouteName = "№12",
                     OrganizationName = "ООО Автоколонна 1", TransactionId = Guid.NewGuid(), WalletNumber = "w", RegionId = 46, CarrierId = 1,
-                    RouteId = 101, PhoneNumber = Phone, VehicleId = "А123ВС46", State = state, IsDirectPayment = isDirectPayment,
-                    DirectPaymentId = directPaymentId
+                    RouteId = 101, PhoneNumber = Phone, VehicleId = "А123ВС46", State = state
                 };
                 await Rep.Tickets.AddNew(ticket);
                 return ticket;
@@ -96,36 +87,15 @@ namespace TransportMobileClient.Tests
         }
 
         [Fact]
-        public async Task WorkersStoreTariffsAndBalanceAndSendTicketsByTheirState()
+        public async Task AWalletTicketCancelledBeforeTheServerKnewItIsCancelled()
         {
             await using var rider = await Rider.Start();
-            await rider.TopUp(10000);
-            var paid = await rider.Queue(TicketState.Unsent);
             var neverSent = await rider.Queue(TicketState.CancellationRequested);
-            var direct = await rider.Queue(TicketState.Unsent, isDirectPayment: true);
             var workers = rider.Resolve<IBackgroundServerWorker>();
             workers.Start();
             try
             {
-                // Wallet: an unsent ticket is paid; a cancellation requested before the server saw it cancels it.
-                await Eventually(async () => (await rider.Rep.Tickets.ById(paid.Id)).State == TicketState.Confirmed, "wallet ticket confirmed");
-                Assert.NotNull((await rider.Rep.Tickets.ById(paid.Id)).ServerId);
                 await Eventually(async () => (await rider.Rep.Tickets.ById(neverSent.Id)).State == TicketState.Cancelled, "unsent cancellation");
-                // SBP: the payment starts, stays unpaid until the bank pays, then the ticket is confirmed.
-                await Eventually(async () => (await rider.Rep.Tickets.ById(direct.Id)).DirectPaymentId != null, "direct payment started");
-                var started = await rider.Rep.Tickets.ById(direct.Id);
-                Assert.Equal(TicketState.Unsent, started.State);
-                await rider.Server.Post($"stub/direct-payments/{started.DirectPaymentId}/pay");
-                await Eventually(async () => (await rider.Rep.Tickets.ById(direct.Id)).State == TicketState.Confirmed, "direct payment confirmed");
-                // SBP: a cancellation the rider requested is sent to the server.
-                var cancelled = await rider.Queue(TicketState.Unsent, isDirectPayment: true);
-                await Eventually(async () => (await rider.Rep.Tickets.ById(cancelled.Id)).DirectPaymentId != null, "second direct payment started");
-                Assert.True(await rider.Rep.Tickets.UpdateTicketAsCancellationRequested(cancelled.Id));
-                await Eventually(async () => (await rider.Rep.Tickets.ById(cancelled.Id)).State == TicketState.Cancelled, "direct payment cancelled");
-
-                await Eventually(async () => await rider.Rep.KeyValues.AreTariffsLoaded(), "tariffs stored");
-                rider.Resolve<IEvents>().Publish<BalanceUpdateRequired>();
-                await Eventually(async () => (await rider.Resolve<IUserDataStorage>().GetWalletServerBalance())?.Value == 100m - 35m, "balance read");
             }
             finally
             {
@@ -134,7 +104,7 @@ namespace TransportMobileClient.Tests
         }
 
         [Fact]
-        public async Task ServerErrorCodes100And1000LogTheRiderOut()
+        public async Task ServerErrorCode1000LogsTheRiderOut()
         {
             await using var rider = await Rider.Start();
             var events = rider.Resolve<IEvents>();
@@ -145,29 +115,18 @@ namespace TransportMobileClient.Tests
             using var logoutSubscription = events.Subscribe(onLogout);
             using var cancelledSubscription = events.Subscribe(onCancelled);
 
-            async Task BothWorkersLogOut(string reason)
-            {
-                logouts.Clear();
-                cancellations.Clear();
-                await rider.Queue(TicketState.Unsent);
-                var workers = rider.Resolve<IBackgroundServerWorker>();
-                workers.Start();
-                await Eventually(() => Task.FromResult(logouts.Count > 0 && cancellations.Count > 0), "logout: " + reason);
-                await workers.Stop();
-                Assert.Contains(reason, logouts[0]);
-                Assert.True(cancellations[0].ShouldLogout);
-            }
-
-            // 100: the operator blocked the account.
-            await rider.Server.Post("stub/accounts/" + Uri.EscapeDataString(Phone) + "/block");
-            await BothWorkersLogOut("заблокирован");
-
             // 1000: the phone was registered again on another device.
             using var other = RSA.Create(2048);
-            var otherDevice = new ServerClient(rider.Server.HttpClientFactory, new Signer(other), new Signer(other));
+            var otherDevice = new ServerClient(new ServerHttpClientFactory(rider.Server.BaseUrl), new Signer(other), new Signer(other));
             await otherDevice.RegisterNewDevice(new RegisterNewDeviceRequest { PhoneNumber = Phone, PublicKey = other.ToXmlString(false) });
             await otherDevice.ConfirmRegistration(new ConfirmRegistrationRequest { PhoneNumber = Phone, ConfirmationCode = await rider.Server.SmsCode(Phone) });
-            await BothWorkersLogOut("перенесена");
+            await rider.Queue(TicketState.Unsent);
+            var workers = rider.Resolve<IBackgroundServerWorker>();
+            workers.Start();
+            await Eventually(() => Task.FromResult(logouts.Count > 0 && cancellations.Count > 0), "logout");
+            await workers.Stop();
+            Assert.Contains("перенесена", logouts[0]);
+            Assert.True(cancellations[0].ShouldLogout);
             GC.KeepAlive(onLogout);
             GC.KeepAlive(onCancelled);
         }

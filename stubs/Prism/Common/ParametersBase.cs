@@ -11,10 +11,6 @@ namespace Prism.Common
     {
         private readonly List<KeyValuePair<string, object>> _entries = new List<KeyValuePair<string, object>>();
 
-        public int Count => _entries.Count;
-
-        public IEnumerable<string> Keys => _entries.Select(e => e.Key);
-
         public void Add(string key, object value)
         {
             if (ContainsKey(key)) throw new ArgumentException($"The key '{key}' is already present.", nameof(key));

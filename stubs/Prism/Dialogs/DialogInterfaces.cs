@@ -7,10 +7,6 @@ namespace Prism.Services.Dialogs
 {
     public interface IDialogParameters : IEnumerable<KeyValuePair<string, object>>
     {
-        int Count { get; }
-
-        IEnumerable<string> Keys { get; }
-
         void Add(string key, object value);
 
         bool ContainsKey(string key);

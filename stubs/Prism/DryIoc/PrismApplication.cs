@@ -34,14 +34,10 @@ namespace Prism.DryIoc
 
             initializer?.RegisterTypes(extension);
             RegisterTypes(extension);
-            NavigationService = new PageNavigationService(extension);
             OnInitialized();
         }
 
         public IContainerProvider Container { get; }
-
-        /// <summary>Navigation with no page of its own: absolute URIs replace MainPage.</summary>
-        protected INavigationService NavigationService { get; }
 
         protected abstract void RegisterTypes(IContainerRegistry containerRegistry);
 

@@ -14,9 +14,6 @@ namespace Prism.Events
 
         /// <summary>The handler is posted to the UI thread's SynchronizationContext.</summary>
         UIThread,
-
-        /// <summary>The handler runs on a thread-pool thread.</summary>
-        BackgroundThread,
     }
 
     public interface IEventAggregator
@@ -105,9 +102,6 @@ namespace Prism.Events
                 {
                     case ThreadOption.UIThread when SynchronizationContext != null:
                         SynchronizationContext.Post(_ => action(payload), null);
-                        break;
-                    case ThreadOption.BackgroundThread:
-                        ThreadPool.QueueUserWorkItem(_ => action(payload));
                         break;
                     default:
                         action(payload);

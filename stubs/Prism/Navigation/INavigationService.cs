@@ -19,12 +19,10 @@ namespace Prism.Navigation
         Task<INavigationResult> GoBackAsync(INavigationParameters parameters);
     }
 
-    /// <summary>The forms with modal and animation choices, reached through the extension methods.</summary>
+    /// <summary>The form with modal and animation choices, reached through the extension method.</summary>
     public interface IPlatformNavigationService : INavigationService
     {
         Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters, bool? useModalNavigation, bool animated);
-
-        Task<INavigationResult> GoBackAsync(INavigationParameters parameters, bool? useModalNavigation, bool animated);
     }
 
     public static class INavigationServiceExtensions

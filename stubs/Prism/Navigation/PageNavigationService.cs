@@ -41,9 +41,7 @@ namespace Prism.Navigation
 
         public Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters) => NavigateAsync(name, parameters, null, true);
 
-        public Task<INavigationResult> GoBackAsync() => GoBackAsync(null, null, true);
-
-        public Task<INavigationResult> GoBackAsync(INavigationParameters parameters) => GoBackAsync(parameters, null, true);
+        public Task<INavigationResult> GoBackAsync() => GoBackAsync(null);
 
         public async Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters, bool? useModalNavigation, bool animated)
         {
@@ -68,7 +66,7 @@ namespace Prism.Navigation
             }
         }
 
-        public async Task<INavigationResult> GoBackAsync(INavigationParameters parameters, bool? useModalNavigation, bool animated)
+        public async Task<INavigationResult> GoBackAsync(INavigationParameters parameters)
         {
             try
             {
@@ -80,12 +78,12 @@ namespace Prism.Navigation
                 if (page?.Parent is NavigationPage navigation && navigation.Navigation.NavigationStack.Count > 1)
                 {
                     SetPending(navigation.CurrentPage, parameters);
-                    await navigation.PopAsync(animated);
+                    await navigation.PopAsync();
                 }
                 else if (page != null && modalStack.Count > 0 && (modalStack.Contains(page) || modalStack.Contains(page.Parent)))
                 {
                     SetPending(modalStack.Last(), parameters);
-                    await application.MainPage.Navigation.PopModalAsync(animated);
+                    await application.MainPage.Navigation.PopModalAsync();
                 }
                 else
                 {
