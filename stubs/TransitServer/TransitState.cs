@@ -221,7 +221,7 @@ public class TransitState
         }
         else
         {
-            account = new Account { Id = NextId(), Phone = pending.Phone, BalanceTime = DateTimeOffset.Now };
+            account = new Account { Id = NextId(), Phone = pending.Phone, BalanceTime = DateTimeOffset.FromUnixTimeSeconds(DateTimeOffset.Now.ToUnixTimeSeconds()) };
             Accounts[pending.Phone] = account;
         }
         account.PublicKey = pending.PublicKey;
@@ -291,7 +291,7 @@ public class TransitState
         return ticket;
     }
 
-    /// <summary>A pass of the type, counted from the purchase or, with delayed activation, from its first ride.</summary>
+    /// <summary>A pass of the type, counted from the purchase and, with delayed activation, again from its first ride.</summary>
     public LongTicket IssuePass(Account account, Guid operationId, LongTicketType type, string series, int number,
         DateTimeOffset? startTime)
     {
@@ -308,7 +308,7 @@ public class TransitState
             PurchasePrice = type.Price / 100m,
             RemainingTravelCount = type.IsByCount ? type.TravelCount : null,
             MaxTravelCount = type.IsByCount ? type.TravelCount : null,
-            EndDateTime = type.IsByDate && !type.IsDelayedActivation ? (startTime ?? now).AddDays(type.DayCount) : null,
+            EndDateTime = EndOfTerm(type, startTime ?? now),
             IsActive = true,
             Status = LongTicketPaymentStatus.Confirmed,
             LastStatusDateTime = now
@@ -316,6 +316,11 @@ public class TransitState
         Passes.Add((account.Phone, operationId, pass));
         return pass;
     }
+
+    /// <summary>A by-date pass's end counted from start as PropertiesAlgorithm 1 counts it (the data's by-date
+    /// passes have it): DayCount days, the start day the first, to 23:59:59.</summary>
+    private static DateTimeOffset? EndOfTerm(LongTicketType type, DateTimeOffset start) =>
+        type.IsByDate ? new DateTimeOffset(start.AddDays(type.DayCount - 1).Date.AddHours(23).AddMinutes(59).AddSeconds(59), start.Offset) : null;
 
     public LongTicketType PassType(int id) =>
         Data.LongTicketTypes.FirstOrDefault(x => x.Id == id)
@@ -343,7 +348,7 @@ public class TransitState
         pass = pass with
         {
             RemainingTravelCount = pass.RemainingTravelCount - 1,
-            EndDateTime = pass.EndDateTime ?? (type.IsByDate ? now.AddDays(type.DayCount) : null),
+            EndDateTime = type.IsDelayedActivation && pass.DateFirstUse == null ? EndOfTerm(type, now) : pass.EndDateTime,
             DateFirstUse = pass.DateFirstUse ?? now,
             DateLastUse = now
         };

@@ -27,7 +27,8 @@ namespace TransportMobileClient.Tests
             // A second later the ticket page gives way to the active passes (the menu's "Мои проездные").
             var screen = phone.WaitFor("| Курская область | Маршруты №12");
             Assert.Equal("ActivePassListPage", phone.PageName);
-            Assert.Contains("Действует по: | " + DateTime.Now.AddDays(7).ToString("dd.MM.yyyy"), screen);
+            // 7 days, the day of purchase the first.
+            Assert.Contains("Действует по: | " + DateTime.Now.AddDays(6).ToString("dd.MM.yyyy"), screen);
         }
 
         [Fact]
