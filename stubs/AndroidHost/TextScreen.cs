@@ -26,6 +26,9 @@ namespace AndroidHost
         /// <summary>Above 0 while walking inside an element whose line already gives its texts: only targets print.</summary>
         private int _summarized;
 
+        /// <summary>The targets of an open dialog (from First, before End): only they take touches.</summary>
+        private (int First, int End)? _dialogTargets;
+
         public TextScreen(FormsPlatform platform)
         {
             _platform = platform;
@@ -59,6 +62,7 @@ namespace AndroidHost
         {
             _targets.Clear();
             _text.Clear();
+            _dialogTargets = null;
             var top = _platform.TopPage;
             var page = Shown(top);
             if (page == null)
@@ -111,6 +115,8 @@ namespace AndroidHost
             var parts = argument.Split(' ', 2);
             if (!int.TryParse(parts[0], out var index) || index < 0 || index >= _targets.Count)
                 return $"no element {parts[0]} on the screen";
+            if (_dialogTargets is { } dialog && (index < dialog.First || index >= dialog.End))
+                return $"element {index} is under the dialog";
             var target = _targets[index];
             var text = parts.Length > 1 ? parts[1] : "";
             if (target.Element is VisualElement { IsEnabled: false })
@@ -185,7 +191,9 @@ namespace AndroidHost
             {
                 // Prism's dialog covers the page with a mask: only the dialog takes touches.
                 _text.AppendLine("--- dialog (over the page) ---");
+                var first = _targets.Count;
                 Walk(dialog, depth);
+                _dialogTargets = (first, _targets.Count);
                 return;
             }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.Json;
 using System.Threading.Tasks;
 using TransportMobileClient.ViewModels;
 using Xunit;
@@ -10,9 +9,6 @@ namespace TransportMobileClient.Tests
     [Collection(HostCollection.Name)]
     public class TicketJobsTests
     {
-        private static async Task<JsonElement> Account(Phone phone) =>
-            JsonDocument.Parse(await phone.Server.Http.GetStringAsync("stub/accounts/" + Uri.EscapeDataString(Phone.Number))).RootElement;
-
         /// <summary>
         /// A trip on route №12, chosen by hand and paid by SBP (the new wallet is empty); the bank pays it when told
         /// to. Ends on the ticket's page.
@@ -27,7 +23,7 @@ namespace TransportMobileClient.Tests
             phone.Tap("А123ВС46");
             phone.Tap("Оплатить");
             phone.WaitFor("Билет оформляется");
-            var payment = (await Account(phone)).GetProperty("DirectPayments").EnumerateArray().Last().GetProperty("Id").GetInt32();
+            var payment = (await Rider.Account(phone)).GetProperty("DirectPayments").EnumerateArray().Last().GetProperty("Id").GetInt32();
             if (bankPays)
             {
                 await phone.Server.Post($"stub/direct-payments/{payment}/pay");
@@ -52,7 +48,7 @@ namespace TransportMobileClient.Tests
 
             phone.Tap("Маршрут №12");
             var screen = phone.WaitFor("Спасибо!");
-            var served = (await Account(phone)).GetProperty("Tickets").EnumerateArray().Last();
+            var served = (await Rider.Account(phone)).GetProperty("Tickets").EnumerateArray().Last();
             var ticket = Assert.IsType<TicketVM>(phone.Host.CurrentViewModel);
             Assert.Equal(TicketStates.Confirmed, ticket.TicketState);
             Assert.Contains(TicketVM.GetDynamicCodeSymbol(served.GetProperty("Symbol").GetString()).symbol, screen);
@@ -76,12 +72,12 @@ namespace TransportMobileClient.Tests
 
             phone.WaitFor("Отменить", 40);
             phone.Tap("Отменить");
-            phone.WaitFor("Запрошен возврат");
+            Assert.True(Rider.Shows(phone.WaitFor("Запрошен возврат"), "Отмена билета..."), phone.Screen);
             phone.WaitFor("Билет отменён пользователем", 30);
             phone.Tap("OK");
-            phone.WaitFor("Возврат произведен");
+            Assert.True(Rider.Shows(phone.WaitFor("Возврат произведен"), "Билет отменён"), phone.Screen);
             Assert.Equal(TicketStates.Cancelled, Assert.IsType<TicketVM>(phone.Host.CurrentViewModel).TicketState);
-            var served = (await Account(phone)).GetProperty("DirectPayments").EnumerateArray().Single(p => p.GetProperty("Id").GetInt32() == payment);
+            var served = (await Rider.Account(phone)).GetProperty("DirectPayments").EnumerateArray().Single(p => p.GetProperty("Id").GetInt32() == payment);
             Assert.Equal("OperationCancelled", served.GetProperty("Status").GetString());
         }
 

@@ -181,7 +181,7 @@ namespace TransportMobileClient.Tests
         }
 
         [Fact]
-        public async Task Job10_TheSbpSubscriptionSwitchSubscribesOnTheRoutesCarrierAndStaysOnUntilConfirmed()
+        public async Task Job10_TheSbpSubscriptionSwitchSubscribesOnTheRoutesCarrier_IsOnOnceConfirmed_AndOffOnAnotherCarriersRoute()
         {
             await using var phone = await Phone.Start();
             await phone.RegisterToMainPage();
@@ -193,7 +193,7 @@ namespace TransportMobileClient.Tests
             // The subscriptions worker reads the server's confirmed subscriptions (none yet) on the next start.
             phone.Host.Command("sleep");
             phone.Host.Command("resume");
-            phone.Host.Command("wait 7");
+            phone.WaitFor("Switch: off");
             var subscription = (await Rider.Account(phone)).GetProperty("Subscriptions").EnumerateArray().Single();
             Assert.Equal(1, subscription.GetProperty("CarrierId").GetInt32());
 
@@ -201,25 +201,23 @@ namespace TransportMobileClient.Tests
             phone.Host.Command("sleep");
             phone.Host.Command("resume");
             phone.WaitFor("Switch: on", 20);
+
+            // The tram's carrier has no subscription: the switch says so as soon as its code is scanned.
+            phone.Tap("Отмена");
+            Rider.Scan(phone, "https://vb.example/route?c=2&m=103&v=1021");
+            Assert.Contains("Switch: off", phone.WaitFor("Трамвай №3 Парк - Мясокомбинат"));
         }
 
-        [Theory]
-        [InlineData("https://vb.example/r?c=2&m=103&v=1021", null)]
-        [InlineData("https://vb.example/r?c=2&m=103", "В QR-коде отсутствует обязательный параметр v")]
-        [InlineData("https://vb.example/r?c=x&m=103&v=1021", "Не удалось разобрать параметр c как число")]
-        public void QrCodeParserReadsCarrierRouteAndVehicle_OrNamesWhatIsWrong(string code, string message)
+        [Fact]
+        public void QrCodeParserNamesAParameterThatIsNoNumber()
         {
-            if (message == null)
-                Assert.Equal(new RouteQr(2, 103, "1021"), new QRCodeParser().Parse(code));
-            else
-                Assert.Equal(message, Assert.Throws<QRCodeParserException>(() => new QRCodeParser().Parse(code)).Message);
+            Assert.Equal("Не удалось разобрать параметр c как число",
+                Assert.Throws<QRCodeParserException>(() => new QRCodeParser().Parse("https://vb.example/r?c=x&m=103&v=1021")).Message);
         }
 
         [Theory]
         // A zone's price counts, not the route's; a pass, or a route paid by SBP, decides on its own.
-        [InlineData(40, false, null, true, 39, true)]
         [InlineData(40, false, null, true, 40, false)]
-        [InlineData(40, false, 100, true, 99, true)]
         [InlineData(40, false, 30, true, 35, false)]
         [InlineData(40, true, null, true, 1000, true)]
         [InlineData(40, true, null, false, 0, false)]

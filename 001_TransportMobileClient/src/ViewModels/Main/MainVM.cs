@@ -366,6 +366,7 @@ namespace TransportMobileClient.ViewModels.Main
             Log.Debug("UpdateAll()");
             var phoneNumber = await _userData.GetVerifiedPhoneNumber();
             await UpdateBalance(phoneNumber);
+            await BalanceVM.UpdateSbpSubscription();
             await UpdateLastTicket(phoneNumber);
             await UpdatePass(LastTicketVM.LastTicket);
             await Update();
