@@ -114,6 +114,9 @@ namespace TransportMobileClient.Droid
 
                 // The channel must exist before ShowIcon posts to it on API 26 and above.
                 _notificationManager.CreateChannel();
+                // On Android 13 and above the status icon also needs POST_NOTIFICATIONS, granted at run time.
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
+                    RequestPermissions(new[] { Manifest.Permission.PostNotifications }, 0);
                 _log.Debug("OnCreate(): end");
             }
         }

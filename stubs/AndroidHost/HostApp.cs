@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Prism.Ioc;
 using TransportMobileClient;
+using TransportMobileClient.Events;
 using Xamarin.Forms;
 
 namespace AndroidHost
@@ -71,7 +73,7 @@ namespace AndroidHost
 
         /// <summary>
         /// Runs one text-screen command (tap N, type N TEXT, toggle N, back, alert yes|no, scan TEXT, navigate N URL,
-        /// sleep, resume, wait SECONDS, show) and returns what it printed and the screen after it; null for quit.
+        /// sms TEXT, sleep, resume, wait SECONDS, show) and returns what it printed and the screen after it; null for quit.
         /// </summary>
         public string? Command(string line)
         {
@@ -111,6 +113,10 @@ namespace AndroidHost
                             : "no QR camera preview on the screen";
                     });
                     break;
+                case "sms":
+                    // SmsReceiver's part: a received SMS published with TEXT as its body.
+                    Invoke(() => App.Container.Resolve<IEvents>().Publish(new SmsReceivedEvent(argument, "", "")));
+                    break;
                 case "tap":
                 case "type":
                 case "toggle":
@@ -120,7 +126,7 @@ namespace AndroidHost
                     break;
                 default:
                     message = "unknown command: " + verb +
-                              " (tap N, type N TEXT, toggle N, back, alert yes|no, scan TEXT, navigate N URL, sleep, resume, wait SECONDS, show, quit)";
+                              " (tap N, type N TEXT, toggle N, back, alert yes|no, scan TEXT, navigate N URL, sms TEXT, sleep, resume, wait SECONDS, show, quit)";
                     break;
             }
 

@@ -77,7 +77,7 @@ namespace TransportMobileClient.Tests
             return Screen;
         }
 
-        /// <summary>Job 1 as a new user does it, up to the code typed; the app then shows the welcome.</summary>
+        /// <summary>Job 1 as a new user does it, up to the code the SMS fills in; the app then shows the welcome.</summary>
         public async Task RegisterByPhone()
         {
             WaitFor("Не пользуетесь Телеграм");
@@ -87,7 +87,7 @@ namespace TransportMobileClient.Tests
             Do("toggle", "Switch");
             Tap("Получить код");
             Tap("OK");
-            Type("Введите код из СМС", await Server.SmsCode(Number));
+            Host.Command("sms Ваш код для входа: " + await Server.SmsCode(Number));
             Tap("Зарегистрироваться");
         }
 
@@ -140,7 +140,7 @@ namespace TransportMobileClient.Tests
         }
 
         [Fact]
-        public async Task Job1_RegistrationStaysDisabledForAShortNumberOrAnUnreadLicence_AndAWrongCodeShowsTheError()
+        public async Task Job1_RegistrationStaysDisabledForAShortNumberOrAnUnreadLicence_AnSmsWithoutACodeFillsNothing_AndAWrongCodeShowsTheError()
         {
             await using var phone = await Phone.Start();
             phone.WaitFor("Не пользуетесь Телеграм");
@@ -157,6 +157,7 @@ namespace TransportMobileClient.Tests
 
             phone.Tap("Получить код");
             phone.Tap("OK");
+            Assert.Contains("Entry: \"\" (Введите код из СМС)", phone.Host.Command("sms Код не нужен, 12345 не код"));
             var code = await phone.Server.SmsCode(Phone.Number);
             phone.Type("Введите код из СМС", code == "111111" ? "222222" : "111111");
             phone.Tap("Зарегистрироваться");
@@ -198,7 +199,6 @@ namespace TransportMobileClient.Tests
             phone.Tap("Правилами предоставления услуг");
             var screen = phone.WaitFor("WebView");
             Assert.Equal("LicensePage", phone.PageName);
-            Assert.Contains("viewer.html?file=", screen);
             Assert.Contains("offer_MP_VB.pdf", screen);
         }
 

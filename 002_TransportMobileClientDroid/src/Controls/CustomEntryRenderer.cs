@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 [assembly: ExportRenderer(typeof(Xamarin.Forms.Entry), typeof(EntryWithoutUnderlineRenderer))]
+[assembly: ExportRenderer(typeof(Xamarin.Forms.Editor), typeof(CustomEntryRenderer))]
 
 namespace TransportMobileClient.Droid.Controls
 {

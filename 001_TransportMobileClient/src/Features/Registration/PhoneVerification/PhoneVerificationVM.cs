@@ -1,6 +1,7 @@
 using Server.Client;
 using Server.Client.Models;
 using System;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using static TransportMobileClient.ViewModels.BusyExtensions;
@@ -10,14 +11,16 @@ using Xamarin.Essentials;
 using TransportMobileClient.ViewModels;
 using TransportMobileClient.Utils;
 using TransportMobileClient.Storage;
+using TransportMobileClient.Services;
 using TransportMobileClient.Services.DeviceMetrics;
+using TransportMobileClient.Events;
 using Prism.Navigation;
 using Prism.Common;
 using NLog;
 
 namespace TransportMobileClient.Features.Registration.PhoneVerification
 {
-    public partial class PhoneVerificationVM : ViewModelBase, IInitializeAsync
+    public partial class PhoneVerificationVM : ViewModelBase, IInitializeAsync, IDestructible
     {
         private readonly ITestFlagStorage _testFlag;
         private readonly IRsaKeyGenerator _rsaKeyGenerator;
@@ -25,6 +28,8 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
         private readonly IUserDataStorage _userDataStorage;
         private readonly IServerClient _server;
         private readonly IDeviceMetricsProvider _deviceMetricsProvider;
+        private readonly IPermissionService _permissionService;
+        private readonly SubscriptionList _subscriptions;
         /// <summary>
         /// A fresh id is made per view-model instance; GetCode sends it as device data and Register
         /// saves it, so both must run on the same instance.
@@ -55,7 +60,8 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
             IDeviceMetricsProvider deviceMetricsProvider,
             ITestFlagStorage testFlag,
             IRsaKeyGenerator rsaKeyGenerator,
-            IRegistrationInteractor regInteractor) : base(commonServices)
+            IRegistrationInteractor regInteractor,
+            IPermissionService permissionService) : base(commonServices)
         {
             _userDataStorage = userDataStorage;
             _server = server;
@@ -63,6 +69,8 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
             _testFlag = testFlag;
             _rsaKeyGenerator = rsaKeyGenerator;
             _regInteractor = regInteractor;
+            _permissionService = permissionService;
+            _subscriptions = SubscriptionList.New(Events.SubscribeUI<SmsReceivedEvent>(OnSmsReceived));
 
             PhoneNumber = State.PhoneVerificationVM.PhoneNumber ?? string.Empty;
             Code = State.PhoneVerificationVM.Code ?? string.Empty;
@@ -78,6 +86,18 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
             PhoneNumber = parameters.GetValue<string>("PhoneNumber");
             IsLicenseRead = parameters.GetValue<bool>("IsLicenseRead");
             await Update();
+        }
+
+        public void Destroy() => _subscriptions.RemoveAll();
+
+        /// <summary>
+        /// While a code is awaited for the number, the six-digit code of a received SMS fills the code field as if typed.
+        /// </summary>
+        private void OnSmsReceived(SmsReceivedEvent sms)
+        {
+            var code = Regex.Match(sms.Body ?? "", @"\b\d{6}\b");
+            if (_lastCodeReceivedFor == PhoneNumber && !IsCodeValid && code.Success)
+                Code = code.Value;
         }
 
         public string PhoneNumber
@@ -264,13 +284,14 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
                     DeviceTime = DateTimeOffset.Now,
                     DeviceData = _deviceMetricsProvider.Get(_deviceId),
                 });
+                // Remembered so that later edits to PhoneNumber can tell whether this number
+                // already has a code pending, and so that an SMS arriving under the info dialog fills it.
+                _lastCodeReceivedFor = PhoneNumber;
                 // Busy is hidden before the info dialog so the overlay does not cover it.
                 await Busy.Hide();
+                await _permissionService.RequestPermissionIfNeededAsync(PermissionType.ReceiveSms);
                 await Dialogs.ShowInfo(SmsWaitingMsg);
                 IsCodeRequested = true;
-                // Remembered so that later edits to PhoneNumber can tell whether this number
-                // already has a code pending.
-                _lastCodeReceivedFor = PhoneNumber;
                 await Update();
             }
             catch (ResponseErrorException ex)
