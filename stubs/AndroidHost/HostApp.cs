@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Prism.Ioc;
 using TransportMobileClient;
@@ -19,6 +20,11 @@ namespace AndroidHost
         private readonly FormsPlatform _platform;
         private readonly TextScreen _screen;
         private bool _stopped;
+
+        // TicketQrCodePage.xaml names ZXing.Common in zxing.portable, the assembly ZXing.Net.Mobile brings on the phone;
+        // here the served ZXing.Net holds it, as assembly zxing.
+        static HostApp() => AppDomain.CurrentDomain.AssemblyResolve += (_, e) =>
+            new AssemblyName(e.Name).Name == "zxing.portable" ? typeof(ZXing.Common.EncodingOptions).Assembly : null;
 
         private HostApp()
         {

@@ -291,7 +291,7 @@ public class TransitState
         return ticket;
     }
 
-    /// <summary>A pass of the type, counted from the purchase and, with delayed activation, again from its first ride.</summary>
+    /// <summary>A pass of the type, counted from the purchase or, with delayed activation, from its first ride.</summary>
     public LongTicket IssuePass(Account account, Guid operationId, LongTicketType type, string series, int number,
         DateTimeOffset? startTime)
     {
@@ -308,7 +308,7 @@ public class TransitState
             PurchasePrice = type.Price / 100m,
             RemainingTravelCount = type.IsByCount ? type.TravelCount : null,
             MaxTravelCount = type.IsByCount ? type.TravelCount : null,
-            EndDateTime = EndOfTerm(type, startTime ?? now),
+            EndDateTime = type.IsDelayedActivation ? null : EndOfTerm(type, startTime ?? now),
             IsActive = true,
             Status = LongTicketPaymentStatus.Confirmed,
             LastStatusDateTime = now

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -213,6 +214,17 @@ namespace TransportMobileClient.Tests
         {
             Assert.Equal("Не удалось разобрать параметр c как число",
                 Assert.Throws<QRCodeParserException>(() => new QRCodeParser().Parse("https://vb.example/r?c=x&m=103&v=1021")).Message);
+        }
+
+        [Fact]
+        public void ADelayedActivationPassNotYetActivatedIsOfferedForPayment_AnotherByDatePassWithoutAnEndDateIsNot()
+        {
+            var delayed = new Pass { Id = 202, IsByDate = true, IsDelayedActivation = true };
+            var byDate = new Pass { Id = 201, IsByDate = true };
+            var held = new List<ActivePass> { new() { LongTicketTypeId = 202 }, new() { LongTicketTypeId = 201 } };
+            var offered = GetPassesForPayment.Run(held, new List<Pass> { byDate, delayed }, DateTime.Now);
+            Assert.Equal(new[] { delayed }, offered.Passes.Select(x => x.Pass));
+            Assert.Null(offered.ActivatedPass);
         }
 
         [Theory]

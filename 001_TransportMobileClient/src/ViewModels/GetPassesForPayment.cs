@@ -37,11 +37,11 @@ namespace TransportMobileClient.ViewModels
                 var isNotExpired = true;
                 if (appPass.IsByDate)
                 {
-                    // EndDateTime is converted to local time before comparing with now. A null end
-                    // date makes the lifted comparison false, so a by-date pass without an end
-                    // date is dropped.
+                    // EndDateTime is converted to local time before comparing with now. A by-date
+                    // pass without an end date is dropped, unless it is a delayed-activation pass
+                    // not yet activated.
                     var endDate = activePass.EndDateTime?.ToLocalTime();
-                    isNotExpired = endDate > now;
+                    isNotExpired = endDate > now || (endDate == null && appPass.IsDelayedActivation);
                 }
 
                 var isActive = true;
