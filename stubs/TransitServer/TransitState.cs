@@ -348,7 +348,7 @@ public class TransitState
         pass = pass with
         {
             RemainingTravelCount = pass.RemainingTravelCount - 1,
-            EndDateTime = type.IsDelayedActivation && pass.DateFirstUse == null ? EndOfTerm(type, now) : pass.EndDateTime,
+            EndDateTime = pass.EndDateTime ?? EndOfTerm(type, now),
             DateFirstUse = pass.DateFirstUse ?? now,
             DateLastUse = now
         };
