@@ -91,7 +91,7 @@ public static class StubRoutes
             return Results.Text(new
             {
                 account.Phone, account.ServerId, account.ReRegisterTimes, Balance = account.Balance / 100m, account.Blocked,
-                account.AutoReplenishment,
+                account.AutoReplenishment, account.DeviceData?.DeviceId,
                 Tickets = state.Tickets.Where(x => x.Phone == phone),
                 Passes = state.Passes.Where(x => x.Phone == phone).Select(x => x.Pass),
                 Replenishments = state.Replenishments.Where(x => x.Phone == phone).Select(x => x.Replenishment),

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AndroidHost;
+using Prism.Ioc;
+using TransportMobileClient.Storage;
 using Xunit;
 
 namespace TransportMobileClient.Tests
@@ -167,7 +169,7 @@ namespace TransportMobileClient.Tests
         }
 
         [Fact]
-        public async Task Job2_TelegramLinkConfirmedOnItsStubCall_ReachesTheMainPageOnResume()
+        public async Task Job2_TheTelegramLinkIsCheckedOnResume_AndWhereItAppearsAfterARestart_ThenReachesTheMainPage()
         {
             await using var phone = await Phone.Start();
             phone.WaitFor("Зарегистрироваться");
@@ -183,9 +185,12 @@ namespace TransportMobileClient.Tests
             phone.Tap("OK");
 
             await phone.Server.Post("stub/telegram/" + Uri.EscapeDataString(Phone.Number) + "/confirm");
-            phone.Host.Command("sleep");
-            phone.Host.Command("resume");
+            // The app was closed meanwhile: the new start checks the link when its page appears, and keeps the
+            // device id the link was asked for with.
+            phone.Restart();
             phone.WaitFor("Добро пожаловать");
+            var deviceId = await phone.Host.App.Container.Resolve<IUserDataStorage>().GetDeviceId();
+            Assert.Equal((await Rider.Account(phone)).GetProperty("DeviceId").GetString(), deviceId);
             phone.Tap("OK");
             phone.WaitFor("Курская область");
             Assert.Equal("MainPage", phone.PageName);

@@ -125,6 +125,13 @@ namespace TransportMobileClient.Tests
             await using var phone = await Phone.Start();
             await phone.RegisterToMainPage();
             await Rider.TopUp(phone, 200);
+            // The server names the vehicle's sub-route, which has the zones: the in stop is asked for once.
+            Rider.ChooseRouteByHand(phone, "№106 |", "Т106ТТ46");
+            phone.WaitFor("Выбор остановки входа");
+            phone.Host.Command("back");
+            phone.WaitFor("Выбрать маршрут");
+            Assert.Equal("MainPage", phone.PageName);
+
             Rider.ChooseRouteByHand(phone, "№105 |", "К321МН46");
             phone.WaitFor("Выбор остановки входа");
             phone.Tap("Касторное");

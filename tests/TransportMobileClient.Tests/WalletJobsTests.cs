@@ -145,7 +145,9 @@ namespace TransportMobileClient.Tests
             phone.Tap("Отмена");
 
             phone.OpenMenu("Настройки");
-            phone.WaitFor("Курская область");
+            phone.Tap("Курская область");
+            phone.WaitFor("Выберите регион");
+            phone.Tap("Курская область");
             phone.Tap("Не выбран");
             phone.Tap("Т-Банк");
             phone.WaitFor("Отменить подписки СБП");

@@ -23,6 +23,10 @@ namespace TransportMobileClient.Storage
         Task<int> GetRegistrationNumber();
         Task<string> GetClientId();
         Task<string> GetDeviceId();
+        /// <summary>
+        /// The id sent with a registration request, kept until SaveVerifiedPhoneNumber saves it again.
+        /// </summary>
+        Task SaveDeviceId(string deviceId);
         Task UpdateWalletBalance(decimal walletBalance, DateTimeOffset lastChangedAt);
         /// <summary>
         /// There are two balance reads: this one takes no phone number, while GetWalletBalance

@@ -252,8 +252,8 @@ namespace TransportMobileClient.Storage
 
 		static void AddNumberAndLetterToRoute(SQLiteConnection cn)
 		{
-			// Both columns must exist before the query below filters on Number and before Update
-			// writes both fields.
+			// Both columns must exist before the query below filters on Number and before the
+			// UPDATE writes both fields.
 			AddNumberToRoutes(cn);
 			AddLetterToRoutes(cn);
 
@@ -267,7 +267,8 @@ namespace TransportMobileClient.Storage
 				{
 					route.Number = parseResult.Value.Number;
 					route.Letter = parseResult.Value.Letter;
-					cn.Update(route);
+					// Only the two columns this step adds: the columns of later steps don't exist yet.
+					cn.Execute("UPDATE Routes SET Number = ?, Letter = ? WHERE Id = ?", route.Number, route.Letter, route.Id);
 				}
 			}
 		}

@@ -131,6 +131,11 @@ public class UserDataStorage : IUserDataStorage, ISignatureKeyProvider
         return await SecureStorage.GetAsync(Keys.DeviceId);
     }
 
+    public Task SaveDeviceId(string deviceId)
+    {
+        return SecureStorage.SetAsync(Keys.DeviceId, deviceId);
+    }
+
     public async Task UpdateWalletBalance(decimal walletBalance, DateTimeOffset lastChangedAt)
     {
         // Stored as "<balance> <unix seconds>", e.g. "125.50 1000". Invariant culture keeps a dot,

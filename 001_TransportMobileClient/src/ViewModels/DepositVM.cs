@@ -144,9 +144,11 @@ namespace TransportMobileClient.ViewModels
 
         private async void OnAutoReplenishmentEnabledChanged(bool oldValue, bool newValue)
         {
-            // A change made while busy is kept on screen but never saved.
+            // A change made while busy is not saved, so the switch is put back.
             if (IsBusy)
             {
+                SetProperty(ref _isAutoReplenishmentEnabled, oldValue);
+                RaisePropertyChanged(nameof(IsAutoReplenishmentEnabled));
                 return;
             }
 
@@ -275,6 +277,7 @@ namespace TransportMobileClient.ViewModels
 
         async Task Deposit()
         {
+            bool busyShown = false;
             try
             {
                 string error = TryConvertAmountToNumber(out int amount);
@@ -301,6 +304,7 @@ namespace TransportMobileClient.ViewModels
                 }
 
                 await Busy.Show("Начало оплаты...");
+                busyShown = true;
 
                 StartReplenishmentRequest request = await CreateStartReplenishmentRq(amount, isSbp);
                 StartReplenishmentResponse response = await _server.StartReplenishment(request);
@@ -340,9 +344,8 @@ namespace TransportMobileClient.ViewModels
             }
             finally
             {
-                // Runs on every exit, including validation errors that never showed the busy
-                // state.
-                await Busy.Hide();
+                // Hides only the busy state this call showed, not that of an operation in progress.
+                if (busyShown) await Busy.Hide();
             }
         }
 

@@ -131,9 +131,9 @@ namespace TransportMobileClient.ViewModels
                 var newIsPayBySbpVisible = IsPayBuySbpVisible();
                 if (newIsPayBySbpVisible != pay.IsPayBySbpVisible)
                 {
-                    // Records are immutable, so a changed copy replaces the row; the list instance
-                    // stays the same and PayTypes raises no change notification.
-                    PayTypes[lastElementIndex] = lastElement with {Pay = pay with {IsPayBySbpVisible = newIsPayBySbpVisible}};
+                    // Records are immutable, so a changed copy replaces the row in a new list, which
+                    // PayTypes announces to the view.
+                    PayTypes = new List<PayTypeRow>(PayTypes) { [lastElementIndex] = lastElement with {Pay = pay with {IsPayBySbpVisible = newIsPayBySbpVisible}} };
                     Log.Debug($"IsPayBySbpVisible updated: {newIsPayBySbpVisible}");
                 }
             }

@@ -84,9 +84,7 @@ namespace TransportMobileClient.ViewModels
         public bool CanCancel
         {
             get { return _canCancel; }
-            // Changing CanCancel also runs the close callback, so setting it to true while opening
-            // closes the dialog at once.
-            set { SetProperty(ref _canCancel, value, OnSelectedRegionChanged); }
+            set { SetProperty(ref _canCancel, value); }
         }
         
         /// <summary>

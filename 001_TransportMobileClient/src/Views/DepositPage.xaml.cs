@@ -387,11 +387,11 @@ namespace TransportMobileClient.Views
 
         private void OnNavigating(object sender, WebNavigatingEventArgs e)
         {
-            // A repeat Navigating event for the same URL returns early, leaving e.Cancel at its
-            // default so the load goes ahead, and the view model is neither asked nor notified a
-            // second time.
+            // A repeat Navigating event for the same URL is cancelled as the first was, and the
+            // view model is not notified a second time.
             if (_lastUrl == e.Url)
             {
+                e.Cancel = ((DepositVM)BindingContext).ShouldCancelNavigationToUrl(e.Url);
                 return;
             }
 

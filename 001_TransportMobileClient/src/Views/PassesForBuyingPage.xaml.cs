@@ -241,9 +241,6 @@ namespace TransportMobileClient.Views
 
                 var buyButton = new Button();
                 buyButton.SetBinding(Button.CommandProperty, nameof(PassForBuyingRow.BuyPassCmd));
-                // The buy button appears only for directly paid passes; for the others it is
-                // hidden.
-                buyButton.SetBinding(VisualElement.IsVisibleProperty, nameof(PassForBuyingRow.IsDirectPayment));
 
                 var layout = new StackLayout
                 {

@@ -44,7 +44,8 @@ namespace TransportMobileClient.Views
 
         private async void OnTicketConfirmed()
         {
-            // Reset both opacities so a repeated confirmation restarts from the check mark.
+            // Reset both opacities and the scale so a repeated confirmation restarts from the check mark.
+            imgCheckMark.Scale = 1;
             imgCheckMark.Opacity = 1;
             lblThankYou.Opacity = 0;
 

@@ -55,10 +55,10 @@ namespace Prism.Services.Dialogs
                     dialogAware.RequestClose -= requestClose;
                     close(null);
                 };
-                dialogAware.OnDialogOpened(parameters);
+                // Shown, then heard and told it is open: a close asked for while opening closes it.
                 dialogContainer.Open();
-                // Heard only once the dialog is open: a close asked for while opening goes unheard.
                 dialogAware.RequestClose += requestClose;
+                dialogAware.OnDialogOpened(parameters);
             }
             catch (Exception e)
             {

@@ -36,6 +36,7 @@ namespace TransportMobileClient.Services.Workers
         /// after each use, because a cancelled source cannot be reused.
         /// </summary>
         private CancellationTokenSource _forceNext;
+        private readonly object _forceNextLock = new object();
         private IDisposable _balanceUpdateRequiredSubscription;
 
         public BalanceUpdaterServerWorker(SqliteRepository rep, IServerClient server, IUserDataStorage userData, IEvents events, INotificationManager notificationManager, ITasking tasking)
@@ -66,7 +67,7 @@ namespace TransportMobileClient.Services.Workers
                 Log.Debug("Получен запрос на форсированное обновление баланса");
                 // Only ends the current wait; the loop token is untouched, so the loop keeps
                 // running.
-                _forceNext?.Cancel();
+                lock (_forceNextLock) _forceNext?.Cancel();
             });
 
             return _loopTask = Task.Run(() => Loop(_loopCts.Token));
@@ -77,7 +78,7 @@ namespace TransportMobileClient.Services.Workers
             // Cancels both tokens so a wait in progress ends at once, then waits for the loop to
             // exit before dropping the subscription.
             _loopCts.Cancel();
-            _forceNext?.Cancel();
+            lock (_forceNextLock) _forceNext?.Cancel();
             await _loopTask;
             _loopTask = null;
             _balanceUpdateRequiredSubscription.Dispose();
@@ -233,8 +234,12 @@ namespace TransportMobileClient.Services.Workers
 
         public void RecreateForceNext()
         {
-            _forceNext?.Dispose();
-            _forceNext = new CancellationTokenSource();
+            // The event handler cancels under the same lock, so it never meets a disposed source.
+            lock (_forceNextLock)
+            {
+                _forceNext?.Dispose();
+                _forceNext = new CancellationTokenSource();
+            }
         }
 
         private async Task WaitBeforeLoop(CancellationToken cancel)
@@ -248,6 +253,8 @@ namespace TransportMobileClient.Services.Workers
             catch (OperationCanceledException)
             {
                 if (cancel.IsCancellationRequested) throw;
+                // A forced first request leaves the source cancelled; a fresh one keeps the next wait.
+                RecreateForceNext();
             }
         }
 

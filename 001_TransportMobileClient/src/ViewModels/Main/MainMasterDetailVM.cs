@@ -201,12 +201,12 @@ namespace TransportMobileClient.ViewModels.Main
         }
 
         /// <summary>
-        /// Confirmation is skipped for server-forced logout. A busy screen makes the call return at
-        /// once, so a forced logout during another operation is silently dropped.
+        /// Confirmation is skipped for server-forced logout. A busy screen makes the rider's own
+        /// logout return at once; a forced logout goes ahead.
         /// </summary>
         private async Task Logout(bool shouldConfirmLogout)
         {
-            if (IsBusy)
+            if (IsBusy && shouldConfirmLogout)
                 return;
 
             try

@@ -120,9 +120,9 @@ namespace TransportMobileClient.ViewModels.Main
                     _passForPaymentSearchResult?.PassForPayment?.ActivePass,
                     result.ServerSubRoute);
                 // The server chose the sub-route itself, so OnSubRouteSelected has already moved
-                // the flow on to zone selection; returning false keeps the caller from starting
+                // the flow on to zone selection; returning true keeps the caller from starting
                 // zone selection a second time.
-                return false;
+                return true;
             }
             // True only when the user is now choosing a sub-route; the caller then waits for
             // OnSubRouteSelected instead of going on.
@@ -164,12 +164,9 @@ namespace TransportMobileClient.ViewModels.Main
                 {
                     RouteId = selectedSubRoute.RouteId
                 };
-                // SetRouteState already runs SelectZoneIfNeeded when no further sub-route
-                // selection starts, so the next call can reach it a second time; with a zone still
-                // null the stop selection can be requested twice.
+                // SetRouteState runs SelectZoneIfNeeded itself when no further sub-route selection
+                // starts.
                 await SetRouteState(new RouteState(selectedSubRoute, routeQr, State.MainVM.RouteZone));
-
-                await SelectZoneIfNeeded();
             }
             else if (selectionType == SubRouteManualSelectionType.WithPassSelection)
             {

@@ -42,6 +42,11 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
         private ICamera _camera;
         private bool _isFlashlightTurnedOn;
         private ScaleGestureDetector _scaleGestureDetector;
+        private LuminosityAnalyzer _analyzer;
+        private ProcessCameraProvider _cameraProvider;
+        private UseCase[] _useCases;
+        private AndroidX.Lifecycle.Lifecycle _lifecycle;
+        private ActivityLifecycleObserver _lifecycleObserver;
         
         /// <summary>
         /// Every constructor runs Init, so inflation and camera start happen however the view is
@@ -154,7 +159,7 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
             // Captured by the callback. Frames already in flight may still report codes, and this
             // flag keeps the event to one firing.
             bool barcodeWasCaptured = false;
-            imageAnalyzer.SetAnalyzer(_cameraExecutor, new LuminosityAnalyzer(barcodes =>
+            imageAnalyzer.SetAnalyzer(_cameraExecutor, _analyzer = new LuminosityAnalyzer(barcodes =>
             {
                 if (barcodeWasCaptured) return;
                 _cameraExecutor.Shutdown();
@@ -174,14 +179,19 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
                 var activity = (MainActivity) Context;
                 _camera = cameraProvider.BindToLifecycle(activity, cameraSelector,
                     preview, imageCapture, imageAnalyzer);
+                // Kept so that Dispose unbinds these use cases, and only these.
+                _cameraProvider = cameraProvider;
+                _useCases = new UseCase[] { preview, imageCapture, imageAnalyzer };
                 // Linear zoom runs from 0 (widest) to 1 (maximum), so 0.2 starts the preview
                 // slightly zoomed in.
                 _camera.CameraControl.SetLinearZoom(0.2f);
                 _flashlight.Visibility = _camera.CameraInfo.HasFlashUnit ? ViewStates.Visible : ViewStates.Gone;
                 _scaleGestureDetector = new ScaleGestureDetector(Context, new ScaleGestureListener(_camera));
                 _previewView.SetOnTouchListener(new OnTouchListener(_scaleGestureDetector));
-                // Reapplies the stored torch state each time the activity starts again.
-                activity.Lifecycle.AddObserver(new ActivityLifecycleObserver(this));
+                // Reapplies the stored torch state each time the activity starts again, until Dispose
+                // removes it.
+                _lifecycle = activity.Lifecycle;
+                _lifecycle.AddObserver(_lifecycleObserver = new ActivityLifecycleObserver(this));
             }
             catch (Exception ex)
             {
@@ -282,7 +292,8 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
         }
 
         /// <summary>
-        /// Turns the torch off, drops the camera and stops the analysis thread.
+        /// Turns the torch off, drops the camera, its use cases and the activity's observer, stops
+        /// the analysis thread and closes the scanner client.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -292,34 +303,39 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
                 _camera.CameraControl.EnableTorch(false);
             }
             _camera = null;
+            _cameraProvider?.Unbind(_useCases);
+            _lifecycle?.RemoveObserver(_lifecycleObserver);
             _cameraExecutor.Shutdown();
+            _analyzer?.Close();
         }
     }
 
     /// <summary>
-    /// Runs ML Kit QR detection on each frame. The callback receives every decoded raw value, but
-    /// only when at least one code was found.
+    /// Runs ML Kit QR detection on each frame with one scanner client, closed by Close. The callback
+    /// receives every decoded raw value, but only when at least one code was found.
     /// </summary>
     public class LuminosityAnalyzer : Java.Lang.Object, ImageAnalysis.IAnalyzer
     {
         private static readonly ILogger Log = LoggerBase.Get<LuminosityAnalyzer>();
         private readonly Action<List<string>> _lumaListener;
+        private readonly IBarcodeScanner _scanner = BarcodeScanning.GetClient(new BarcodeScannerOptions.Builder()
+            .SetBarcodeFormats(Barcode.FormatQrCode)
+            .Build());
 
         public LuminosityAnalyzer(Action<List<string>> callback)
         {
             _lumaListener = callback;
         }
 
+        public void Close() => _scanner.Close();
+
         public void Analyze(IImageProxy image)
         {
             // The frame rotation is passed along so codes in rotated frames are still decoded.
             var inputImage = InputImage.FromMediaImage(image.Image, image.ImageInfo.RotationDegrees);
-            var options = new BarcodeScannerOptions.Builder()
-                .SetBarcodeFormats(Barcode.FormatQrCode)
-                .Build();
             // The frame is closed on completion, after success or failure. CameraX delivers no
             // further frames to the analyzer until it is closed.
-            BarcodeScanning.GetClient(options).Process(inputImage)
+            _scanner.Process(inputImage)
                 .AddOnSuccessListener(new OnSuccessListener(_lumaListener))
                 .AddOnCompleteListener(new OnCompleteListener(image));
         }

@@ -1,3 +1,4 @@
+using System;
 using Android.Content;
 using TransportMobileClient.Droid.Controls.QrCodeScanning;
 using TransportMobileClient.Views;
@@ -10,6 +11,8 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
 {
     public class QrCodePreviewRenderer : ViewRenderer<QrCodePreview, AndroidQrCodePreview>
     {
+        private Action<string> _onBarcodeScanned;
+
         public QrCodePreviewRenderer(Context context) : base(context)
         {
         }
@@ -24,6 +27,12 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
                 SetNativeControl(new AndroidQrCodePreview(Context));
             }
 
+            // The old element's command no longer gets the scans.
+            if (e.OldElement != null)
+            {
+                Control.OnBarcodeScanned -= _onBarcodeScanned;
+            }
+
             if (e.NewElement != null)
             {
                 // Runs for each new element. Scans go to its command, and the texts are copied
@@ -32,9 +41,10 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
             }
         }
 
-        private static void BindNativeControl(AndroidQrCodePreview androidControl, QrCodePreview xamarinControl)
+        private void BindNativeControl(AndroidQrCodePreview androidControl, QrCodePreview xamarinControl)
         {
-            androidControl.OnBarcodeScanned += barcode => xamarinControl.OnBarcodeScanned.Execute(barcode);
+            _onBarcodeScanned = barcode => xamarinControl.OnBarcodeScanned.Execute(barcode);
+            androidControl.OnBarcodeScanned += _onBarcodeScanned;
             androidControl.TopText = xamarinControl.TopText;
             androidControl.BottomText = xamarinControl.BottomText;
         }

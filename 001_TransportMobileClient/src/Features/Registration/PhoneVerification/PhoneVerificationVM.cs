@@ -31,8 +31,8 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
         private readonly IPermissionService _permissionService;
         private readonly SubscriptionList _subscriptions;
         /// <summary>
-        /// A fresh id is made per view-model instance; GetCode sends it as device data and Register
-        /// saves it, so both must run on the same instance.
+        /// A fresh id is made per view-model instance; GetCode sends it as device data and stores
+        /// it, and Register saves the stored id, also on another instance.
         /// </summary>
         private readonly string _deviceId = Guid.NewGuid().ToString("N");
 
@@ -201,15 +201,15 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
                 });
                 // The number is rebuilt rather than reusing phone; both calls read the same
                 // PhoneNumber, so they match.
-                await _userDataStorage.SaveVerifiedPhoneNumber(GetFullPhoneNumber(), result.ServerId, _deviceId, result.ReRegisterTimes);
+                await _userDataStorage.SaveVerifiedPhoneNumber(GetFullPhoneNumber(), result.ServerId,
+                    await _userDataStorage.GetDeviceId() ?? _deviceId, result.ReRegisterTimes);
                 await _regInteractor.ShowSuccessfulRegistrationMessage(result.OldLitepassUser, result.ReRegisterTimes);
-
-                // State is cleared before navigation so a later return to this screen starts
-                // empty, but the Update that follows writes the current fields back into it.
-                State.ResetPhoneVerification();
 
                 await Navigation.ShowMain(true);
                 await Update();
+                // State is cleared after the Update, which writes the current fields into it, so a
+                // later return to this screen starts empty.
+                State.ResetPhoneVerification();
                 await Busy.Hide();
             }
             catch (ResponseErrorException ex)
@@ -277,6 +277,7 @@ namespace TransportMobileClient.Features.Registration.PhoneVerification
                 await _testFlag.SetTestMode(isTestMode);
                 await _userDataStorage.SaveUnverifiedPhoneNumber(PhoneNumber);
                 await _userDataStorage.SaveSignatureKey(privateKey);
+                await _userDataStorage.SaveDeviceId(_deviceId);
                 await _server.RegisterNewDevice(new RegisterNewDeviceRequest()
                 {
                     PublicKey = publicKey,

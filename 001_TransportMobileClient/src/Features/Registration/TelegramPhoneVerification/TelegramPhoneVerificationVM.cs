@@ -32,8 +32,8 @@ namespace TransportMobileClient.Features.Registration.TelegramPhoneVerification
         private readonly IUserDataStorage _userDataStorage;
         private readonly IServerClient _server;
         /// <summary>
-        /// A new id is generated per view model instance, so the id sent with the device data in
-        /// Register is not the one saved by CheckStatus if the screen was recreated in between.
+        /// A new id per view model instance; Register stores the one it sends, and CheckStatus
+        /// saves that stored id, also when the screen or the app was recreated in between.
         /// </summary>
         private readonly string _deviceId = Guid.NewGuid().ToString("N");
         private readonly IDeviceMetricsProvider _deviceMetricsProvider;
@@ -58,9 +58,11 @@ namespace TransportMobileClient.Features.Registration.TelegramPhoneVerification
             _regInteractor = regInteractor;
             _keyboard = keyboard;
             // Restores a number typed before the screen was recreated; null becomes empty so
-            // StartsWith and Replace in the helpers do not fail.
+            // StartsWith and Replace in the helpers do not fail. The licence flag is read first,
+            // because the number's Update writes the state.
+            var isLicenseRead = State.TelegramPhoneVerificationVM.IsLicenseRead;
             PhoneNumber = State.TelegramPhoneVerificationVM.PhoneNumber ?? string.Empty;
-            IsLicenseRead = State.TelegramPhoneVerificationVM.IsLicenseRead;
+            IsLicenseRead = isLicenseRead;
             Update();
         }
 
@@ -141,7 +143,7 @@ namespace TransportMobileClient.Features.Registration.TelegramPhoneVerification
                 await _userDataStorage.SaveVerifiedPhoneNumber(
                     telegramLink.PhoneNumber,
                     response.ServerId,
-                    _deviceId,
+                    await _userDataStorage.GetDeviceId() ?? _deviceId,
                     response.ReRegisterTimes);
 
                 await _regInteractor.ShowSuccessfulRegistrationMessage(response.OldLitepassUser, response.ReRegisterTimes);
@@ -191,6 +193,7 @@ namespace TransportMobileClient.Features.Registration.TelegramPhoneVerification
                 await _testFlag.SetTestMode(isTestMode);
 
                 await _userDataStorage.SaveSignatureKey(keys.privateKey);
+                await _userDataStorage.SaveDeviceId(_deviceId);
 
                 var fullPhone = GetFullPhoneNumber();
 

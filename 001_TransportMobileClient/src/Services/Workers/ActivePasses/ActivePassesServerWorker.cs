@@ -38,7 +38,7 @@ namespace TransportMobileClient.Services.Workers.ActivePasses
             _forceUpdateSubscription = _events.Subscribe<ForceActivePassesUpdate>(_ =>
             {
                 Log.Debug("Получен запрос на форсированное обновление активных проездных");
-                _iteration.ForceNext?.Cancel();
+                lock (_iteration) _iteration.ForceNext?.Cancel();
             });
             _cts?.Dispose();
             _cts = new CancellationTokenSource();
@@ -50,7 +50,7 @@ namespace TransportMobileClient.Services.Workers.ActivePasses
             _cts.Cancel();
             // Also wakes a pending delay, which waits only on ForceNext, so the loop sees the stop
             // without sleeping out the interval.
-            _iteration.ForceNext?.Cancel();
+            lock (_iteration) _iteration.ForceNext?.Cancel();
             await _task;
             _task = null;
             _forceUpdateSubscription.Dispose();
@@ -93,6 +93,8 @@ namespace TransportMobileClient.Services.Workers.ActivePasses
             {
                 if (cancel.IsCancellationRequested)
                     throw;
+                // A forced start leaves the source cancelled; a fresh one keeps the first wait.
+                _iteration.RecreateForceNext();
             }
         }
     }

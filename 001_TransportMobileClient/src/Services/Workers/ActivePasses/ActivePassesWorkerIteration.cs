@@ -34,8 +34,12 @@ namespace TransportMobileClient.Services.Workers.ActivePasses
 
         public void RecreateForceNext()
         {
-            ForceNext?.Dispose();
-            ForceNext = new CancellationTokenSource();
+            // The worker cancels ForceNext under the same lock, so it never meets a disposed source.
+            lock (this)
+            {
+                ForceNext?.Dispose();
+                ForceNext = new CancellationTokenSource();
+            }
         }
 
         public async Task Execute(CancellationToken cancel)

@@ -40,7 +40,7 @@ namespace TransportMobileClient.Services.Workers.ActiveSbpSubscriptions
                 Log.Debug("Получен запрос на форсированное обновление активных СБП-подписок");
                 // Cancelling ForceNext cuts short the current wait, so the next iteration starts
                 // at once.
-                _iteration.ForceNext?.Cancel();
+                lock (_iteration) _iteration.ForceNext?.Cancel();
             });
             _cts?.Dispose();
             _cts = new CancellationTokenSource();
@@ -56,7 +56,7 @@ namespace TransportMobileClient.Services.Workers.ActiveSbpSubscriptions
             _cts.Cancel();
             // Also wakes a pending delay, which waits only on ForceNext, so the loop sees the stop
             // without sleeping out the interval.
-            _iteration.ForceNext?.Cancel();
+            lock (_iteration) _iteration.ForceNext?.Cancel();
             await _task;
             _task = null;
             _forceUpdateSubscription.Dispose();
@@ -99,6 +99,8 @@ namespace TransportMobileClient.Services.Workers.ActiveSbpSubscriptions
             {
                 if (cancel.IsCancellationRequested)
                     throw;
+                // A forced start leaves the source cancelled; a fresh one keeps the first wait.
+                _iteration.RecreateForceNext();
             }
         }
     }

@@ -32,7 +32,9 @@ namespace TransportMobileClient.Services.Workers.TicketSender
 
         public Task Start()
         {
-            if (_task != null) return _task;
+            // A loop that ended on an error is started again, without its old subscription.
+            if (_task != null && !_task.IsCompleted) return _task;
+            _ticketAddedSubscription?.Dispose();
 
             // A fresh force source is made before subscribing, so a first event cancels a live
             // source.
@@ -42,7 +44,7 @@ namespace TransportMobileClient.Services.Workers.TicketSender
             {
                 Log.Debug("Получен запрос на форсированную отправку билета");
                 // Only ends the iteration's current wait; the loop token is untouched.
-                _iteration.ForceNext?.Cancel();
+                lock (_iteration) _iteration.ForceNext?.Cancel();
             });
 
             _cts?.Dispose();
@@ -56,7 +58,7 @@ namespace TransportMobileClient.Services.Workers.TicketSender
             _cts.Cancel();
             // Cancels both tokens so a wait inside Execute ends at once before the loop is
             // awaited.
-            _iteration.ForceNext?.Cancel();
+            lock (_iteration) _iteration.ForceNext?.Cancel();
             await _task;
             _task = null;
             _ticketAddedSubscription.Dispose();
@@ -71,8 +73,8 @@ namespace TransportMobileClient.Services.Workers.TicketSender
             {
                 while (!cancel.IsCancellationRequested)
                 {
-                    // Any exception from Execute, not only cancellation, ends the loop for good
-                    // until the next Start.
+                    // Any exception from Execute, not only cancellation, ends the loop until the
+                    // next Start.
                     await _iteration.Execute(cancel);
                 }
 
