@@ -236,8 +236,20 @@ namespace TransportMobileClient.Tests
             phone.WaitFor("Закрытие аккаунта");
             phone.Tap("Закрыть аккаунт");
             phone.WaitFor("alert yes");
-            phone.Host.Command("alert yes");
-            phone.WaitFor("Ваш аккаунт закрыт");
+            // The stub server prints the account closed with the message the request carries.
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                phone.Host.Command("alert yes");
+                phone.WaitFor("Ваш аккаунт закрыт");
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("₽: ХВАТИТ!!!1!", printed.ToString());
             phone.Tap("OK");
 
             Assert.Equal("TelegramPhoneVerificationPage", phone.PageName);
