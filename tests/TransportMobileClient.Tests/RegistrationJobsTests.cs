@@ -66,6 +66,23 @@ namespace TransportMobileClient.Tests
 
         public string Tap(string text) => Do("tap", text);
 
+        /// <summary>What the process prints while the steps run: the stub server and the phone's stand-ins print there.</summary>
+        public static string Printed(Action steps)
+        {
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return printed.ToString();
+        }
+
         public string Type(string text, string value) => Do("type", text, value);
 
         public bool IsEnabled(string text) => !Element(text).Contains("(disabled)");
@@ -169,7 +186,7 @@ namespace TransportMobileClient.Tests
         }
 
         [Fact]
-        public async Task Job2_TheTelegramLinkIsCheckedOnResume_AndWhereItAppearsAfterARestart_ThenReachesTheMainPage()
+        public async Task Job2_TheTelegramLinkIsCheckedOnResume_AndWhenThePageAppearsAfterARestart_ThenReachesTheMainPage()
         {
             await using var phone = await Phone.Start();
             phone.WaitFor("Зарегистрироваться");
@@ -237,19 +254,11 @@ namespace TransportMobileClient.Tests
             phone.Tap("Закрыть аккаунт");
             phone.WaitFor("alert yes");
             // The stub server prints the account closed with the message the request carries.
-            var console = Console.Out;
-            var printed = new StringWriter();
-            Console.SetOut(printed);
-            try
+            Assert.Contains("₽: ХВАТИТ!!!1!", Phone.Printed(() =>
             {
                 phone.Host.Command("alert yes");
                 phone.WaitFor("Ваш аккаунт закрыт");
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("₽: ХВАТИТ!!!1!", printed.ToString());
+            }));
             phone.Tap("OK");
 
             Assert.Equal("TelegramPhoneVerificationPage", phone.PageName);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -161,19 +160,11 @@ namespace TransportMobileClient.Tests
             phone.Tap("Пополнить");
             phone.Type("(Введите сумму", "50");
             // The phone's launcher (the Xamarin.Essentials stand-in) prints what it opens.
-            var console = Console.Out;
-            var printed = new StringWriter();
-            Console.SetOut(printed);
-            try
+            Assert.Contains("[launcher] bank100000000004://qr.nspk.ru/", Phone.Printed(() =>
             {
                 phone.Tap("Пополнить");
                 phone.WaitFor("Сканировать QR-код");
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("[launcher] bank100000000004://qr.nspk.ru/", printed.ToString());
+            }));
         }
     }
 }
