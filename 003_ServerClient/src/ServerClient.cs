@@ -108,10 +108,8 @@ namespace Server.Client
         public Task<SendProblemAndLogInfoResponse> SendProblemAndLogInfo(
             SendProblemAndLogInfoRequest request, byte[] logs)
         {
-            var url = "api/v1/SendProblemAndLogInfo";
-            var task = PostMultipart<SendProblemAndLogInfoRequest, SendProblemAndLogInfoResponse>(
-                request, url, logs, "logs.zip", CancellationToken.None);
-            return task;
+            return PostMultipart<SendProblemAndLogInfoRequest, SendProblemAndLogInfoResponse>(
+                request, "api/v1/SendProblemAndLogInfo", logs, "logs.zip", CancellationToken.None);
         }
 
         public Task<GetVehicleNumbersResponse> GetVehicleNumbers(WithCarrierStandardRequest request)

@@ -5,8 +5,7 @@ using System.Text;
 namespace Server.Client.Models
 {
     /// <summary>
-    /// Request for the long-term ticket types on sale. The server is identified by organisation and
-    /// route file.
+    /// Request for the long-term ticket types on sale for an organisation and route file.
     /// </summary>
     [DataContract]
     public record GetAvailableLongTicketTypesRequest : BaseDeviceRequest

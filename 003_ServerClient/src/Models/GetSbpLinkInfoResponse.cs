@@ -4,7 +4,7 @@ namespace Server.Client.Models
 {
     /// <summary>
     /// Wire model for the fast-payment link lookup; every member is emitted even at its default, so
-    /// a zero id or null string still appears in the payload.
+    /// a zero id still appears in the payload (a null string does not: nulls are not written).
     /// </summary>
     [DataContract]
     public record GetSbpLinkInfoResponse : ServerResponse

@@ -4,9 +4,9 @@ namespace Server.Client.Models
 	using System.Runtime.Serialization;
 
 	/// <summary>
-	/// Multi-trip ticket purchase request. Unlike the other contracts, members use plain
-	/// DataMember, so default values are still written out. ClientStartOperationTime is nullable,
-	/// so leaving it unset sends null instead of a default timestamp. The record is immutable after
+	/// Multi-trip ticket purchase request. Members use plain DataMember, so default values are
+	/// still written out. ClientStartOperationTime is nullable, so leaving it unset leaves it out of
+	/// the message (nulls are not written) instead of sending a default timestamp. The record is immutable after
 	/// construction because properties are init-only.
 	/// </summary>
 	[DataContract]
