@@ -115,7 +115,7 @@ namespace TransportMobileClient.Droid
         {
             // В Android 8.0 (API 26) был добавлен класс NotificationChannel вместо старых методов сомнительного назначения,
             // таких как setVibrate(someVibrationPattern), setSound(soundUri) и setLight(color, onMs, offMs).
-            if ((int) Build.VERSION.SdkInt < (int) BuildVersionCodes.O)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 return;
             }
@@ -175,7 +175,7 @@ namespace TransportMobileClient.Droid
         {
             // Runtime permissions exist from API 23; older versions grant everything at install
             // time.
-            if ((int) Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 return new AndroidPermissionService_ApiM(mainActivity);
 
             return new AndroidPermissionService();

@@ -131,7 +131,7 @@ namespace TransportMobileClient.Droid
             }
             catch (Java.Lang.Exception e)
             {
-                _log.Error((Exception)e, "OnNewIntent(): " + intent.Action + " " + intent.DataString);
+                _log.Error(e, "OnNewIntent(): " + intent.Action + " " + intent.DataString);
             }
 
             base.OnNewIntent(intent);

@@ -15,13 +15,13 @@ using Java.Interop;
 using Java.Lang;
 using Java.Util.Concurrent;
 using TransportMobileClient.Annotations;
+using TransportMobileClient.Utils;
 using Xamarin.Google.MLKit.Vision.BarCode;
 using Xamarin.Google.MLKit.Vision.Barcode.Common;
 using Xamarin.Google.MLKit.Vision.Common;
 using Exception = System.Exception;
 using Android.Views;
 using ScaleGestureDetector = Android.Views.ScaleGestureDetector;
-using LoggerBase = TransportMobileClient.Utils.Logs;
 using ILogger = NLog.ILogger;
 
 namespace TransportMobileClient.Droid.Controls.QrCodeScanning
@@ -32,7 +32,7 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
     /// </summary>
     public class AndroidQrCodePreview : ConstraintLayout
     {
-        private static readonly ILogger Log = LoggerBase.Get<AndroidQrCodePreview>();
+        private static readonly ILogger Log = Logs.Get<AndroidQrCodePreview>();
         private PreviewView _previewView;
         private TextView _zoomInfo;
         private TextView _topText;
@@ -316,7 +316,7 @@ namespace TransportMobileClient.Droid.Controls.QrCodeScanning
     /// </summary>
     public class LuminosityAnalyzer : Java.Lang.Object, ImageAnalysis.IAnalyzer
     {
-        private static readonly ILogger Log = LoggerBase.Get<LuminosityAnalyzer>();
+        private static readonly ILogger Log = Logs.Get<LuminosityAnalyzer>();
         private readonly Action<List<string>> _lumaListener;
         private readonly IBarcodeScanner _scanner = BarcodeScanning.GetClient(new BarcodeScannerOptions.Builder()
             .SetBarcodeFormats(Barcode.FormatQrCode)
