@@ -81,8 +81,8 @@ namespace TransportMobileClient.Storage
         /// State 3 marks cancellation and state 2 a pending cancellation request; other values
         /// count as neither.
         /// </summary>
-        public bool IsCancelled => State == 3;
-        public bool IsCancellationRequested => State == 2;
+        public bool IsCancelled => State == TicketState.Cancelled;
+        public bool IsCancellationRequested => State == TicketState.CancellationRequested;
 
         /// <summary>
         /// Only names starting with "№" are shortened; Split with a count of 2 stops after the

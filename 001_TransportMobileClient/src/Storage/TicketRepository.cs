@@ -37,7 +37,7 @@ namespace TransportMobileClient.Storage
         /// </summary>
         public async Task Cancel(Ticket ticket)
         {
-            ticket.State = 3;
+            ticket.State = TicketState.Cancelled;
 
             if (!ticket.ActivePassId.HasValue)
                 await Update(ticket);
@@ -67,7 +67,7 @@ namespace TransportMobileClient.Storage
         public Task<Ticket> ByOrderNumber(int orderNumber) => Table().Where(x => x.OrderNumber == orderNumber).FirstOrDefaultAsync();
 
         public Task<Ticket> GetLastTicket(string phoneNumber)
-            => Table().Where(x => x.PhoneNumber == phoneNumber && x.State != 3).OrderByDescending(x => x.Id).FirstOrDefaultAsync();
+            => Table().Where(x => x.PhoneNumber == phoneNumber && x.State != TicketState.Cancelled).OrderByDescending(x => x.Id).FirstOrDefaultAsync();
 
         public async Task<LastTicketForUI> GetLastTicketForUI(string phoneNumber, DateTimeOffset maxDate)
         {
@@ -77,18 +77,18 @@ namespace TransportMobileClient.Storage
             await Db.RunInTransactionAsync(db =>
             {
                 var uiTicket = db.Table<Ticket>().Where(x =>
-                        x.DateStart > maxDate && x.PhoneNumber == phoneNumber && x.State != 3 &&
+                        x.DateStart > maxDate && x.PhoneNumber == phoneNumber && x.State != TicketState.Cancelled &&
                         (x.PassId == null || (x.PassId != null && x.ActivePassId != null))).OrderByDescending(x => x.Id)
                     .FirstOrDefault();
                 // Uses the same filter as uiTicket, so TicketsCount counts what uiTicket is taken
                 // from.
                 var ticketsCount = db.Table<Ticket>().Where(x =>
-                        x.DateStart > maxDate && x.PhoneNumber == phoneNumber && x.State != 3 &&
+                        x.DateStart > maxDate && x.PhoneNumber == phoneNumber && x.State != TicketState.Cancelled &&
                         (x.PassId == null || (x.PassId != null && x.ActivePassId != null)))
                     .Count();
                 // This ticket ignores maxDate and ticket kind. It is the newest non-cancelled row
                 // for the phone.
-                var ticket = db.Table<Ticket>().Where(x => x.PhoneNumber == phoneNumber && x.State != 3)
+                var ticket = db.Table<Ticket>().Where(x => x.PhoneNumber == phoneNumber && x.State != TicketState.Cancelled)
                         .OrderByDescending(x => x.Id)
                         .FirstOrDefault();
 
@@ -101,7 +101,7 @@ namespace TransportMobileClient.Storage
         /// Ordered by ascending Id, so the oldest unsent ticket comes first.
         /// </summary>
         public Task<Ticket[]> GetUnsentTickets()
-            => Table().Where(x => x.State == 0 || x.State == 2).OrderBy(x => x.Id).ToArrayAsync();
+            => Table().Where(x => x.State == TicketState.Unsent || x.State == TicketState.CancellationRequested).OrderBy(x => x.Id).ToArrayAsync();
 
         /// <summary>
         /// Confirmed rows count only after actualizationDate; Unsent and CancellationRequested
@@ -112,13 +112,13 @@ namespace TransportMobileClient.Storage
             => Db.ExecuteScalarAsync<decimal>(
                 "SELECT ifnull(SUM(Price), 0) FROM Tickets WHERE PhoneNumber = ? AND ActivePassId IS NULL AND IsDirectPayment != 1 AND " +
                 "((State = ? AND ServerTime > ?) OR State = ? OR State = ?)",
-                phoneNumber, (int) TicketState.Confirmed, actualizationDate, (int) TicketState.Unsent,
-                (int) TicketState.CancellationRequested);
+                phoneNumber, TicketState.Confirmed, actualizationDate, TicketState.Unsent,
+                TicketState.CancellationRequested);
 
         public Task<decimal> GetNegativeConfirmedBalance(string phoneNumber, DateTimeOffset serverDateStart, DateTimeOffset serverDateEnd)
             => Db.ExecuteScalarAsync<decimal>(
                 "SELECT ifnull(SUM(Price), 0) FROM Tickets WHERE PhoneNumber = ? AND State = ? AND ServerTime > ? AND ServerTime < ?",
-                phoneNumber, (int) TicketState.Confirmed, serverDateStart, serverDateEnd);
+                phoneNumber, TicketState.Confirmed, serverDateStart, serverDateEnd);
         
         public async Task<bool> UpdateTicketAsCancellationRequested(int id)
         {
@@ -126,7 +126,7 @@ namespace TransportMobileClient.Storage
             // or any other state.
             var count = await Db.ExecuteAsync(
                 "UPDATE Tickets SET State = ? WHERE Id = ? AND State = ?",
-                (int) TicketState.CancellationRequested, id, (int) TicketState.Unsent);
+                TicketState.CancellationRequested, id, TicketState.Unsent);
             return count > 0;
         }
 
@@ -160,7 +160,7 @@ namespace TransportMobileClient.Storage
             await Db.RunInTransactionAsync(db =>
             {
                 result = db.Table<Ticket>().Where(x => x.DateStart > maxDate && x.PhoneNumber == phone &&
-                                            x.State != 3 && x.PassId != null && x.ActivePassId != null)
+                                            x.State != TicketState.Cancelled && x.PassId != null && x.ActivePassId != null)
                     .OrderByDescending(x => x.Id)
                     .ToList();
             });

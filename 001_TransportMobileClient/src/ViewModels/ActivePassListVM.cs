@@ -184,7 +184,7 @@ namespace TransportMobileClient.ViewModels
                 DateStart        = pass.LastStatusDateTime,
                 CheckUrl         = pass.CheckURL,
                 ServerId         = pass.Id.ToString(),
-                State            = 1
+                State            = TicketState.Confirmed
             };
         }
 

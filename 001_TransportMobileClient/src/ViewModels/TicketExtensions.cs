@@ -11,17 +11,16 @@ namespace TransportMobileClient.ViewModels
             // at 10:00 it turns ConfirmedButOld at 11:00.
             bool goingOn = now < ticket.DateStart.AddHours(1);
 
-            // The state is stored as a byte, so any value outside the four known states throws
-            // instead of being mapped.
+            // Any value outside the four known states throws instead of being mapped.
             switch (ticket.State)
             {
-                case (byte)TicketState.Unsent:
+                case TicketState.Unsent:
                     return TicketStates.Unsent;
-                case (byte)TicketState.CancellationRequested:
+                case TicketState.CancellationRequested:
                     return TicketStates.CancellationRequested;
-                case (byte)TicketState.Cancelled:
+                case TicketState.Cancelled:
                     return TicketStates.Cancelled;
-                case (byte)TicketState.Confirmed:
+                case TicketState.Confirmed:
                     return goingOn ? TicketStates.Confirmed : TicketStates.ConfirmedButOld;
                 default:
                     throw new ArgumentException($"Unknown ticket state {ticket.State}");

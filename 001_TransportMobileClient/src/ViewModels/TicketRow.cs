@@ -52,7 +52,7 @@ namespace TransportMobileClient.ViewModels
         {
             // The stored ticket object itself is modified, so other holders of the same Ticket see
             // the new state.
-            Source.State = (byte)Storage.TicketState.Confirmed;
+            Source.State = Storage.TicketState.Confirmed;
 
             // Both derived properties are raised since each depends on State and neither has its
             // own backing field.
@@ -62,7 +62,7 @@ namespace TransportMobileClient.ViewModels
 
         public void UpdateStateToCancelled()
         {
-            Source.State = (byte)Storage.TicketState.Cancelled;
+            Source.State = Storage.TicketState.Cancelled;
 
             OnPropertyChanged(nameof(TicketState));
             OnPropertyChanged(nameof(IsInConfirmedButOldState));

@@ -603,7 +603,7 @@ namespace TransportMobileClient.ViewModels
                     {
                         // Mutates the in-memory ticket instead of reloading it. Update then
                         // recomputes from it.
-                        Ticket.State = 2;
+                        Ticket.State = Storage.TicketState.CancellationRequested;
                         Update();
                     }
                 },

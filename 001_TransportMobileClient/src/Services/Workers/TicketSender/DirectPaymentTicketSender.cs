@@ -31,9 +31,9 @@ namespace TransportMobileClient.Services.Workers.TicketSender
         /// </summary>
         public async Task Invoke(Ticket ticket, int tariffsFileVer, CancellationToken cancel)
         {
-            if (ticket.State == (int) TicketState.Unsent)
+            if (ticket.State == TicketState.Unsent)
                 await PayTicket(ticket, tariffsFileVer, cancel);
-            else if (ticket.State == (int) TicketState.CancellationRequested)
+            else if (ticket.State == TicketState.CancellationRequested)
                 await TryCancelTicket(ticket, tariffsFileVer, cancel);
         }
 
@@ -102,7 +102,7 @@ namespace TransportMobileClient.Services.Workers.TicketSender
             // later.
             if (TicketsSenderServerWorkerMapper.UpdateTicketFromResponse(ticket, response))
             {
-                if (ticket.State == (int) TicketState.Confirmed)
+                if (ticket.State == TicketState.Confirmed)
                 {
                     await _rep.Tickets.Update(ticket);
                     Log.Debug($"{ticket.GetKind()} подтверждён: {ticket.ForLog()}");
@@ -133,7 +133,7 @@ namespace TransportMobileClient.Services.Workers.TicketSender
 
                 // When the server refuses the cancel, the ticket goes back to Unsent, so the next
                 // pass polls its payment status again.
-                ticket.State = (int) TicketState.Unsent;
+                ticket.State = TicketState.Unsent;
                 await _rep.Tickets.Update(ticket);
             }
         }

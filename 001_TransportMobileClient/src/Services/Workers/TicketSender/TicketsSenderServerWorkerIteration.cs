@@ -131,11 +131,11 @@ namespace TransportMobileClient.Services.Workers.TicketSender
 
                 // State 0 means not yet sent to the server; state 2 means its outcome is unknown
                 // and must be checked. Any other state is skipped in this pass.
-                if (ticket.State == 0)
+                if (ticket.State == TicketState.Unsent)
                 {
                     await PayTicket(ticket, tariffsFileVer, cancel);
                 }
-                else if (ticket.State == 2)
+                else if (ticket.State == TicketState.CancellationRequested)
                 {
                     await CancelOrConfirmTicket(ticket, tariffsFileVer, cancel);
                 }
@@ -311,7 +311,7 @@ namespace TransportMobileClient.Services.Workers.TicketSender
             ticket.CheckUrl = response.CheckURL;
             // State 1 marks the ticket as confirmed by the server, so later passes no longer pick
             // it up.
-            ticket.State = 1;
+            ticket.State = TicketState.Confirmed;
         }
 
         public static void UpdateTicketFromResponse(Ticket ticket, CheckIfPaymentExistsResponse response)
@@ -321,7 +321,7 @@ namespace TransportMobileClient.Services.Workers.TicketSender
             ticket.PictureColorId = response.PictureColorId;
             ticket.ServerTime = response.ServerTicketTime;
             ticket.CheckUrl = response.CheckURL;
-            ticket.State = 1;
+            ticket.State = TicketState.Confirmed;
         }
 
         public static void UpdateTicketFromResponse(Ticket ticket, PurchaseLongTicketResponse response)
@@ -329,7 +329,7 @@ namespace TransportMobileClient.Services.Workers.TicketSender
             ticket.ServerId = response.LongTicketId;
             ticket.ServerTime = response.ServerTicketTime;
             ticket.CheckUrl = response.CheckURL;
-            ticket.State = 1;
+            ticket.State = TicketState.Confirmed;
         }
 
         public static DirectPaymentStartRequest NewDirectPaymentRequest(Ticket ticket, int tariffsFileVer, DateTimeOffset now)
@@ -423,10 +423,10 @@ namespace TransportMobileClient.Services.Workers.TicketSender
             static int ToTicketState(DirectPaymentStatusEnum? status) => status switch
             {
                 DirectPaymentStatusEnum.MoneyTransferSuccess => -1,
-                DirectPaymentStatusEnum.ClientPaymentCompleted => 1,
-                DirectPaymentStatusEnum.MoneyTransferError => 3,
-                DirectPaymentStatusEnum.ClientCancelRequested => 3,
-                DirectPaymentStatusEnum.OperationCancelled => 3,
+                DirectPaymentStatusEnum.ClientPaymentCompleted => TicketState.Confirmed,
+                DirectPaymentStatusEnum.MoneyTransferError => TicketState.Cancelled,
+                DirectPaymentStatusEnum.ClientCancelRequested => TicketState.Cancelled,
+                DirectPaymentStatusEnum.OperationCancelled => TicketState.Cancelled,
                 _ => -1
             };
         }
