@@ -158,11 +158,9 @@ namespace TransportMobileClient
                     // This check must run before OpenAt, which presumably creates the file;
                     // afterwards a missing database could no longer be detected.
                     ClearUserDataForNewDb(dbPath);
-                    // The storage is opened with upgrade switched off.
-                    var upgrade = false; // Off automatic DB upgrade
                     // This blocks on the async open because registration has to finish with a
                     // ready storage instance.
-                    return SqliteStorage.OpenAt(dbPath, upgrade).Result;
+                    return SqliteStorage.OpenAt(dbPath, trace: false).Result;
                 }
                 catch (Exception e)
                 {

@@ -152,17 +152,17 @@ namespace TransportMobileClient.Storage
 		{
 			// AddMonths clamps to the last day of a short month, e.g. 31 January moves to 28 or 29
 			// February.
-			var result = startDate.AddMonths(1);
-			var result2 = new DateTimeOffset(result.Year, result.Month, result.Day, 23, 59, 59, startDate.Offset);
+			var monthLater = startDate.AddMonths(1);
+			var endOfDay = new DateTimeOffset(monthLater.Year, monthLater.Month, monthLater.Day, 23, 59, 59, startDate.Offset);
 			// When the day of month carries over, e.g. 15 March to 15 April, the pass ends the day
 			// before, at 23:59:59 on 14 April. A clamped date such as 28 February from 31 January
 			// differs in day, so it is kept.
-			if(result2.Day == startDate.Day)
+			if(endOfDay.Day == startDate.Day)
 			{
-				return result2.AddDays(-1);
+				return endOfDay.AddDays(-1);
 			}
 
-			return result2;
+			return endOfDay;
 		}
 
 	}

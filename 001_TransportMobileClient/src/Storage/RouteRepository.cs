@@ -39,9 +39,8 @@ namespace TransportMobileClient.Storage
                 ? Table().Where(x => x.Number != null && x.ParentRouteId == null && x.RegionId == regionId)
                 : Table().Where(x => x.Number != null && x.ParentRouteId == null);
             var routes = await dbRoutes.OrderBy(x => x.Number).ThenBy(x => x.Letter).ToArrayAsync();
-            var r = routes
+            return routes
                 .FilterSupported(_appVersion);
-            return r;
         }
 
         public async Task<IEnumerable<Route>> GetSubRoutesForManualSelection(RouteIdentity rid)
@@ -52,18 +51,17 @@ namespace TransportMobileClient.Storage
                 .ToArrayAsync();
             // Version filtering runs in memory after the query, because IsSupported cannot be
             // translated to SQL.
-            var supported = routes.FilterSupported(_appVersion);
-            return supported;
+            return routes.FilterSupported(_appVersion);
         }
 
         public async Task<List<ZoneStop>> GetInStops(RouteIdentity rid)
         {
-            var db = await Table().FirstOrDefaultAsync(r => r.CarrierId == rid.CarrierId && r.RouteId == rid.RouteId && r.ZoneInfo != null);
-            if (db == null)
+            var route = await Table().FirstOrDefaultAsync(r => r.CarrierId == rid.CarrierId && r.RouteId == rid.RouteId && r.ZoneInfo != null);
+            if (route == null)
                 return new List<ZoneStop>();
 
             // Only the stop list is used; a route without ZoneInfo yields an empty list, not null.
-            var zt = ZoneTariffsSerializer.Deserialize(db.ZoneInfo);
+            var zt = ZoneTariffsSerializer.Deserialize(route.ZoneInfo);
             return zt.Stops;
         }
 
@@ -74,11 +72,11 @@ namespace TransportMobileClient.Storage
         /// </summary>
         public async Task<List<ZoneOutStop>> GetOutStops(RouteIdentity rid, int inStopNumber)
         {
-            var db = await Table().FirstOrDefaultAsync(r => r.CarrierId == rid.CarrierId && r.RouteId == rid.RouteId && r.ZoneInfo != null);
-            if (db == null)
+            var route = await Table().FirstOrDefaultAsync(r => r.CarrierId == rid.CarrierId && r.RouteId == rid.RouteId && r.ZoneInfo != null);
+            if (route == null)
                 return new List<ZoneOutStop>();
 
-            var zt = ZoneTariffsSerializer.Deserialize(db.ZoneInfo);
+            var zt = ZoneTariffsSerializer.Deserialize(route.ZoneInfo);
             // ToDictionary throws if two stops share a number, and the lookups below throw if a
             // price refers to a stop not in this list.
             var stops = zt.Stops.ToDictionary(x => x.Number);

@@ -132,14 +132,14 @@ namespace TransportMobileClient.ViewModels
             var deviceId = await _userDataStorage.GetDeviceId();
             var phoneNumber = await _userDataStorage.GetVerifiedPhoneNumber();
 
-            var tq = await _rep.KeyValues.GetTariffsVersion();
+            var tariffsVersion = await _rep.KeyValues.GetTariffsVersion();
 
             await _server.SendProblemAndLogInfo(
                 request: new SendProblemAndLogInfoRequest
                 {
                     PhoneNumber       = phoneNumber,
                     DeviceTime        = DateTimeOffset.Now,
-                    TariffsFileVersion = tq,
+                    TariffsFileVersion = tariffsVersion,
                     Description       = MessageBody,
                     LogFileSize       = logs.Length,
 

@@ -59,7 +59,7 @@ namespace TransportMobileClient.ViewModels
 
                 // Local data is wiped only after the server call succeeds. If CloseAccount throws,
                 // Logout is skipped and the account stays usable locally.
-                await SendProblemAndLogs();
+                await CloseAccount();
                 await Logout();
 
                 await Dialogs.ShowInfo("Ваш аккаунт закрыт." + Environment.NewLine + "Благодарим за использование мобильного приложения Ваш Билет.");
@@ -99,18 +99,18 @@ namespace TransportMobileClient.ViewModels
             await Navigation.ShowPhoneVerification();
         }
 
-        private async Task SendProblemAndLogs()
+        private async Task CloseAccount()
         {
             var phoneNumber = await _userDataStorage.GetVerifiedPhoneNumber();
 
-            var tq = await _rep.KeyValues.GetTariffsVersion();
+            var tariffsVersion = await _rep.KeyValues.GetTariffsVersion();
 
             await _server.CloseAccount(
                 request: new CloseAccountRequest
                 {
                     PhoneNumber       = phoneNumber,
                     DeviceTime        = DateTimeOffset.Now,
-                    TariffsFileVersion = tq,
+                    TariffsFileVersion = tariffsVersion,
                     MessageFromUser   = "ХВАТИТ!!!1!"
                 }, CancellationToken.None);
         }

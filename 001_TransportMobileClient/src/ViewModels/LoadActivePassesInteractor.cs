@@ -50,8 +50,8 @@ namespace TransportMobileClient.ViewModels
 
                 // Unlike Run(), this keeps only passes valid for this route at the current local
                 // time.
-                var e = GetPassesForPayment.Run(allActivePasses, allRoutePasses, DateTime.Now);
-                return await CreateRows(e.Passes.Select(x => x.ActivePass));
+                var passesForPayment = GetPassesForPayment.Run(allActivePasses, allRoutePasses, DateTime.Now);
+                return await CreateRows(passesForPayment.Passes.Select(x => x.ActivePass));
             });
         }
 

@@ -250,13 +250,13 @@ namespace TransportMobileClient.ViewModels
 
 		public static async Task ShowDeposit(this INavigationService nav, int regionCode, decimal commission)
 		{
-			var res = new NavigationParameters
+			var parameters = new NavigationParameters
 			{
                 {"Region", regionCode},
 				{"Commission", commission}
             };
 
-			var result = await nav.NavigateAsync(NavigationKnown.DepositPage, res);
+			var result = await nav.NavigateAsync(NavigationKnown.DepositPage, parameters);
 			CheckResult(result);
 		}
 
@@ -295,13 +295,13 @@ namespace TransportMobileClient.ViewModels
 
 		public static async Task ShowTicketQrCode(this INavigationService nav, Ticket ticket)
 		{
-			var result = new NavigationParameters
+			var parameters = new NavigationParameters
             {
                 {NavigationKnown.TicketQrCodePageParams.Ticket, ticket}
             };
 
-            var nativeResult = await nav.NavigateAsync(NavigationKnown.TicketQrCodePage, result);
-			CheckResult(nativeResult);
+            var result = await nav.NavigateAsync(NavigationKnown.TicketQrCodePage, parameters);
+			CheckResult(result);
         }
 
 		public static async Task ShowTickets(this INavigationService nav, string phone)
@@ -401,14 +401,14 @@ namespace TransportMobileClient.ViewModels
 		public static async Task ShowOldPhoneVerification(this INavigationService nav,
 			string phoneNumber, bool isLicenseRead)
 		{
-			var result = new NavigationParameters
+			var parameters = new NavigationParameters
 			{
 				{ NavigationKnown.PhoneVerificationPageParams.PhoneNumber, phoneNumber },
                 { NavigationKnown.PhoneVerificationPageParams.IsLicenseRead, isLicenseRead}
             };
 
-			var nativeResult = await nav.NavigateAsync(NavigationKnown.PhoneVerificationPage, result);		    
-			CheckResult(nativeResult);
+			var result = await nav.NavigateAsync(NavigationKnown.PhoneVerificationPage, parameters);		    
+			CheckResult(result);
 		}
 
 		public static async Task ShowSettings(this INavigationService nav)

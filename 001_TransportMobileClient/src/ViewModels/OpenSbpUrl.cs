@@ -10,12 +10,12 @@ namespace TransportMobileClient.ViewModels
     {
         private static readonly ILogger Log = Logs.Get<OpenSbpUrl>();
         private readonly ILauncher _launcher;
-        private readonly SbpUrlBankQualifier _spbUrlBankQualifier;
+        private readonly SbpUrlBankQualifier _sbpUrlBankQualifier;
 
-        public OpenSbpUrl(ILauncher launcher, SbpUrlBankQualifier spbUrlBankQualifier)
+        public OpenSbpUrl(ILauncher launcher, SbpUrlBankQualifier sbpUrlBankQualifier)
         {
             _launcher = launcher;
-            _spbUrlBankQualifier = spbUrlBankQualifier;
+            _sbpUrlBankQualifier = sbpUrlBankQualifier;
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace TransportMobileClient.ViewModels
         /// </summary>
         public async Task Invoke(string url)
         {
-            var sbpUrl = await _spbUrlBankQualifier.Invoke(url);
+            var sbpUrl = await _sbpUrlBankQualifier.Invoke(url);
             // The qualifier may return the input unchanged, in which case there is no separate
             // direct link worth logging.
             if (sbpUrl != url)

@@ -147,8 +147,8 @@ namespace TransportMobileClient.ViewModels
         {
             var route = State.MainVM.Route; 
             // A child route looks passes up by its parent route id; otherwise its own id is used.
-            var isForeign = route.ParentRouteId is { } parentRouteId ? parentRouteId : route.RouteId;
-            var passRows = await _loadActivePassesInteractor.Run(isForeign);
+            var routeId = route.ParentRouteId is { } parentRouteId ? parentRouteId : route.RouteId;
+            var passRows = await _loadActivePassesInteractor.Run(routeId);
 
             var lastRow = new PayTypeRow(null, new PayRow(State.MainVM.Route.Price, IsPayBuySbpVisible()));
             var payTypes = passRows.Select(x => new PayTypeRow(x, null)).ToList();

@@ -38,6 +38,6 @@ namespace TransportMobileClient.ViewModels
                 await _launcher.OpenAsync("https://t.me/example_channel");
                 await Navigation.ShowMain(showChooseRegion: false);
             },
-                _ => Log.Error(_, "Ошибка открытия ссылки телеграм-канала"));
+                ex => Log.Error(ex, "Ошибка открытия ссылки телеграм-канала"));
     }
 }

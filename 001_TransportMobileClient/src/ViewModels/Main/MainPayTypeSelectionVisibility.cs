@@ -56,9 +56,9 @@ namespace TransportMobileClient.ViewModels.Main
 
             // A missing PassId becomes 0 here, and the lookup then normally finds nothing and the
             // ticket does not qualify.
-            var activePass = await _rep.Passes.ById(recentTicket.PassId.GetValueOrDefault());
+            var pass = await _rep.Passes.ById(recentTicket.PassId.GetValueOrDefault());
 
-            if (activePass == null)
+            if (pass == null)
             {
                 return LogFalseResult(recentTicket, $"не найден проездной с PassId={recentTicket.PassId.GetValueOrDefault()}");
             }
@@ -67,12 +67,12 @@ namespace TransportMobileClient.ViewModels.Main
             if (recentTicket.VehicleId != selectedVehicleId)
             {
                 return LogFalseResult(recentTicket, "разные ТС: " +
-                                                    $"OldRouteId={recentTicket.VehicleId} " +
-                                                    $"NewRouteId={selectedVehicleId}");
+                                                    $"OldVehicleId={recentTicket.VehicleId} " +
+                                                    $"NewVehicleId={selectedVehicleId}");
             }
 
-            var hasNoLimit = !activePass.IsByCount;
-            var isDelayedActivation = activePass.IsDelayedActivation;
+            var hasNoLimit = !pass.IsByCount;
+            var isDelayedActivation = pass.IsDelayedActivation;
             // Passes that are unlimited, or activated with delay, qualify; a by-count pass with
             // immediate activation does not.
             var result = hasNoLimit || isDelayedActivation;

@@ -73,7 +73,7 @@ namespace TransportMobileClient.ViewModels.Main
             // selection was started, so the two dialogs are never opened together.
             if (await SelectSubRouteIfNeeded(state) == false)
             {
-                Log.Debug($"After RouteStateChanged: SelectStationsIfNeeded()");
+                Log.Debug($"After RouteStateChanged: SelectZoneIfNeeded()");
                 await SelectZoneIfNeeded();
             }
         }

@@ -126,7 +126,7 @@ public class MainSelectRouteByQrCodeInteractor : InteractorBase
     /// Returns the parsed QR data together with the matching route from the local database. Throws
     /// if the route is missing or is a zone route.
     /// </summary>
-    private async Task<(RouteQr newRoute, Route routeFromDb)> ParseRouteQr(string routeQr)
+    private async Task<(RouteQr newQr, Route routeFromDb)> ParseRouteQr(string routeQr)
     {
         RouteQr newQr;
         Route routeFromDb;
