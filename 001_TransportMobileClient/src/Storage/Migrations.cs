@@ -158,7 +158,7 @@ namespace TransportMobileClient.Storage
 				// 10 through 22 and then stores 22.
 				if(dbVersion < migration.Number)
 				{
-					Log.Debug($"Миграция БД v{(dbVersion)} -> v{(migration.Number)}, {(migration.Name)}");
+					Log.Debug($"Миграция БД v{dbVersion} -> v{migration.Number}, {migration.Name}");
 					// Sql is never set in the current list, so only Action does work; when both
 					// are set, the scripts run before the Action.
 					if(migration.Sql != null)

@@ -109,9 +109,7 @@ namespace TransportMobileClient.ViewModels
                 DeviceTime = DateTimeOffset.Now,
             };
 
-            var response = await _server.GetReplenishments(req, CancellationToken.None);
-
-            return response;
+            return await _server.GetReplenishments(req, CancellationToken.None);
         }
 
         async private Task SaveNewReplenishments(IReadOnlyCollection<TransportMobileClient.Storage.Replenishment> newReplenishments)

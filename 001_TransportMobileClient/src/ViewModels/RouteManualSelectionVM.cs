@@ -72,11 +72,10 @@ namespace TransportMobileClient.ViewModels
         {
             // With no region selected the id passed is 0.
             var routes = await _rep.Routes.GetRoutesForManualSelection(SelectedRegion?.Id ?? 0);
-            var list = routes
+            Routes = routes
                 .GroupBy(x => x.Name)
                 .Select(x => new RouteRowVM(x.ToList())) // Так группируем, чтобы маршруты с одинаковым именем шли друг за другом
                 .ToList();
-            Routes = list;
         }
 
         public bool IsInfoVisible

@@ -55,8 +55,7 @@ namespace TransportMobileClient.ViewModels
             // by a navigation parameter.
             var routes = await _rep.Routes.GetSubRoutesForManualSelection(State.MainVM.Route.GetIdentity());
             LogFoundSubRoutes(routes);
-            var list = routes.Select(x => new SubRouteRowVM(x)).ToList();
-            SubRoutes = list;
+            SubRoutes = routes.Select(x => new SubRouteRowVM(x)).ToList();
         }
 
         private static void LogFoundSubRoutes(IEnumerable<Route> subRoutes)

@@ -98,10 +98,10 @@ namespace TransportMobileClient.Views
 
             var background = new Image
             {
-                Source = ((IMarkupExtension<ImageSource>)new ImageResourceMarkupExtension
+                Source = new ImageResourceMarkupExtension
                 {
                     Source = "TransportMobileClient.Resources.TicketBackground2.png"
-                }).ProvideValue(null),
+                }.ProvideValue(null),
                 WidthRequest = 30,
                 Aspect = Aspect.Fill
             };

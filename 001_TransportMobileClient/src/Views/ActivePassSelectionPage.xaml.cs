@@ -149,7 +149,7 @@ namespace TransportMobileClient.Views
             card.Children.Add(tripsCaption, 0, 5);
 
             var tripsValue = new Label {
-                FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("34"),
+                FontSize = 34,
                 FontFamily = "Bold",
                 HorizontalTextAlignment = TextAlignment.End, Margin = new Thickness(10, 5)
             };

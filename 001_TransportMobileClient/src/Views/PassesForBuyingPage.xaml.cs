@@ -40,7 +40,7 @@ namespace TransportMobileClient.Views
             // non-breaking spaces so the line never wraps between the word and its neighbours.
             var titleLabel = new Label
             {
-                FontSize = (new FontSizeConverter().ConvertFromInvariantString("Medium") as double?).Value,
+                FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Medium"),
                 FontFamily = "Bold",
                 HorizontalTextAlignment = TextAlignment.Center,
                 Margin = new Thickness(10, 13),
@@ -58,7 +58,7 @@ namespace TransportMobileClient.Views
             var routesLabel = new Label
             {
                 FontFamily = "Regular",
-                FontSize = (new FontSizeConverter().ConvertFromInvariantString("Medium") as double?).Value,
+                FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Medium"),
                 HorizontalTextAlignment = TextAlignment.Start,
                 Margin = new Thickness(10, 10)
             };
@@ -67,7 +67,7 @@ namespace TransportMobileClient.Views
             var descriptionLabel = new Label
             {
                 FontFamily = "Regular",
-                FontSize = (new FontSizeConverter().ConvertFromInvariantString("Small") as double?).Value,
+                FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Small"),
                 HorizontalTextAlignment = TextAlignment.Start,
                 Margin = new Thickness(10, 0, 10, 10)
             };
@@ -78,7 +78,7 @@ namespace TransportMobileClient.Views
 
             var startDateLabel = new Label
             {
-                FontSize = (new FontSizeConverter().ConvertFromInvariantString("Medium") as double?).Value,
+                FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Medium"),
                 FontFamily = "Bold",
                 HorizontalTextAlignment = TextAlignment.End,
                 Margin = new Thickness(10, 5, 10, 0)
@@ -88,7 +88,7 @@ namespace TransportMobileClient.Views
 
             var endDateLabel = new Label
             {
-                FontSize = (new FontSizeConverter().ConvertFromInvariantString("Medium") as double?).Value,
+                FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Medium"),
                 FontFamily = "Bold",
                 HorizontalTextAlignment = TextAlignment.End,
                 Margin = new Thickness(10, 5)

@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Threading.Tasks;
 using TransportMobileClient.Services;
 using TransportMobileClient.ViewModels;
@@ -59,19 +58,6 @@ namespace TransportMobileClient.Views
 
             imgCheckMark.Opacity = 0;
             lblThankYou.Opacity = 1;
-        }
-
-        /// <summary>
-        /// Loads the XAML at runtime and binds named elements by hand instead of through generated
-        /// field initialisation.
-        /// </summary>
-        private void __InitComponentRuntime()
-        {
-            this.LoadFromXaml(typeof(TicketPage));
-            // FindByName returns null if the XAML lacks this name, so both fields depend on
-            // matching x:Name values.
-            this.imgCheckMark = this.FindByName<Image>("imgCheckMark");
-            this.lblThankYou = this.FindByName<Label>("lblThankYou");
         }
     }
 }

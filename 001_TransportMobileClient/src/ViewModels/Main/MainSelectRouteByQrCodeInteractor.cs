@@ -210,8 +210,7 @@ public class MainSelectRouteByQrCodeInteractor : InteractorBase
     private static RouteQr ParseQrWithParams(string routeQr)
     {
         var qrCodeParser = new QRCodeParser();
-        var parsedQr = qrCodeParser.Parse(routeQr);
-        return parsedQr;
+        return qrCodeParser.Parse(routeQr);
     }
 
     /// <summary>
