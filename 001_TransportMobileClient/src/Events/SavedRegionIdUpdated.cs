@@ -1,6 +1,6 @@
 namespace TransportMobileClient.Events;
 
 /// <summary>
-///   Dispatched when the SDK returns with an updated region code, which means we need to update the selected regionid in user settings DB and prefs, and refresh the UI
+///   Published by UserDataStorage.SaveRegionId once the new region id is saved; the main page then reloads what it shows
 /// </summary>
 public record SavedRegionIdUpdated : IEvent;

@@ -171,8 +171,6 @@ namespace TransportMobileClient.Storage
 
 					migration.Action?.Invoke(cn);
 
-					// The version is raised after each step rather than once at the end, so the
-					// log line for the next step shows the correct starting version.
 					cn.SetDbVersion(migration.Number);
 				}
 			}

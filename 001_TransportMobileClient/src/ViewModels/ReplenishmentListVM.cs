@@ -74,7 +74,7 @@ namespace TransportMobileClient.ViewModels
                 Info = $"Не удалось загрузить историю пополнений: проверьте Интернет соединение";
             }
             
-            // First refresh after 15 seconds, with zero initial delay, per the two TimeSpans.
+            // Refreshes every 15 seconds, the first time at once (zero first delay).
             _timer.ExecuteEvery(TimeSpan.FromSeconds(15), TimeSpan.Zero);
         }
         

@@ -154,7 +154,7 @@ namespace TransportMobileClient.ViewModels
         public ICommand ChooseRegionCmd => new DelegateCommandAsync(ChooseRegion);
         private async Task ChooseRegion()
         {
-            // Passing true lets the dialog offer the all-regions choice; null means the user
+            // Passing true lets the user close the dialog without a choice; null means the user
             // cancelled, and the selection is kept.
             var region = await Dialogs.ShowRegionSelection(Regions, true);
             if (region != null) SelectedRegion = region;

@@ -19,7 +19,7 @@ namespace TransportMobileClient.Views
     {
         public ActivePassListPage()
         {
-            // Loads the page markup; named elements stay null until this runs.
+            // Builds the page layout in code (InitializeComponent below).
             InitializeComponent();
         }
 

@@ -99,7 +99,7 @@ namespace TransportMobileClient.Views
             // Both lines turn accent when the amount is valid. When it is not, the outer line is
             // white and the inner line gray.
             outerFrame.SetBinding (BackgroundColorProperty, new Binding ("IsAmountValid", converter: validInputToColor2));
-            // Only IsFocused changes are handled. Every other property change on the frame returns
+            // Only IsVisible changes are handled. Every other property change on the frame returns
             // early in the handler.
             outerFrame.PropertyChanged += OnCodeFramePropertyChanged;
 
@@ -351,9 +351,8 @@ namespace TransportMobileClient.Views
             busy.SetBinding (BindingContextProperty, "Busy");
             root.Children.Add (busy);
 
-            // These names are registered so FindByName can locate the controls. The tap handler
-            // below looks up the check box this way. An existing name scope is reused if the page
-            // already has one.
+            // These names are registered so FindByName can locate the controls. An existing name
+            // scope is reused if the page already has one.
             var nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope (this) ?? new Xamarin.Forms.Internals.NameScope ();
             Xamarin.Forms.Internals.NameScope.SetNameScope (this, nameScope);
             nameScope.RegisterName ("webView", webView);

@@ -32,7 +32,7 @@ namespace TransportMobileClient.Views
             nameSpan.SetBinding(Span.TextProperty, new Binding("Name"));
 
             var priceSpan = new Span();
-            // The price format comes from application resources; if the key is absent the cast
+            // The price format comes from application resources; a value that is not a string
             // gives null and the price shows unformatted.
             priceSpan.SetBinding(Span.TextProperty, new Binding("Price", stringFormat: Application.Current.Resources["AmountFormat"] as string));
 

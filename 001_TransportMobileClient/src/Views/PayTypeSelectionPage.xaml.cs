@@ -9,11 +9,10 @@ namespace TransportMobileClient.Views
     public partial class PayTypeSelectionPage : BaseContentPage
     {
         /// <summary>
-        /// Code-behind only loads the XAML layout; selection logic lives elsewhere.
+        /// The layout is built in code (InitializeComponent below); selection logic lives in PayTypeSelectionVM.
         /// </summary>
         public PayTypeSelectionPage()
         {
-            // Must run first so named XAML elements exist before use.
             InitializeComponent();
         }
 
@@ -187,8 +186,8 @@ namespace TransportMobileClient.Views
             Grid.SetRowSpan(passBackground, 3);
             Grid.SetColumn(passBackground, 0);
             Grid.SetColumnSpan(passBackground, 2);
-            // FFImageLoading's own converter is used here because SvgCachedImage takes an
-            // FFImageLoading source rather than a Xamarin.Forms ImageSource.
+            // FFImageLoading's own converter is used here because it reads resource:// names as
+            // embedded resources.
             passBackground.SetValue(FFImageLoading.Forms.CachedImage.SourceProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("resource://TransportMobileClient.Resources.TicketBackground.svg"));
             passBackground.SetValue(FFImageLoading.Forms.CachedImage.AspectProperty, Aspect.Fill);
             passBackground.HeightRequest = 90;

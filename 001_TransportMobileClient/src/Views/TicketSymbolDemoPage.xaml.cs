@@ -12,8 +12,7 @@ namespace TransportMobileClient.Views
         /// </summary>
         public TicketSymbolDemoPage()
         {
-            // Builds the view tree from the compiled XAML markup; named elements stay null
-            // until this call runs.
+            // Builds the view tree in code (InitializeComponent below).
             InitializeComponent();
         }
 

@@ -191,7 +191,7 @@ public class MainSelectRouteByQrCodeInteractor : InteractorBase
             // then looked up directly by that sub-route.
             var routeId = resp.SubRouteId ?? resp.RouteId;
             var vehicleNumber = resp.VehicleNumber;
-            // The zone and handbook date are left null because the server response does not
+            // The vehicle type and licence plate are left null because the server response does not
             // provide them.
             return new RouteQr(carrierId, routeId, vehicleNumber);
         }

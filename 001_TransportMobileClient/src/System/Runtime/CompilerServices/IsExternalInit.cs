@@ -1,7 +1,7 @@
 namespace System.Runtime.CompilerServices
 {
     /// <summary>
-    /// Defined so that C# init-only setters and records compile on .NET Standard 2.1, which lacks
+    /// Defined so that C# init-only setters and records compile on .NET Standard 2.0, which lacks
     /// this type.
     /// </summary>
     public class IsExternalInit
