@@ -1,32 +1,34 @@
+using Prism.Events;
+using System;
+
 namespace TransportMobileClient.Events
 {
-    /// <summary>
-    /// Обновление информации о действующих абонементах
-    /// </summary>
-    public record ActivePassesUpdated : IEvent;
+    internal class Events : IEvents
+    {
+        private readonly IEventAggregator _eventAggregator;
 
-    /// <summary>
-    /// Обновление информации об SBP-подписках
-    /// </summary>
-    public record ActiveSbpSubscriptionsUpdated : IEvent;
+        public Events(IEventAggregator eventAggregator)
+        {
+            _eventAggregator = eventAggregator;
+        }
+        public void Publish<TEvent>(TEvent ev) where TEvent : IEvent => _eventAggregator.GetEvent<PubSubEvent<TEvent>>().Publish(ev);
 
-    /// <summary>
-    /// Детальный баланс карты обновлен
-    /// </summary>
-    public record BalanceUpdatedEvent(decimal Value, decimal IncrementSum, bool IsAutoreplanishment, bool IsAutoreplanishmentEnabled, bool IsInitialBalanceUpdate) : IEvent;
+        /// <summary>
+        /// Events without data are published as default, so handlers of these events receive null
+        /// and must not read the argument.
+        /// </summary>
+        public void Publish<TEvent>() where TEvent : IEvent => _eventAggregator.GetEvent<PubSubEvent<TEvent>>().Publish(default);
 
-    /// <summary>
-    /// Has no payload; publishing it only signals that the balance should be refreshed.
-    /// </summary>
-    public record BalanceUpdateRequired : IEvent;
+        /// <summary>
+        /// The returned token can be disposed to unsubscribe; Prism's default subscription keeps
+        /// only a weak reference to the handler, so the subscriber must keep it alive.
+        /// </summary>
+        public IDisposable Subscribe<TEvent>(Action<TEvent> handler) where TEvent : IEvent => _eventAggregator.GetEvent<PubSubEvent<TEvent>>().Subscribe(handler);
 
-    /// <summary>
-    /// Флаг состояния автопополнения загружен с сервера и сохранен локально для синхронизации интерфейса
-    /// </summary>
-    public record AutoReplenishmentFlagFromServerSaved : IEvent;
-
-    /// <summary>
-    /// New tariffs (routes and passes) are stored; what the main page shows from them is refreshed
-    /// </summary>
-    public record TariffsUpdated : IEvent;
+        /// <summary>
+        /// Same as Subscribe, but handlers run on the UI thread, for handlers that change bound
+        /// properties.
+        /// </summary>
+        public IDisposable SubscribeUI<TEvent>(Action<TEvent> handler) where TEvent : IEvent => _eventAggregator.GetEvent<PubSubEvent<TEvent>>().Subscribe(handler, ThreadOption.UIThread);
+    }
 }
